@@ -505,6 +505,52 @@ namespace LugClient
             return Module1.DecodeUtf8(Module1.gwe(Module1.gvi(), Module1.fei(jsonReq)));
         }
 
+        public static unsafe string GetFileActionAttribute(string file)
+        {
+            return Module1.DecodeUtf8(Module1.gzf(Module1.gvi(), Module1.fei(file)));
+        }
+
+        /// <summary>
+        /// Both buffers are filled by the bridge, which writes the real lengths back through the
+        /// two length pointers: the TOTP secret key as text and a PNG image of its QR code.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static unsafe bool GetTOTPSecretKey(string serverAddress, uint servicePort, string accountName, byte[] secretKey, int* secretKeyLen, byte[] qrCode, int* qrCodeLen)
+        {
+            fixed (byte* key = secretKey, qr = qrCode)
+            {
+                return Module1.gzd(Module1.gvi(), Module1.fei(serverAddress), servicePort, Module1.fei(accountName), key, secretKeyLen, qr, qrCodeLen);
+            }
+        }
+
+        /// <summary>
+        /// The bridge writes the positions to look up in the paper password into charPos and their
+        /// real length through charPosLen.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static unsafe bool RequestPaperPasswordAuth(string serverAddress, uint servicePort, byte[] charPos, int* charPosLen)
+        {
+            fixed (byte* pos = charPos)
+            {
+                return Module1.gze(Module1.gvi(), Module1.fei(serverAddress), servicePort, pos, charPosLen);
+            }
+        }
+
+        public static unsafe void Shutdown()
+        {
+            Module1.gzg(Module1.gvi());
+        }
+
+        public static unsafe void UnmountAll()
+        {
+            Module1.gzh(Module1.gvi());
+        }
+
+        public static unsafe void Release()
+        {
+            Module1.gzi(Module1.gvi());
+        }
+
         /// <summary>
         /// The uint code is narrowed to ushort by an unchecked cast, so only the low 16 bits reach
         /// the host. For example, 0x10005 arrives as 5. If no handler has been assigned to
