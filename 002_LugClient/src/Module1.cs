@@ -78,22 +78,22 @@ internal partial class Module1
 	public unsafe static extern void* EncodePointer(void* _Ptr);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CreateDirectoryA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int CreateDirectoryA(sbyte* p0, _SECURITY_ATTRIBUTES* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int WideCharToMultiByte(uint p0, uint p1, char* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int __CxxQueryExceptionSize();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "_CxxThrowException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
@@ -102,37 +102,37 @@ internal partial class Module1
 	internal unsafe static extern void* AllocateMemory(ulong p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "fputs", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int fputs(sbyte* p0, _iobuf* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int __CxxDetectRethrow(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CloseHandle", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int CloseHandle(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ucrtbase.dll", EntryPoint = "_stat64i32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int _stat64i32(sbyte* p0, _stat64i32* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "MultiByteToWideChar", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, char* p4, int p5);
 
@@ -141,42 +141,42 @@ internal partial class Module1
 	internal unsafe static extern void delete(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "ReleaseMutex", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int ReleaseMutex(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "WaitForSingleObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint WaitForSingleObject(void* p0, uint p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CreateMutexA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* CreateMutexA(_SECURITY_ATTRIBUTES* p0, int p1, sbyte* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "DestroyCrypto", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void DestroyCrypto(crypto* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "DestroyRsa", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void DestroyRsa(rsa* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "fclose", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int fclose(_iobuf* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "fopen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
 
@@ -185,97 +185,97 @@ internal partial class Module1
 	internal unsafe static extern void ReleaseMemory(void* p0, ulong p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "closesocket", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int closesocket(ulong p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "isdigit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int isdigit(int p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "gethostbyname", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern hostent* gethostbyname(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "select", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int select(int p0, fd_set* p1, fd_set* p2, fd_set* p3, timeval* p4);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "ntohl", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint ntohl(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "shutdown", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int shutdown(ulong p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "SystemTimeToTzSpecificLocalTime", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int SystemTimeToTzSpecificLocalTime(_TIME_ZONE_INFORMATION* p0, _SYSTEMTIME* p1, _SYSTEMTIME* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "atol", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int atol(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ADVAPI32.dll", EntryPoint = "RegCloseKey", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegCloseKey(HKEY__* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "SleepEx", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint SleepEx(uint p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "atoi", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int atoi(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ADVAPI32.dll", EntryPoint = "RegQueryValueExA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegQueryValueExA(HKEY__* p0, sbyte* p1, uint* p2, uint* p3, byte* p4, uint* p5);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "WSAStartup", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int WSAStartup(ushort p0, WSAData* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ADVAPI32.dll", EntryPoint = "RegCreateKeyExA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegCreateKeyExA(HKEY__* p0, sbyte* p1, uint p2, sbyte* p3, uint p4, uint p5, _SECURITY_ATTRIBUTES* p6, HKEY__** p7, uint* p8);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ADVAPI32.dll", EntryPoint = "RegFlushKey", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegFlushKey(HKEY__* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "inet_addr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint inet_addr(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetLastError", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint GetLastError();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetTimeZoneInformation", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint GetTimeZoneInformation(_TIME_ZONE_INFORMATION* p0);
 
@@ -284,88 +284,88 @@ internal partial class Module1
 	internal unsafe static extern void delete(void* p0, ulong p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "send", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int send(ulong p0, sbyte* p1, int p2, int p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__std_exception_copy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "socket", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern ulong socket(int p0, int p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("IPHLPAPI.DLL", EntryPoint = "GetAdaptersInfo", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint GetAdaptersInfo(_IP_ADAPTER_INFO* p0, uint* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "connect", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int connect(ulong p0, sockaddr* p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "inet_ntoa", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* inet_ntoa(in_addr p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ADVAPI32.dll", EntryPoint = "RegSetValueExA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegSetValueExA(HKEY__* p0, sbyte* p1, uint p2, uint p3, byte* p4, uint p5);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetVolumeInformationA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int GetVolumeInformationA(sbyte* p0, sbyte* p1, uint p2, uint* p3, uint* p4, uint* p5, sbyte* p6, uint p7);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "ConstructRsa", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern rsa* ConstructRsa(rsa* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[return: MarshalAs(UnmanagedType.U1)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "InitializeRsa", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern bool InitializeRsa(rsa* p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "GetRsaKeyText", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* GetRsaKeyText(rsa* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "RsaTransform", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern ay* RsaTransform(rsa* p0, ax* p1, sbyte* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "InitializeCriticalSection", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void InitializeCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "LeaveCriticalSection", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ADVAPI32.dll", EntryPoint = "RegOpenKeyExA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegOpenKeyExA(HKEY__* p0, sbyte* p1, uint p2, uint p3, HKEY__** p4);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "recv", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int recv(ulong p0, sbyte* p1, int p2, int p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "getsockopt", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int getsockopt(ulong p0, int p1, int p2, sbyte* p3, int* p4);
 
@@ -374,32 +374,32 @@ internal partial class Module1
 	internal unsafe static extern void* AllocateObject(ulong p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "htonl", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint htonl(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "toupper", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int toupper(int p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "htons", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern ushort htons(ushort p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "EnterCriticalSection", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "ioctlsocket", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int ioctlsocket(ulong p0, int p1, uint* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "WSAGetLastError", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int WSAGetLastError();
 
@@ -408,132 +408,132 @@ internal partial class Module1
 	internal unsafe static extern void ReleaseMemory(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__std_exception_destroy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void __std_exception_destroy(__std_exception_data* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_stricmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int _stricmp(sbyte* p0, sbyte* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_atoi64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern long _atoi64(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_strnicmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int _strnicmp(sbyte* p0, sbyte* p1, ulong p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "ReleaseBlock", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void ReleaseBlock(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "wcsncpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern char* wcsncpy(char* p0, char* p1, ulong p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetCurrentThreadId", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint GetCurrentThreadId();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_ftime64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void _ftime64(__timeb64* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "memmove", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* memmove(void* p0, void* p1, ulong p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CreateDirectoryW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int CreateDirectoryW(char* p0, _SECURITY_ATTRIBUTES* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "getenv", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* getenv(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "remove", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int remove(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_time64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern long _time64(long* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "strstr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* strstr(sbyte* p0, sbyte* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_strlwr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* _strlwr(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "tolower", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int tolower(int p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_localtime64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern tm* _localtime64(long* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_mktime64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern long _mktime64(tm* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ucrtbase.dll", EntryPoint = "_difftime64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern double _difftime64(long p0, long p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "wcsstr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern char* wcsstr(char* p0, char* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* malloc(ulong p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "fread", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern ulong fread(void* p0, ulong p1, ulong p2, _iobuf* p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "accept", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern ulong accept(ulong p0, sockaddr* p1, int* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "bind", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int bind(ulong p0, sockaddr* p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "listen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int listen(ulong p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "setsockopt", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int setsockopt(ulong p0, int p1, int p2, sbyte* p3, int p4);
 
@@ -554,7 +554,7 @@ internal partial class Module1
 	internal unsafe static extern void TermAtlComModule(CAtlComModule* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "OpenProcess", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* OpenProcess(uint p0, int p1, uint p2);
 
@@ -643,12 +643,12 @@ internal partial class Module1
 	internal unsafe static extern void SetFileSystemValue10(CallbackFileSystem* p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_stat64", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int _stat64(sbyte* p0, _stat64* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "QueryFullProcessImageNameW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int QueryFullProcessImageNameW(void* p0, uint p1, char* p2, uint* p3);
 
@@ -661,127 +661,127 @@ internal partial class Module1
 	internal unsafe static extern uint GetFileSystemErrorCode(ECBFSError* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "DeleteFileA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int DeleteFileA(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "fwrite", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern ulong fwrite(void* p0, ulong p1, ulong p2, _iobuf* p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("SHELL32.dll", EntryPoint = "SHGetFolderPathA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int SHGetFolderPathA(HWND__* p0, int p1, void* p2, uint p3, sbyte* p4);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "fseek", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int fseek(_iobuf* p0, int p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "DestroySha512", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void DestroySha512(sha512* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "DestroySha256", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void DestroySha256(sha256* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "CreateSha256", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sha256* CreateSha256();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "HashSha256", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* HashSha256(sha256* p0, sbyte* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "CreateCrypto", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern crypto* CreateCrypto();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "GetCryptoText", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* GetCryptoText(crypto* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "SetCryptoText", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetCryptoText(crypto* p0, sbyte* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("IPHLPAPI.DLL", EntryPoint = "GetAdaptersAddresses", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint GetAdaptersAddresses(uint p0, uint p1, void* p2, _IP_ADAPTER_ADDRESSES_LH* p3, uint* p4);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetDriveTypeA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint GetDriveTypeA(sbyte* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "inet_ntop", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern sbyte* inet_ntop(int p0, void* p1, sbyte* p2, ulong p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("SHELL32.dll", EntryPoint = "SHChangeNotify", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SHChangeNotify(int p0, uint p1, void* p2, void* p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetLogicalDrives", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint GetLogicalDrives();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "ftell", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int ftell(_iobuf* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "wcsncmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int wcsncmp(char* p0, char* p1, ulong p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "LocalFree", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* LocalFree(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_wcsicmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int wcsicmp(char* p0, char* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FormatMessageW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint FormatMessageW(uint p0, void* p1, uint p2, uint p3, char* p4, uint p5, sbyte** p6);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "SetFileAttributesW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int SetFileAttributesW(char* p0, uint p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FindClose", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int FindClose(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FindNextFileW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int FindNextFileW(void* p0, _WIN32_FIND_DATAW* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FindFirstFileW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* FindFirstFileW(char* p0, _WIN32_FIND_DATAW* p1);
 
@@ -798,167 +798,167 @@ internal partial class Module1
 	internal unsafe static extern ECBFSError* ConstructFileSystemError(ECBFSError* p0, char* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "GetLocalTime", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void GetLocalTime(_SYSTEMTIME* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void Sleep(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("grpcrypto.dll", EntryPoint = "DestroyAes", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void DestroyAes(aes* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CopyFileW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int CopyFileW(char* p0, char* p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "SystemTimeToFileTime", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int SystemTimeToFileTime(_SYSTEMTIME* p0, _FILETIME* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "DeleteFileW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int DeleteFileW(char* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FileTimeToSystemTime", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int FileTimeToSystemTime(_FILETIME* p0, _SYSTEMTIME* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FindNextFileA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int FindNextFileA(void* p0, _WIN32_FIND_DATAA* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FindFirstFileA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* FindFirstFileA(sbyte* p0, _WIN32_FIND_DATAA* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("USER32.dll", EntryPoint = "GetWindowThreadProcessId", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint GetWindowThreadProcessId(HWND__* p0, uint* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("USER32.dll", EntryPoint = "IsWindow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int IsWindow(HWND__* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "K32GetModuleBaseNameA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint K32GetModuleBaseNameA(void* p0, HINSTANCE__* p1, sbyte* p2, uint p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("USER32.dll", EntryPoint = "GetWindowTextA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int GetWindowTextA(HWND__* p0, sbyte* p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("USER32.dll", EntryPoint = "GetWindowLongA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int GetWindowLongA(HWND__* p0, int p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "K32GetModuleFileNameExA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint K32GetModuleFileNameExA(void* p0, HINSTANCE__* p1, sbyte* p2, uint p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "isalpha", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int isalpha(int p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("USER32.dll", EntryPoint = "GetDesktopWindow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern HWND__* GetDesktopWindow();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("USER32.dll", EntryPoint = "GetWindowTextW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int GetWindowTextW(HWND__* p0, char* p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("WS2_32.dll", EntryPoint = "ntohs", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern ushort ntohs(ushort p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "MapViewOfFile", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* MapViewOfFile(void* p0, uint p1, uint p2, uint p3, ulong p4);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "OpenFileMappingA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* OpenFileMappingA(uint p0, int p1, sbyte* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CreateFileMappingA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* CreateFileMappingA(void* p0, _SECURITY_ATTRIBUTES* p1, uint p2, uint p3, uint p4, sbyte* p5);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "strcpy_s", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int strcpy_s(sbyte* p0, ulong p1, sbyte* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "CreateFileA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "FlushViewOfFile", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int FlushViewOfFile(void* p0, ulong p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "OpenMutexA", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* OpenMutexA(uint p0, int p1, sbyte* p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("KERNEL32.dll", EntryPoint = "UnmapViewOfFile", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int UnmapViewOfFile(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ucrtbase.dll", EntryPoint = "_wstat64i32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int _wstat64i32(char* p0, _stat64i32* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("SHELL32.dll", EntryPoint = "SHGetFolderPathW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int SHGetFolderPathW(HWND__* p0, int p1, void* p2, uint p3, char* p4);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__current_exception_context", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void** __current_exception_context();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("ucrtbase.dll", EntryPoint = "terminate", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void terminate();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("vcruntime140.dll", EntryPoint = "__current_exception", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void** __current_exception();
 
@@ -983,12 +983,12 @@ internal partial class Module1
 	internal unsafe static extern void* _getFiberPtrId();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void _cexit();
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void abort();
 
@@ -1006,15 +1006,14 @@ internal partial class Module1
 		{
 			return null;
 		}
-		// Passing -1 as the length makes the count include the terminator. One more char is added
-		// on top. Example: "abc" gives 4, so p = 5 chars.
-		uint p = (uint)(MultiByteToWideChar(65001u, 0u, value, -1, null, 0) + 1);
-		// Size is in bytes: p chars of 2 bytes each. For "abc" that is 10 bytes.
-		char* b = (char*)AllocateMemory(unchecked((ulong)p) * 2uL);
-		// The second call writes at most p chars, terminator included. new string then stops at
-		// that terminator.
-		MultiByteToWideChar(65001u, 0u, value, -1, b, (int)p);
-		return new string(b);
+		// p counts the bytes before the terminator. Example: "abc" gives p = 3.
+		int p = 0;
+		while (value[p] != 0)
+		{
+			p++;
+		}
+		// The p bytes are decoded as UTF-8 by managed code, so no native call is needed.
+		return new string(value, 0, p, System.Text.Encoding.UTF8);
 	}
 
 	/// <summary>

@@ -8,14 +8,14 @@ namespace LugClient {
     /// </summary>
     public unsafe class LugClientNetWrapper {
         public static string Lock(string file) {
-            // Managed strings are converted with ToLPCSTR before the call and results come back
-            // through ToManagedString, so any text this wrapper exchanges is limited to what that
+            // Managed strings are converted with fei (UTF-8) before the call and results come back
+            // through DecodeUtf8, so any text this wrapper exchanges is limited to what that
             // conversion can carry.
-            return Module1.ToManagedString(Module1.LockLugFile(Module1.GetHInstance(), Module1.ToLPCSTR(file)));
+            return Module1.DecodeUtf8(Module1.LockLugFile(Module1.GetHInstance(), Module1.fei(file)));
         }
 
         public static string OpenWithLock(string file) {
-            return Module1.ToManagedString(Module1.OpenLugFileWithLock(Module1.GetHInstance(), Module1.ToLPCSTR(file)));
+            return Module1.DecodeUtf8(Module1.OpenLugFileWithLock(Module1.GetHInstance(), Module1.fei(file)));
         }
 
         /// <summary>
@@ -24,20 +24,20 @@ namespace LugClient {
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool OpenWithAccessMode(string file) {
-            return Module1.OpenLugFileWithAccessMode(Module1.GetHInstance(), Module1.ToLPCSTR(file));
+            return Module1.OpenLugFileWithAccessMode(Module1.GetHInstance(), Module1.fei(file));
         }
 
         public static string OpenWithRentalLock(string file) {
-            return Module1.ToManagedString(Module1.OpenLugFileWithRentalLock(Module1.GetHInstance(), Module1.ToLPCSTR(file)));
+            return Module1.DecodeUtf8(Module1.OpenLugFileWithRentalLock(Module1.GetHInstance(), Module1.fei(file)));
         }
 
         public static string IsLocked(string file) {
-            return Module1.ToManagedString(Module1.GetLockedState(Module1.GetHInstance(), Module1.ToLPCSTR(file)));
+            return Module1.DecodeUtf8(Module1.GetLockedState(Module1.GetHInstance(), Module1.fei(file)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool Unlock(string file, [MarshalAs(UnmanagedType.U1)] bool forceUnlock) {
-            return Module1.UnlockLugFile(Module1.GetHInstance(), Module1.ToLPCSTR(file), forceUnlock);
+            return Module1.UnlockLugFile(Module1.GetHInstance(), Module1.fei(file), forceUnlock);
         }
 
         /// <summary>
@@ -45,49 +45,49 @@ namespace LugClient {
         /// by CreateLugRevision.
         /// </summary>
         public static int CreateRevision(string file, string comment) {
-            return Module1.CreateLugRevision(Module1.GetHInstance(), Module1.ToLPCSTR(file), Module1.ToLPCSTR(comment));
+            return Module1.CreateLugRevision(Module1.GetHInstance(), Module1.fei(file), Module1.fei(comment));
         }
 
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool SetRevisionComment(string file, int seq, string comment) {
-            return Module1.SetLugRevisionComment(Module1.GetHInstance(), Module1.ToLPCSTR(file), seq, Module1.ToLPCSTR(comment));
+            return Module1.SetLugRevisionComment(Module1.GetHInstance(), Module1.fei(file), seq, Module1.fei(comment));
         }
 
         public static string GetRevision(string file, int seq) {
-            return Module1.ToManagedString(Module1.GetLugRevision(Module1.GetHInstance(), Module1.ToLPCSTR(file), seq));
+            return Module1.DecodeUtf8(Module1.GetLugRevision(Module1.GetHInstance(), Module1.fei(file), seq));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool BackToRevision(string file, int seq) {
-            return Module1.BackToLugRevision(Module1.GetHInstance(), Module1.ToLPCSTR(file), seq);
+            return Module1.BackToLugRevision(Module1.GetHInstance(), Module1.fei(file), seq);
         }
 
         public static string GetTags(string file) {
-            return Module1.ToManagedString(Module1.GetLugTags(Module1.GetHInstance(), Module1.ToLPCSTR(file)));
+            return Module1.DecodeUtf8(Module1.GetLugTags(Module1.GetHInstance(), Module1.fei(file)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool SetTags(string file, string tags) {
-            return Module1.SetLugTags(Module1.GetHInstance(), Module1.ToLPCSTR(file), Module1.ToLPCSTR(tags));
+            return Module1.SetLugTags(Module1.GetHInstance(), Module1.fei(file), Module1.fei(tags));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool SetFolderPermission(string path, [MarshalAs(UnmanagedType.U1)] bool creation) {
-            return Module1.SetLugFolderPermission(Module1.GetHInstance(), Module1.ToLPCSTR(path), creation);
+            return Module1.SetLugFolderPermission(Module1.GetHInstance(), Module1.fei(path), creation);
         }
 
         public static string PermissionListByFolder(string path) {
-            return Module1.ToManagedString(Module1.GetLugPermissionListByFolder(Module1.GetHInstance(), Module1.ToLPCSTR(path)));
+            return Module1.DecodeUtf8(Module1.GetLugPermissionListByFolder(Module1.GetHInstance(), Module1.fei(path)));
         }
 
         public static string PermissionListByUser(string userID) {
-            return Module1.ToManagedString(Module1.GetLugPermissionListByUser(Module1.GetHInstance(), Module1.ToLPCSTR(userID)));
+            return Module1.DecodeUtf8(Module1.GetLugPermissionListByUser(Module1.GetHInstance(), Module1.fei(userID)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool Search(string basePath) {
-            return Module1.SearchLugFiles(Module1.GetHInstance(), Module1.ToLPCSTR(basePath));
+            return Module1.SearchLugFiles(Module1.GetHInstance(), Module1.fei(basePath));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -100,35 +100,35 @@ namespace LugClient {
         /// every void method below.
         /// </summary>
         public static void OpenRevisions(string path) {
-            Module1.OpenLugFileRevision(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            Module1.OpenLugFileRevision(Module1.GetHInstance(), Module1.fei(path));
         }
 
         public static string GetFileActionAttribute(string file) {
-            return Module1.ToManagedString(Module1.GetLugFileActionAttribute(Module1.GetHInstance(), Module1.ToLPCSTR(file)));
+            return Module1.DecodeUtf8(Module1.GetLugFileActionAttribute(Module1.GetHInstance(), Module1.fei(file)));
         }
 
         public static string GetServerConfiguration() {
-            return Module1.ToManagedString(Module1.GetServerConfiguration(Module1.GetHInstance()));
+            return Module1.DecodeUtf8(Module1.GetServerConfiguration(Module1.GetHInstance()));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool CreateSharedFolder(string path) {
-            return Module1.CreateSharedFolder(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            return Module1.CreateSharedFolder(Module1.GetHInstance(), Module1.fei(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool RemoveSharedFolder(string path) {
-            return Module1.RemoveSharedFolder(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            return Module1.RemoveSharedFolder(Module1.GetHInstance(), Module1.fei(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool RecoverDeletedFile(string path) {
-            return Module1.RecoverDeletedFile(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            return Module1.RecoverDeletedFile(Module1.GetHInstance(), Module1.fei(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool PurgeDeletedFile(string path) {
-            return Module1.PurgeDeletedFile(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            return Module1.PurgeDeletedFile(Module1.GetHInstance(), Module1.fei(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -141,11 +141,11 @@ namespace LugClient {
         /// side rather than returned here.
         /// </summary>
         public static void GetLockedFiles(string basePath) {
-            Module1.GetLockedFiles(Module1.GetHInstance(), Module1.ToLPCSTR(basePath));
+            Module1.GetLockedFiles(Module1.GetHInstance(), Module1.fei(basePath));
         }
 
         public static void SearchDeletedFiles(string basePath) {
-            Module1.SearchDeletedFiles(Module1.GetHInstance(), Module1.ToLPCSTR(basePath));
+            Module1.SearchDeletedFiles(Module1.GetHInstance(), Module1.fei(basePath));
         }
 
         /// <summary>
@@ -153,11 +153,11 @@ namespace LugClient {
         /// call and keep no state here, so the caller decides the order of show, update and hide.
         /// </summary>
         public static void ShowProgress(string title) {
-            Module1.ShowProgress(Module1.GetHInstance(), Module1.ToLPCSTR(title));
+            Module1.ShowProgress(Module1.GetHInstance(), Module1.fei(title));
         }
 
         public static void ShowIntermediateProgress(string title, string message) {
-            Module1.ShowIntermediateProgress(Module1.GetHInstance(), Module1.ToLPCSTR(title), Module1.ToLPCSTR(message));
+            Module1.ShowIntermediateProgress(Module1.GetHInstance(), Module1.fei(title), Module1.fei(message));
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace LugClient {
         /// native SetProgress.
         /// </summary>
         public static void SetProgress(string message, double percentage) {
-            Module1.SetProgress(Module1.GetHInstance(), Module1.ToLPCSTR(message), percentage);
+            Module1.SetProgress(Module1.GetHInstance(), Module1.fei(message), percentage);
         }
 
         public static void HideProgress() {
@@ -173,11 +173,11 @@ namespace LugClient {
         }
 
         public static string DirectOperation(string param) {
-            return Module1.ToManagedString(Module1.DirectOperation(Module1.GetHInstance(), Module1.ToLPCSTR(param)));
+            return Module1.DecodeUtf8(Module1.DirectOperation(Module1.GetHInstance(), Module1.fei(param)));
         }
 
         public static string CheckDirectOperationRunning() {
-            return Module1.ToManagedString(Module1.CheckDirectOperationRunning(Module1.GetHInstance()));
+            return Module1.DecodeUtf8(Module1.CheckDirectOperationRunning(Module1.GetHInstance()));
         }
 
         public static void Options() {
@@ -189,22 +189,22 @@ namespace LugClient {
         }
 
         public static void SetSecureDocument(string path) {
-            Module1.SetSecureDocument(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            Module1.SetSecureDocument(Module1.GetHInstance(), Module1.fei(path));
         }
 
         /// <summary>
         /// accessType is an unchecked int passed straight through to the native call.
         /// </summary>
         public static string StartSecureDocAccessMode(string path, int accessType) {
-            return Module1.ToManagedString(Module1.StartSecureDocAccessMode(Module1.GetHInstance(), Module1.ToLPCSTR(path), accessType));
+            return Module1.DecodeUtf8(Module1.StartSecureDocAccessMode(Module1.GetHInstance(), Module1.fei(path), accessType));
         }
 
         /// <summary>
-        /// files travels as one string through a single ToLPCSTR conversion; how it separates
+        /// files travels as one string through a single fei conversion; how it separates
         /// entries is decided natively.
         /// </summary>
         public static string StartMultiSecureDocAccessMode(string files) {
-            return Module1.ToManagedString(Module1.StartMultiSecureDocAccessMode(Module1.GetHInstance(), Module1.ToLPCSTR(files)));
+            return Module1.DecodeUtf8(Module1.StartMultiSecureDocAccessMode(Module1.GetHInstance(), Module1.fei(files)));
         }
 
         /// <summary>
@@ -212,11 +212,11 @@ namespace LugClient {
         /// is left to the caller.
         /// </summary>
         public static void FinishSecureDocAccessMode(string path) {
-            Module1.FinishSecureDocAccessMode(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            Module1.FinishSecureDocAccessMode(Module1.GetHInstance(), Module1.fei(path));
         }
 
         public static void FileProperty(string path) {
-            Module1.FileProperty(Module1.GetHInstance(), Module1.ToLPCSTR(path));
+            Module1.FileProperty(Module1.GetHInstance(), Module1.fei(path));
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace LugClient {
         /// layer.
         /// </summary>
         public static string CreateWebLink(string jsonDocs, string jsonSecureDocs) {
-            return Module1.ToManagedString(Module1.CreateWebLink(Module1.GetHInstance(), Module1.ToLPCSTR(jsonDocs), Module1.ToLPCSTR(jsonSecureDocs)));
+            return Module1.DecodeUtf8(Module1.CreateWebLink(Module1.GetHInstance(), Module1.fei(jsonDocs), Module1.fei(jsonSecureDocs)));
         }
     }
 }

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 using SyleTia.cutie;
 using Newtonsoft.Json.Linq;
-using BraroDex;
+using LugClient;
 
 namespace SyleTia
 {

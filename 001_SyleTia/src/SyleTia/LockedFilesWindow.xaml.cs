@@ -14,7 +14,7 @@ using System.Diagnostics;
 
 using Newtonsoft.Json.Linq;
 using SyleTia.cutie;
-using BraroDex;
+using LugClient;
 
 using System.Drawing;
 

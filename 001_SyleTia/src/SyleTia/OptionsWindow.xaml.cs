@@ -318,7 +318,7 @@ namespace SyleTia
                 }
 
                 Cancel.IsEnabled = false; // 현재 다음에 로그인하는 IP에서는 TOTP를 요구하므로 SetupTOTP 이전의 접속 정보로 접근하지 못하게 한다.
-                Common.Instance.TwoFactorAuthenticationFlag |= ~0x2;
+                Common.Instance.TwoFactorAuthenticationFlag &= ~0x2;
                 updated = true;
             }
         }

@@ -137,7 +137,7 @@ namespace SyleTia
             {
                 get
                 {
-                    return String.Format( "{0} {1}", Common.GetString( "Size" ), Size.Size() );
+                    return String.Format( "{0} {1}", Common.GetString( "Size" ), Humanize.Size(Size) );
                 }
             }
 

@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using SyleTia.cutie;
 using SyleTia.Controls;
 using LugClient;

@@ -81,7 +81,9 @@ namespace SyleTia
                     // The box only shows a filler of fixed length. The real saved password is
                     // passed to Login directly, and the box content is not used.
                     Password.Password = "123456789012";
-                    Login(savedID, savedPassword);
+                    // Signs in at the first activation, after Window_Activated has read the server address.
+                    EventHandler signin = null;
+                    Activated += signin = (s, a) => { Activated -= signin; Login(savedID, savedPassword); };
                     return;
                 }
                 if (!String.IsNullOrEmpty(savedID))

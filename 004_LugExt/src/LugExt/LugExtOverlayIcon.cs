@@ -9,7 +9,6 @@ using SharpShell.SharpContextMenu;
 using System.Drawing;
 using Newtonsoft.Json;
 using SharpShell.Interop;
-using LugClientNet;
 
 namespace LugExt
 {
@@ -47,7 +46,7 @@ namespace LugExt
         }
         protected override Icon GetOverlayIcon()
         {
-            return LugExt.Resource.OverlayLocked;
+            return Resource.OverlayLocked;
         }
 
         protected override int GetPriority()

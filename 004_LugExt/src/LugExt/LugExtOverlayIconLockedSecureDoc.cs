@@ -1,4 +1,3 @@
-using LugClientNet;
 using SharpShell.Interop;
 using SharpShell.SharpIconOverlayHandler;
 using System;
@@ -53,7 +52,7 @@ namespace LugExt
         }
         protected override System.Drawing.Icon GetOverlayIcon()
         {
-            return LugExt.Resource.OverlayLockedSecureDoc;
+            return Resource.OverlayLockedSecureDoc;
         }
 
         protected override int GetPriority()

@@ -1,4 +1,3 @@
-using LugClientNet;
 using SharpShell.Interop;
 using SharpShell.SharpIconOverlayHandler;
 using System;
@@ -37,7 +36,7 @@ namespace LugExt
         }
         protected override System.Drawing.Icon GetOverlayIcon()
         {
-            return LugExt.Resource.OverlaySecureDoc;
+            return Resource.OverlaySecureDoc;
         }
 
         protected override int GetPriority()

@@ -1,4 +1,3 @@
-using LugClientNet;
 using SharpShell.Interop;
 using SharpShell.SharpIconOverlayHandler;
 using System;
@@ -48,7 +47,7 @@ namespace LugExt
         }
         protected override System.Drawing.Icon GetOverlayIcon()
         {
-            return LugExt.Resource.OverlaySecureDocAccessMode;
+            return Resource.OverlaySecureDocAccessMode;
         }
 
         protected override int GetPriority()

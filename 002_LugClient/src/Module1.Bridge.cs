@@ -1,0 +1,862 @@
+using grpTransfer;
+using LugClient;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Microsoft.Win32;
+using QRCoder;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+
+/// <summary>
+/// The bridge: the state behind gvi(). The managed bridge keeps its state in Module1's static fields.
+/// </summary>
+internal struct Bridge
+{
+}
+
+internal partial class Module1
+{
+	internal unsafe static readonly Bridge* theBridge = (Bridge*)Marshal.AllocHGlobal(1);
+
+	internal static string ServerAddress;
+	internal static uint ServerPort;
+	internal static string SessionToken;
+	internal static string LastError = "Succeed";
+	internal static string LogPath;
+
+	/// <summary>
+	/// The mounted drive letter, '\0' when none.
+	/// </summary>
+	internal static char Drive;
+
+	internal unsafe static Bridge* gvi()
+	{
+		return theBridge;
+	}
+
+	/// <summary>
+	/// A UTF-8, null-terminated copy of s (null for null). It is never freed.
+	/// </summary>
+	internal unsafe static sbyte* fei(string s)
+	{
+		if (s == null)
+		{
+			return null;
+		}
+		byte[] bytes = Encoding.UTF8.GetBytes(s);
+		byte* p = (byte*)Marshal.AllocHGlobal(bytes.Length + 1);
+		Marshal.Copy(bytes, 0, (IntPtr)p, bytes.Length);
+		p[bytes.Length] = 0;
+		return (sbyte*)p;
+	}
+
+	/// <summary>
+	/// Sends one request to the server at address:port and returns its reply. Never throws: a connection failure
+	/// gives {"ok":false,"error":"Can't communicate with the server"}. Sets the last error.
+	/// </summary>
+	internal static JObject CallAt(string address, uint port, string cmd, object args)
+	{
+		JObject reply;
+		try
+		{
+			JObject request = args as JObject ?? (args == null ? new JObject() : JObject.FromObject(args));
+			request["cmd"] = cmd;
+			if (SessionToken != null)
+			{
+				request["session"] = SessionToken;
+			}
+			using (TcpClient client = new TcpClient(address, (int)port))
+			{
+				NetworkStream stream = client.GetStream();
+				byte[] bytes = new UTF8Encoding(false).GetBytes(request.ToString(Formatting.None) + "\n");
+				stream.Write(bytes, 0, bytes.Length);
+				reply = JObject.Parse(new StreamReader(stream, new UTF8Encoding(false)).ReadLine());
+			}
+		}
+		catch (Exception)
+		{
+			reply = new JObject { ["ok"] = false, ["error"] = "Can't communicate with the server" };
+		}
+		LastError = Ok(reply) ? "Succeed" : (string)reply["error"];
+		if (LogPath != null)
+		{
+			try
+			{
+				File.AppendAllText(LogPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + cmd + ": " + LastError + Environment.NewLine);
+			}
+			catch (Exception)
+			{
+			}
+		}
+		return reply;
+	}
+
+	internal static JObject Call(string cmd, object args)
+	{
+		return CallAt(ServerAddress, ServerPort, cmd, args);
+	}
+
+	internal static bool Ok(JObject reply)
+	{
+		return (bool?)reply["ok"] == true;
+	}
+
+	/// <summary>
+	/// The reply's result as UTF-8 (a string as is, anything else as compact JSON) with the server's paths
+	/// ("\dir\f") mapped to the drive ("Z:\dir\f"); null when the reply is not ok or the result is null.
+	/// </summary>
+	internal unsafe static sbyte* Result(JObject reply)
+	{
+		if (!Ok(reply) || reply["result"] == null || reply["result"].Type == JTokenType.Null)
+		{
+			return null;
+		}
+		JToken result = ToDrive(reply["result"]);
+		return fei(result.Type == JTokenType.String ? (string)result : result.ToString(Formatting.None));
+	}
+
+	internal static JToken ToDrive(JToken t)
+	{
+		if (Drive == '\0')
+		{
+			return t;
+		}
+		if (t.Type == JTokenType.String)
+		{
+			string s = (string)t;
+			return s.StartsWith("\\") && !s.StartsWith("\\\\") ? new JValue(Drive + ":" + s) : t;
+		}
+		foreach (JValue v in t.SelectTokens("..*").OfType<JValue>().Where(v => v.Type == JTokenType.String).ToList())
+		{
+			v.Value = (string)ToDrive(v);
+		}
+		return t;
+	}
+
+	/// <summary>
+	/// "Z:\dir\f" -> "\dir\f" (drops the first two chars of a drive path).
+	/// </summary>
+	internal unsafe static string ToServer(sbyte* drivePath)
+	{
+		string s = DecodeUtf8(drivePath);
+		if (s == null)
+		{
+			return null;
+		}
+		s = s.Length >= 2 && s[1] == ':' ? s.Substring(2) : s;
+		return s.Length == 0 ? "\\" : s;
+	}
+
+	static BlockingCollection<Tuple<uint, string, string, ManualResetEventSlim>> reports;
+
+	/// <summary>
+	/// Posts a report; the report thread hands it to ReportCall.
+	/// </summary>
+	internal static void Report(uint code, string p1, string p2)
+	{
+		Post(code, p1, p2, null);
+	}
+
+	/// <summary>
+	/// Posts a report and returns after its handler has returned.
+	/// </summary>
+	internal static void ReportAndWait(uint code, string p1, string p2)
+	{
+		using (ManualResetEventSlim done = new ManualResetEventSlim())
+		{
+			Post(code, p1, p2, done);
+			done.Wait();
+		}
+	}
+
+	unsafe static void Post(uint code, string p1, string p2, ManualResetEventSlim done)
+	{
+		lock (typeof(Bridge))
+		{
+			if (reports == null)
+			{
+				reports = new BlockingCollection<Tuple<uint, string, string, ManualResetEventSlim>>();
+				new Thread(() =>
+				{
+					foreach (var r in reports.GetConsumingEnumerable())
+					{
+						ReportCall(r.Item1, fei(r.Item2), fei(r.Item3), null);
+						r.Item4?.Set();
+					}
+				}) { IsBackground = true, Name = "Bridge reports" }.Start();
+			}
+		}
+		reports.Add(Tuple.Create(code, p1, p2, done));
+	}
+
+	/// <summary>
+	/// Posts report code; p1 and p2 are UTF-8 strings (sbyte*) as longs, 0 for none. p3 is not used.
+	/// </summary>
+	internal unsafe static void gvw(Bridge* b, uint code, long p1, long p2, long p3)
+	{
+		Report(code, DecodeUtf8((sbyte*)p1), DecodeUtf8((sbyte*)p2));
+	}
+
+	/// <summary>
+	/// Stands in for the virtual drive (CBFS): the drive's files are a folder named "<Drive>:" in the current
+	/// directory. This refreshes serverFolder there from the server (files added, changed and removed).
+	/// </summary>
+	internal static void SyncDrive(string serverFolder)
+	{
+		JObject reply = Call("SyncDrive", new { path = serverFolder });
+		if (Drive == '\0' || !Ok(reply))
+		{
+			return;
+		}
+		string local = LocalDrivePath(serverFolder);
+		HashSet<string> listed = new HashSet<string>();
+		foreach (JObject f in reply["result"] as JArray ?? new JArray())
+		{
+			string path = LocalDrivePath((string)f["path"]);
+			listed.Add(path);
+			if ((bool)f["folder"])
+			{
+				Directory.CreateDirectory(path);
+			}
+			else
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllBytes(path, Convert.FromBase64String((string)f["data"]));
+				File.SetLastWriteTimeUtc(path, (DateTime)f["modified"]);
+			}
+		}
+		if (reply["result"].Type == JTokenType.Array && !listed.Contains(local))
+		{
+			Directory.CreateDirectory(local);
+		}
+		if (Directory.Exists(local))
+		{
+			foreach (string path in Directory.GetFileSystemEntries(local, "*", SearchOption.AllDirectories).Where(p => !listed.Contains(p)).OrderByDescending(p => p.Length))
+			{
+				Delete(path);
+			}
+		}
+		if (reply["result"].Type == JTokenType.Null)
+		{
+			Delete(local);
+		}
+	}
+
+	static void Delete(string path)
+	{
+		if (Directory.Exists(path))
+		{
+			Directory.Delete(path, true);
+		}
+		else if (File.Exists(path))
+		{
+			File.Delete(path);
+		}
+	}
+
+	/// <summary>
+	/// Drive stand-in: "\dir\f" -> the local path "./Z:/dir/f".
+	/// </summary>
+	internal static string LocalDrivePath(string serverPath)
+	{
+		return Path.GetFullPath(Path.Combine(Drive + ":", serverPath.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar)));
+	}
+
+	// ---- Sign-in, session and drive ----
+
+	static string loginID;
+	static string loginPassword;
+	static string clientVersion;
+	static Func<sbyte> lastMount;
+
+	/// <summary>
+	/// Stands in for the security driver: always running (a mount with security enforcement fails with -102 otherwise).
+	/// </summary>
+	internal static bool SecurityDriverRunning = true;
+
+	/// <summary>
+	/// Signs in and mounts: the drive letter on success, 0 on a wrong ID, password or second factor, -100 client version
+	/// too old, -101 no user licence left, -102 security enforcement failed, else minus the two-factor flags
+	/// (1: TOTP to set up, 2: TOTP code required). second is the TOTP code, or the paper password answer when paper.
+	/// </summary>
+	internal unsafe static sbyte gyp(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* userID, sbyte* password, sbyte* second, [MarshalAs(UnmanagedType.U1)] bool paper, sbyte driveLetter, sbyte* driveLabel, sbyte* version)
+	{
+		string address = DecodeUtf8(serverIP);
+		string id = DecodeUtf8(userID);
+		string pw = DecodeUtf8(password);
+		string code = DecodeUtf8(second);
+		string label = DecodeUtf8(driveLabel);
+		string ver = DecodeUtf8(version);
+		return Mount(address, serverPort, id, pw, code, paper, driveLetter, label, ver);
+	}
+
+	static sbyte Mount(string address, uint port, string id, string password, string second, bool paper, sbyte driveLetter, string label, string version)
+	{
+		ServerAddress = address;
+		ServerPort = port;
+		loginID = id;
+		loginPassword = password;
+		clientVersion = version;
+		SessionToken = null;
+		char letter = driveLetter != 0 ? char.ToUpperInvariant((char)driveLetter) : FreeDrive();
+		JObject reply = Call("Mount", new { id, password, second, paper, drive = letter.ToString(), label, client_version = version });
+		if (!Ok(reply))
+		{
+			return (sbyte)((int?)reply["code"] ?? 0);
+		}
+		SessionToken = (string)reply["result"]["session"];
+		if ((bool)reply["result"]["security_enforcement"] && !SecurityDriverRunning)
+		{
+			Call("Logout", null);
+			SessionToken = null;
+			return -102;
+		}
+		lastMount = () => Mount(address, port, id, loginPassword, second, paper, (sbyte)letter, label, version);
+		Drive = letter;
+		SyncDrive("\\");
+		StartListener();
+		Report(1u, letter.ToString(), null);
+		return (sbyte)letter;
+	}
+
+	/// <summary>
+	/// Drive stand-in: the first letter from Z down to D with no "<letter>:" folder here.
+	/// </summary>
+	static char FreeDrive()
+	{
+		for (char c = 'Z'; c > 'C'; c--)
+		{
+			if (!Directory.Exists(c + ":"))
+			{
+				return c;
+			}
+		}
+		return '\0';
+	}
+
+	internal unsafe static sbyte gyq(Bridge* b)
+	{
+		if (lastMount == null)
+		{
+			return 0;
+		}
+		UnmountDrive();
+		return lastMount();
+	}
+
+	/// <summary>
+	/// Drive stand-in: removes the "<letter>:" folder and raises report 100 (UNMOUNT).
+	/// </summary>
+	static void UnmountDrive()
+	{
+		StopListener();
+		if (Drive == '\0')
+		{
+			return;
+		}
+		char letter = Drive;
+		Drive = '\0';
+		if (Directory.Exists(letter + ":"))
+		{
+			Directory.Delete(letter + ":", true);
+		}
+		Report(100u, letter.ToString(), null);
+	}
+
+	/// <summary>
+	/// Shutdown: signs out of the server.
+	/// </summary>
+	internal unsafe static void gzg(Bridge* b)
+	{
+		if (SessionToken != null)
+		{
+			Call("Logout", null);
+			SessionToken = null;
+		}
+	}
+
+	/// <summary>
+	/// UnmountAll: removes the drive.
+	/// </summary>
+	internal unsafe static void gzh(Bridge* b)
+	{
+		UnmountDrive();
+	}
+
+	/// <summary>
+	/// Release: forgets the server and the sign-in.
+	/// </summary>
+	internal unsafe static void gzi(Bridge* b)
+	{
+		lastMount = null;
+		loginID = null;
+		loginPassword = null;
+		ServerAddress = null;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gyc(Bridge* b)
+	{
+		return Ok(Call("RegisterSession", null));
+	}
+
+	internal unsafe static void gyd(Bridge* b)
+	{
+		Call("UnregisterSession", null);
+	}
+
+	/// <summary>
+	/// CheckConnection: {"connectable":bool,"messages":[{"message","ignorable"}]}.
+	/// </summary>
+	internal unsafe static sbyte* gxl(Bridge* b)
+	{
+		JObject reply = Call("CheckConnection", null);
+		return Ok(reply) ? Result(reply) : fei("{\"connectable\":false}");
+	}
+
+	/// <summary>
+	/// IsValidClientVersion: false only when the server refuses the signed-in client's version.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxj(Bridge* b)
+	{
+		JObject reply = Call("IsValidClientVersion", new { client_version = clientVersion });
+		return !Ok(reply) || (bool)reply["result"];
+	}
+
+	internal unsafe static sbyte* gwc(Bridge* b)
+	{
+		return Result(Call("GetLoginInfo", null));
+	}
+
+	internal unsafe static sbyte* gxw(Bridge* b)
+	{
+		return Result(Call("GetSessionInfo", null));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gyz(Bridge* b, sbyte* currentPassword, sbyte* newPassword)
+	{
+		string password = DecodeUtf8(newPassword);
+		if (!Ok(Call("ChangePassword", new { current = DecodeUtf8(currentPassword), @new = password })))
+		{
+			return false;
+		}
+		loginPassword = password;
+		return true;
+	}
+
+	internal unsafe static sbyte* gwk(Bridge* b)
+	{
+		return Result(Call("GetServerConfiguration", null));
+	}
+
+	internal unsafe static sbyte* gwl(Bridge* b, sbyte* serverAddress, uint servicePort)
+	{
+		return Result(CallAt(DecodeUtf8(serverAddress), servicePort, "GetServerConfiguration", null));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gwt(Bridge* b, sbyte* serverAddress, uint port)
+	{
+		return Ok(CallAt(DecodeUtf8(serverAddress), port, "CheckConnectable", null));
+	}
+
+	// ---- Two-factor sign-in (before a session: the ID and password of the last Mount go along) ----
+
+	/// <summary>
+	/// GetTOTPSecretKey: the server's new secret into secretKey and a PNG of its QR code (otpauth URI) into qrCode;
+	/// the lengths are written back. False when the server refuses or a buffer is too small.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gzd(Bridge* b, sbyte* serverAddress, uint servicePort, sbyte* accountName, byte* secretKey, int* secretKeyLen, byte* qrCode, int* qrCodeLen)
+	{
+		JObject reply = CallAt(DecodeUtf8(serverAddress), servicePort, "GetTOTPSecretKey", new { id = loginID, password = loginPassword, account = DecodeUtf8(accountName) });
+		if (!Ok(reply))
+		{
+			return false;
+		}
+		byte[] key = Encoding.UTF8.GetBytes((string)reply["result"]["secret"]);
+		byte[] png = new PngByteQRCode(new QRCodeGenerator().CreateQrCode((string)reply["result"]["uri"], QRCodeGenerator.ECCLevel.Q)).GetGraphic(5);
+		return CopyOut(key, secretKey, secretKeyLen) && CopyOut(png, qrCode, qrCodeLen);
+	}
+
+	unsafe static bool CopyOut(byte[] data, byte* buffer, int* length)
+	{
+		if (data.Length > *length)
+		{
+			return false;
+		}
+		Marshal.Copy(data, 0, (IntPtr)buffer, data.Length);
+		*length = data.Length;
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gzb(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* key, sbyte* value)
+	{
+		return Ok(CallAt(DecodeUtf8(serverIP), serverPort, "RegisterTOTP", new { id = loginID, password = loginPassword, key = DecodeUtf8(key), value = DecodeUtf8(value) }));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gzc(Bridge* b)
+	{
+		return Ok(Call("ReleaseTOTP", null));
+	}
+
+	/// <summary>
+	/// RequestPaperPasswordAuth: the positions to look up in the paper password, as text, into charPos.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gze(Bridge* b, sbyte* serverAddress, uint servicePort, byte* charPos, int* charPosLen)
+	{
+		JObject reply = CallAt(DecodeUtf8(serverAddress), servicePort, "RequestPaperPasswordAuth", new { id = loginID, password = loginPassword });
+		return Ok(reply) && CopyOut(Encoding.UTF8.GetBytes((string)reply["result"]), charPos, charPosLen);
+	}
+
+	// ---- Saved domain, ID and password: HKCU\Software\EldaDex\FilingBox Standard\Bridge ----
+
+	const string SavedKey = "Software\\EldaDex\\FilingBox Standard\\Bridge";
+
+	unsafe static bool Save(string name, sbyte* value)
+	{
+		using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SavedKey))
+		{
+			key.SetValue(name, DecodeUtf8(value) ?? "");
+		}
+		return true;
+	}
+
+	unsafe static sbyte* ReadSaved(string name)
+	{
+		using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SavedKey))
+		{
+			return fei(key?.GetValue(name) as string ?? "");
+		}
+	}
+
+	static void ResetSaved(string name)
+	{
+		using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SavedKey, true))
+		{
+			key?.DeleteValue(name, false);
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gyr(Bridge* b, sbyte* domain)
+	{
+		return Save("Domain", domain);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gys(Bridge* b, sbyte* id)
+	{
+		return Save("ID", id);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gyt(Bridge* b, sbyte* password)
+	{
+		return Save("Password", password);
+	}
+
+	internal unsafe static sbyte* gyu(Bridge* b)
+	{
+		return ReadSaved("Domain");
+	}
+
+	internal unsafe static sbyte* gyv(Bridge* b)
+	{
+		return ReadSaved("ID");
+	}
+
+	internal unsafe static sbyte* gyw(Bridge* b)
+	{
+		return ReadSaved("Password");
+	}
+
+	internal unsafe static void gyx(Bridge* b)
+	{
+		ResetSaved("ID");
+	}
+
+	internal unsafe static void gyy(Bridge* b)
+	{
+		ResetSaved("Password");
+	}
+
+	// ---- Last error and log ----
+
+	internal unsafe static sbyte* gwr(Bridge* b)
+	{
+		return fei(LastError);
+	}
+
+	internal unsafe static void gws(Bridge* b, sbyte* error)
+	{
+		LastError = DecodeUtf8(error);
+	}
+
+	internal unsafe static Bridge* fdy()
+	{
+		return theBridge;
+	}
+
+	/// <summary>
+	/// setLogPath: each server request is then logged to the file at path.
+	/// </summary>
+	internal unsafe static void fea(Bridge* b, sbyte* path)
+	{
+		LogPath = DecodeUtf8(path);
+	}
+
+	// ---- Machine, volume, servers, update ----
+
+	internal unsafe static sbyte* gwu(Bridge* b)
+	{
+		PhysicalAddress mac = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).Select(n => n.GetPhysicalAddress()).FirstOrDefault(a => a.GetAddressBytes().Length == 6);
+		return mac == null ? null : fei(string.Join("-", mac.GetAddressBytes().Select(x => x.ToString("X2"))));
+	}
+
+	static long Volume(sbyte driveLetter, string key)
+	{
+		if (Drive == '\0' || char.ToUpperInvariant((char)driveLetter) != Drive)
+		{
+			return 0;
+		}
+		JObject reply = Call("GetVolumeSize", null);
+		return Ok(reply) ? (long)reply["result"][key] : 0;
+	}
+
+	internal unsafe static long gwp(Bridge* b, sbyte driveLetter)
+	{
+		return Volume(driveLetter, "size");
+	}
+
+	internal unsafe static long gwq(Bridge* b, sbyte driveLetter)
+	{
+		return Volume(driveLetter, "free");
+	}
+
+	/// <summary>
+	/// FindLugServers: asks for servers over UDP at the address in the LUG_DISCOVERY environment variable
+	/// ("address[:port]", default the broadcast address, port 10080); {"servers":[{"name","address"}]}.
+	/// </summary>
+	internal unsafe static sbyte* gxk(Bridge* b)
+	{
+		string[] setting = (Environment.GetEnvironmentVariable("LUG_DISCOVERY") ?? "255.255.255.255").Split(':');
+		JArray servers = new JArray();
+		using (UdpClient udp = new UdpClient())
+		{
+			udp.EnableBroadcast = true;
+			udp.Client.ReceiveTimeout = 1000;
+			byte[] request = Encoding.UTF8.GetBytes("LUG_DISCOVER");
+			udp.Send(request, request.Length, new IPEndPoint(IPAddress.Parse(setting[0]), setting.Length > 1 ? int.Parse(setting[1]) : 10080));
+			try
+			{
+				while (true)
+				{
+					IPEndPoint from = null;
+					JObject server = JObject.Parse(Encoding.UTF8.GetString(udp.Receive(ref from)));
+					if ((string)server["address"] == "0.0.0.0")
+					{
+						server["address"] = from.Address.ToString();
+					}
+					servers.Add(new JObject { ["name"] = server["name"], ["address"] = server["address"] });
+				}
+			}
+			catch (SocketException)
+			{
+			}
+		}
+		return fei(new JObject { ["servers"] = servers }.ToString(Formatting.None));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxa(Bridge* b)
+	{
+		JObject reply = Call("IsUpdatable", new { client_version = clientVersion });
+		return Ok(reply) && (bool)reply["result"];
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxb(Bridge* b, sbyte* destPath)
+	{
+		JObject reply = Call("DownloadUpdateImage", new { client_version = clientVersion });
+		if (!Ok(reply))
+		{
+			return false;
+		}
+		string path = DecodeUtf8(destPath);
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllBytes(path, Convert.FromBase64String((string)reply["result"]));
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxc(Bridge* b)
+	{
+		return Ok(Call("UpdateUpdatedTime", new { id = loginID, password = loginPassword }));
+	}
+
+	// ---- Secure programs ----
+
+	static string Hash(string path)
+	{
+		using (SHA256 sha = SHA256.Create())
+		{
+			return File.Exists(path) ? string.Concat(sha.ComputeHash(File.ReadAllBytes(path)).Select(x => x.ToString("x2"))) : null;
+		}
+	}
+
+	/// <summary>
+	/// RegisterSecureProgram: -1 no server, 0 registered, 1 registered already (its seq written), 2 wrong admin,
+	/// 3 invalid parameter, 4 security enforcement failed.
+	/// </summary>
+	internal unsafe static int gxd(Bridge* b, sbyte* imagePath, sbyte* name, sbyte* description, sbyte* adminID, sbyte* adminPassword, long* secureProgramID)
+	{
+		if (!SecurityDriverRunning)
+		{
+			return 4;
+		}
+		string path = DecodeUtf8(imagePath);
+		JObject reply = Call("RegisterSecureProgram", new { image_name = Path.GetFileName(path.Replace('\\', '/')), name = DecodeUtf8(name), description = DecodeUtf8(description), hash = Hash(path), admin_id = DecodeUtf8(adminID), admin_password = DecodeUtf8(adminPassword) });
+		if (!Ok(reply))
+		{
+			return -1;
+		}
+		*secureProgramID = (long)reply["result"]["seq"];
+		return (int)reply["result"]["code"];
+	}
+
+	internal unsafe static int gxe(Bridge* b, long secureProgramID, sbyte* imagePath, sbyte* description, sbyte* adminID, sbyte* adminPassword)
+	{
+		if (!SecurityDriverRunning)
+		{
+			return 4;
+		}
+		JObject reply = Call("AddSecureProgramHash", new { seq = secureProgramID, description = DecodeUtf8(description), hash = Hash(DecodeUtf8(imagePath)), admin_id = DecodeUtf8(adminID), admin_password = DecodeUtf8(adminPassword) });
+		return Ok(reply) ? (int)reply["result"]["code"] : -1;
+	}
+
+	internal unsafe static sbyte* gxf(Bridge* b, int pid)
+	{
+		try
+		{
+			return fei(Process.GetProcessById(pid).MainModule.FileName);
+		}
+		catch (Exception)
+		{
+			return null;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxg(Bridge* b, int pid)
+	{
+		return CheckProcess1(b, pid);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxh(Bridge* b, int pid)
+	{
+		return CheckProcess2(b, pid);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gxi(Bridge* b, int pid)
+	{
+		return CheckProcess3(b, pid);
+	}
+
+	// Stands in for the security driver's secure program test: a process under test passes while it is alive.
+
+	static readonly HashSet<int> testedProcesses = new HashSet<int>();
+
+	/// <summary>
+	/// Security driver stand-in: its handle.
+	/// </summary>
+	internal unsafe static Bridge* fig()
+	{
+		return theBridge;
+	}
+
+	static bool Alive(int pid)
+	{
+		try
+		{
+			return !Process.GetProcessById(pid).HasExited;
+		}
+		catch (Exception)
+		{
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// Security driver stand-in: starts testing a running process.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gvc(Bridge* driver, int pid)
+	{
+		lock (testedProcesses)
+		{
+			return Alive(pid) && testedProcesses.Add(pid) | true;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gvd(Bridge* driver, int pid)
+	{
+		lock (testedProcesses)
+		{
+			return testedProcesses.Contains(pid) && Alive(pid);
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool gve(Bridge* driver, int pid)
+	{
+		lock (testedProcesses)
+		{
+			return testedProcesses.Remove(pid);
+		}
+	}
+
+	// ---- Opened documents: a plain stand-in list (title, window) that the bridge fills when it opens a document ----
+
+	internal static readonly List<KeyValuePair<string, IntPtr>> OpenedDocuments = new List<KeyValuePair<string, IntPtr>>();
+
+	internal unsafe static LockHandler* ieb()
+	{
+		return (LockHandler*)theBridge;
+	}
+
+	internal unsafe static sbyte* iep(LockHandler* b, uint index)
+	{
+		lock (OpenedDocuments)
+		{
+			return index < OpenedDocuments.Count ? fei(OpenedDocuments[(int)index].Key) : null;
+		}
+	}
+
+	internal unsafe static HWND__* ieo(LockHandler* b, uint index)
+	{
+		lock (OpenedDocuments)
+		{
+			return index < OpenedDocuments.Count ? (HWND__*)OpenedDocuments[(int)index].Value : null;
+		}
+	}
+}

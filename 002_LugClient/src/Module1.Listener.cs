@@ -1,0 +1,209 @@
+using cutie_strpacket;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// The bridge's loopback listener: while a drive is mounted it answers LugClientNetWrapper's requests (Module1.Net.cs)
+/// from the Explorer extension's process, one JSON line each way, each on its own thread.
+/// </summary>
+internal partial class Module1
+{
+	static TcpListener listener;
+
+	internal static void StartListener()
+	{
+		if (listener != null)
+		{
+			return;
+		}
+		TcpListener l = listener = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		using (RegistryKey key = Registry.LocalMachine.CreateSubKey(BridgeRegKey))
+		{
+			key.SetValue(BridgePortValue, ((IPEndPoint)l.LocalEndpoint).Port, RegistryValueKind.DWord);
+		}
+		new Thread(() =>
+		{
+			try
+			{
+				while (true)
+				{
+					TcpClient c = l.AcceptTcpClient();
+					new Thread(() => Serve(c)) { IsBackground = true }.Start();
+				}
+			}
+			catch (Exception)
+			{
+				// listener stopped
+			}
+		}) { IsBackground = true }.Start();
+	}
+
+	internal static void StopListener()
+	{
+		if (listener == null)
+		{
+			return;
+		}
+		listener.Stop();
+		listener = null;
+		using (RegistryKey key = Registry.LocalMachine.CreateSubKey(BridgeRegKey))
+		{
+			key.DeleteValue(BridgePortValue, false);
+		}
+	}
+
+	static void Serve(TcpClient c)
+	{
+		try
+		{
+			using (c)
+			{
+				NetworkStream stream = c.GetStream();
+				JObject request = JObject.Parse(new StreamReader(stream, new UTF8Encoding(false)).ReadLine());
+				byte[] line = new UTF8Encoding(false).GetBytes(new JObject { ["reply"] = Answer((string)request["cmd"], (JArray)request["args"]) }.ToString(Formatting.None) + "\n");
+				stream.Write(line, 0, line.Length);
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	/// <summary>
+	/// File, lock, revision, tag, permission, sharing, trash and configuration requests run the bridge operation of
+	/// their BridgeWrapper twin; window requests raise the desktop program's report.
+	/// </summary>
+	unsafe static JToken Answer(string cmd, JArray a)
+	{
+		Bridge* b = gvi();
+		string s0 = a.Count > 0 ? (string)a[0] : null;
+		sbyte* p = s0 == null ? null : fei(s0);
+		switch (cmd)
+		{
+			case "LockLugFile":
+				return DecodeUtf8(gxq(b, p));
+			case "OpenLugFileWithLock":
+				return DecodeUtf8(gxm(b, p));
+			case "OpenLugFileWithAccessMode":
+				return gxn(b, p);
+			case "OpenLugFileWithRentalLock":
+				return DecodeUtf8(gxp(b, p));
+			case "GetLockedState":
+				return DecodeUtf8(gxt(b, p));
+			case "UnlockLugFile":
+				return gxr(b, p, (bool)a[1]);
+			case "CreateLugRevision":
+				return gvy(b, p, fei((string)a[1]));
+			case "SetLugRevisionComment":
+				return gwf(b, p, (int)a[1], fei((string)a[2]));
+			case "GetLugRevision":
+				return DecodeUtf8(gwh(b, p, (int)a[1]));
+			case "BackToLugRevision":
+				return gwg(b, p, (int)a[1]);
+			case "GetLugTags":
+				return DecodeUtf8(gwm(b, p));
+			case "SetLugTags":
+				return gwn(b, p, fei((string)a[1]));
+			case "GetLugPermissionListByFolder":
+				return DecodeUtf8(gyi(b, p));
+			case "GetLugPermissionListByUser":
+				return DecodeUtf8(Result(Call("PermissionListByUser", new { user_id = s0 })));
+			case "GetLugFileActionAttribute":
+				return DecodeUtf8(gzf(b, p));
+			case "GetServerConfiguration":
+				return DecodeUtf8(gwk(b));
+			case "CreateSharedFolder":
+				return Ok(Call("CreateSharedFolder", new { path = ToServer(p) }));
+			case "RemoveSharedFolder":
+				return gyn(b, p);
+			case "RecoverDeletedFile":
+				return gww(b, p);
+			case "PurgeDeletedFile":
+				return gwx(b, p);
+			case "CheckConnection":
+				return (bool?)JObject.Parse(DecodeUtf8(gxl(b)) ?? "{}")["connectable"] ?? false;
+			case "DirectOperation":
+				JObject op = JObject.Parse(s0);
+				op["source_path"] = ToServer(fei((string)op["source_path"]));
+				op["dest_path"] = ToServer(fei((string)op["dest_path"]));
+				return DecodeUtf8(Result(Call("DirectOperation", op)));
+			case "CheckDirectOperationRunning":
+				JObject progress = Call("CheckDirectOperationRunning", null);
+				if (Ok(progress) && (int?)progress["result"]["finish_code"] != 1)
+				{
+					SyncDrive("\\");
+				}
+				return DecodeUtf8(Result(progress));
+			case "SetLugFolderPermission":
+				Report(1001u, s0, (bool)a[1] ? "true" : "false");
+				return true;
+			case "SearchLugFiles":
+				Report(1002u, s0, null);
+				return true;
+			case "DisconnectLugClient":
+				return ProcessRequest((GSTRDisconnect*)null);
+			case "OpenLugFileRevision":
+				Report(1004u, s0, null);
+				break;
+			case "GetLockedFiles":
+				Report(1005u, s0, null);
+				break;
+			case "SearchDeletedFiles":
+				Report(1006u, s0, null);
+				break;
+			case "ShowProgress":
+				Report(1007u, s0, null);
+				break;
+			case "SetProgress":
+				Report(1008u, s0, ((double)a[1]).ToString());
+				break;
+			case "HideProgress":
+				ProcessRequest((GSTRHideProgress*)null);
+				break;
+			case "ShowIntermediateProgress":
+				Report(1010u, s0, (string)a[1]);
+				break;
+			case "Options":
+				ProcessRequest((GSTROptions*)null);
+				break;
+			case "SetSecureDocument":
+				Report(1012u, s0, null);
+				break;
+			case "StartSecureDocAccessMode":
+				return ReportAndReply(1013u, s0, ((int)a[1]).ToString());
+			case "FinishSecureDocAccessMode":
+				Report(1014u, s0, null);
+				break;
+			case "StartMultiSecureDocAccessMode":
+				return ReportAndReply(1015u, s0, null);
+			case "FileProperty":
+				Report(1016u, s0, null);
+				break;
+			case "CreateWebLink":
+				return ReportAndReply(1018u, s0, (string)a[1]);
+			case "RegisterSecureProgram":
+				ProcessRequest((GSTRRegisterSecureProgram*)null);
+				break;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Replies once the desktop program's handler has returned: "success" when it left the last error "Succeed",
+	/// else that error.
+	/// </summary>
+	unsafe static string ReportAndReply(uint code, string param1, string param2)
+	{
+		ReportAndWait(code, param1, param2);
+		string error = DecodeUtf8(gwr(gvi()));
+		return error == "Succeed" ? "success" : error;
+	}
+}
