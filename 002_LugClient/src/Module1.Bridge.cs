@@ -1,22 +1,26 @@
 using grpTransfer;
 using LugClient;
+using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Microsoft.Win32;
 using QRCoder;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+
+// The bridge's core (server requests, reports, the drive) and the natives of sign-in, session, settings and
+// secure programs. The virtual drive (CBFS) and the security driver have plain stand-ins here, marked as such:
+// the LugClient assembly can't reference stubs/.
 
 /// <summary>
 /// The bridge: the state behind gvi(). The managed bridge keeps its state in Module1's static fields.
@@ -663,9 +667,9 @@ internal partial class Module1
 			udp.EnableBroadcast = true;
 			udp.Client.ReceiveTimeout = 1000;
 			byte[] request = Encoding.UTF8.GetBytes("LUG_DISCOVER");
-			udp.Send(request, request.Length, new IPEndPoint(IPAddress.Parse(setting[0]), setting.Length > 1 ? int.Parse(setting[1]) : 10080));
 			try
 			{
+				udp.Send(request, request.Length, new IPEndPoint(IPAddress.Parse(setting[0]), setting.Length > 1 ? int.Parse(setting[1]) : 10080));
 				while (true)
 				{
 					IPEndPoint from = null;
@@ -811,10 +815,15 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool gvc(Bridge* driver, int pid)
 	{
+		if (!Alive(pid))
+		{
+			return false;
+		}
 		lock (testedProcesses)
 		{
-			return Alive(pid) && testedProcesses.Add(pid) | true;
+			testedProcesses.Add(pid);
 		}
+		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

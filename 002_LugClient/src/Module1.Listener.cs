@@ -74,6 +74,7 @@ internal partial class Module1
 		}
 		catch (Exception)
 		{
+			// the caller went away or sent no request
 		}
 	}
 
@@ -85,7 +86,7 @@ internal partial class Module1
 	{
 		Bridge* b = gvi();
 		string s0 = a.Count > 0 ? (string)a[0] : null;
-		sbyte* p = s0 == null ? null : fei(s0);
+		sbyte* p = fei(s0);
 		switch (cmd)
 		{
 			case "LockLugFile":

@@ -731,7 +731,7 @@ internal partial class Module1
 	internal unsafe static extern sbyte* inet_ntop(int p0, void* p1, sbyte* p2, ulong p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("SHELL32.dll", EntryPoint = "SHChangeNotify", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("shell32.dll", EntryPoint = "SHChangeNotify", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SHChangeNotify(int p0, uint p1, void* p2, void* p3);
 

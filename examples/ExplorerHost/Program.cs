@@ -29,6 +29,7 @@ namespace ExplorerHost
                 return 2;
             }
             string[] paths = args.Skip(5).ToArray();
+            Func<bool> exist = () => paths.All(p => File.Exists(p) || Directory.Exists(p));
 
             BridgeWrapper.reportCallbackFunc = (code, p1, p2) => Console.WriteLine("report {0} [{1}] [{2}]", code, p1, p2);
             sbyte drive = BridgeWrapper.Mount(args[0], uint.Parse(args[1]), args[2], args[3], (sbyte)char.ToUpper(paths[0][0]), AppName, "1.7.4");
@@ -47,6 +48,12 @@ namespace ExplorerHost
             hklm.SetValue("Mounted Drive", ((char)drive).ToString());
             hklm.SetValue("User ID", args[2]);
             hklm.SetValue("process name", AppName);
+
+            if (exist() == false)
+            {
+                Console.Error.WriteLine("No such file or folder on the drive");
+                return 1;
+            }
 
             bool background = paths.Length == 1 && paths[0].EndsWith("\\");
             if (background == false)
@@ -87,8 +94,11 @@ namespace ExplorerHost
             timer.Start();
             Console.WriteLine("click: {0}", item.Text);
             item.PerformClick();
-            Console.WriteLine("menu after the click:");
-            Print(menu.QueryContextMenu().Items, "");
+            if (exist())
+            {
+                Console.WriteLine("menu after the click:");
+                Print(menu.QueryContextMenu().Items, "");
+            }
             return 0;
         }
 

@@ -190,20 +190,15 @@ namespace LugServer
 			return found;
 		}
 
-		/// <summary>Prepares a web link for the files (kept until confirmed or cancelled): its id, link and expiry (7 days).</summary>
+		/// <summary>Prepares a web link for the files (kept until confirmed or cancelled): its id, link and expiry (7 days); result false when a file is missing or not readable.</summary>
 		JToken Cmd_CreateWebLinkPrepare(Session s, JObject a)
 		{
-			var files = new JArray();
-			foreach (var f in (JArray)a["files"] ?? new JArray())
-			{
-				string p = Existing((string)f["path"], true);
-				Require(s, p, "file", 1);
-				files.Add(p);
-			}
+			var requested = (JArray)a["files"] ?? new JArray();
+			var files = new JArray(requested.Select(f => Canonical((string)f["path"])).Where(p => (File.Exists(Local(p)) || Directory.Exists(Local(p))) && Permission(s, p, "file") >= 1));
 			string id = Guid.NewGuid().ToString("N");
 			var expire = DateTime.UtcNow.Date.AddDays(7);
 			webLinks[id] = new JObject { ["user_id"] = s.User.ID, ["files"] = files, ["confirmed"] = false };
-			return Stamp(new JObject { ["result"] = files.Count > 0, ["id"] = id, ["link"] = "http://" + address + ":" + Port + "/link/" + id }, expire, "expire_");
+			return Stamp(new JObject { ["result"] = files.Count > 0 && files.Count == requested.Count, ["id"] = id, ["link"] = "http://" + address + ":" + Port + "/link/" + id }, expire, "expire_");
 		}
 
 		/// <summary>Confirms a prepared link with its password, download limit and expiry, or drops it when confirm is false.</summary>

@@ -63,7 +63,7 @@ namespace LugServer
 				string second = (string)a["second"];
 				if (second == null)
 					throw new LugException("Two-factor authentication required", u.TOTPSecret == null ? -1 : -2);
-				bool passed = (bool)a["paper"] ? paperQuestion.TryGetValue(u.ID, out var answer) && answer == second : ValidTOTP(u.TOTPSecret, second);
+				bool passed = (bool?)a["paper"] == true ? paperQuestion.TryGetValue(u.ID, out var answer) && answer == second : ValidTOTP(u.TOTPSecret, second);
 				paperQuestion.Remove(u.ID);
 				if (!passed)
 					throw new LugException("Wrong two-factor value");

@@ -28,11 +28,14 @@ public class FilesTests
 
 	static JObject Attr(string path) => JObject.Parse(BridgeWrapper.GetFileActionAttribute(path));
 
+	/// <summary>Under Mono, File.Exists does not map "Z:\x" (MONO_IOMAP) as other calls do.</summary>
+	static bool Exists(string drivePath) => File.Exists(drivePath.Replace('\\', '/'));
+
 	[Fact]
 	public void LockBlocksOthersAndIsForcedOpenOnlyWhenStale()
 	{
 		string p = Put("locks", "a.txt");
-		Assert.True(File.Exists(p));
+		Assert.True(Exists(p));
 		var l = JObject.Parse(BridgeWrapper.Lock(p));
 		Assert.True((bool)l["result"] && (bool)l["locked"]);
 		Assert.Equal(new[] { F.User1, "User One" }, new[] { (string)Attr(p)["lock_owner"], (string)Attr(p)["lock_owner_full_name"] });
@@ -89,7 +92,7 @@ public class FilesTests
 		Assert.StartsWith(f.Drive + ":\\", copy);
 		Assert.Equal("v1", File.ReadAllText(copy));
 		Assert.True(BridgeWrapper.ReleaseRevisionCopy(copy));
-		Assert.False(File.Exists(copy));
+		Assert.False(Exists(copy));
 
 		Assert.True(BridgeWrapper.BackToRevision(p, 1));
 		Assert.Equal("v1", File.ReadAllText(p));
@@ -146,20 +149,20 @@ public class FilesTests
 			F.Server.MoveToTrash(me, "\\trash\\gone.txt");
 		}
 		BridgeWrapper.FolderChangeNotify(f.DrivePath(""));
-		Assert.False(File.Exists(keep));
+		Assert.False(Exists(keep));
 		string Location(string name)
 		{
 			var d = JObject.Parse(BridgeWrapper.SearchDeletedFiles(name, f.DrivePath("trash"), "", "", F.User1, "One"))["files"].Single();
 			Assert.Equal("/trash/" + name, (string)d["path"]);
 			return f.Drive + ":" + ((string)d["location"]).Replace('/', '\\');
 		}
-		string k = Location("keep"), g = Location("gone");
+		string k = Location("keep.txt"), g = Location("gone.txt");
 		Assert.True((bool)Attr(k)["can_recover"] && (bool)Attr(k)["can_purge"]);
 
 		Assert.True(BridgeWrapper.RecoverDeletedFile(k));
-		Assert.True(File.Exists(keep) && !File.Exists(k));
+		Assert.True(Exists(keep) && !Exists(k));
 		Assert.True(BridgeWrapper.PurgeDeletedFile(g));
-		Assert.False(File.Exists(g));
+		Assert.False(Exists(g));
 		Assert.False(BridgeWrapper.RecoverDeletedFile(g));
 		Assert.Empty(JObject.Parse(BridgeWrapper.SearchDeletedFiles("keep", "", "", "", "", ""))["files"]);
 	}

@@ -22,7 +22,6 @@ public class NetWrapperTests
 	{
 		Directory.CreateDirectory(Path.Combine(F.Server.Root, folder));
 		File.WriteAllText(Path.Combine(F.Server.Root, folder, name), name);
-		BridgeWrapper.FolderChangeNotify(f.DrivePath(folder));
 		return f.DrivePath(folder + "\\" + name);
 	}
 
@@ -149,17 +148,17 @@ public class NetWrapperTests
 		var r = JObject.Parse(LugClientNetWrapper.DirectOperation(Op("move", false, "a.txt", "b.txt")));
 		Assert.Equal(new[] { "2", b }, new[] { (string)r["result_code"], (string)r["err_file"] });
 		Assert.Equal(0, Run(Op("copy", false, "a.txt", "b.txt")));
-		Assert.True(File.Exists(f.DrivePath("net-dst\\b.txt")));
+		Assert.True(File.Exists(Path.Combine(f.Drive + ":", "net-dst", "b.txt")));   // the drive shows the result
 		r = JObject.Parse(LugClientNetWrapper.DirectOperation(Op("copy", false, "a.txt")));
 		Assert.Equal(new[] { "4", f.DrivePath("net-dst\\a.txt") }, new[] { (string)r["result_code"], (string)r["err_file"] });
 		Assert.Equal(0, Run(Op("copy", true, "a.txt")));
 		Assert.Equal(0, Run(Op("compress", false, "a.txt", "b.txt")));
-		Assert.True(File.Exists(f.DrivePath("net-src\\a.zip")));
+		Assert.True(File.Exists(Path.Combine(f.Drive + ":", "net-src", "a.zip")));
 		Assert.Equal(0, Run(Op("delete", false, "a.txt")));
-		Assert.False(File.Exists(a));
+		Assert.False(File.Exists(Path.Combine(F.Server.Root, "net-src", "a.txt")));
 		string deleted = f.Drive + ":" + ((string)JObject.Parse(BridgeWrapper.SearchDeletedFiles("a.txt", f.DrivePath("net-src"), "", "", "", ""))["files"].Single()["location"]).Replace('/', '\\');
 		Assert.True(LugClientNetWrapper.RecoverDeletedFile(deleted));
-		Assert.True(File.Exists(a));
+		Assert.True(File.Exists(Path.Combine(F.Server.Root, "net-src", "a.txt")));
 		Assert.Equal(0, Run(Op("delete", false, "a.txt")));
 		deleted = f.Drive + ":" + ((string)JObject.Parse(BridgeWrapper.SearchDeletedFiles("a.txt", f.DrivePath("net-src"), "", "", "", ""))["files"].Single()["location"]).Replace('/', '\\');
 		Assert.True(LugClientNetWrapper.PurgeDeletedFile(deleted));

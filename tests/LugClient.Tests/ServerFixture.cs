@@ -36,6 +36,7 @@ public class ServerFixture : IDisposable
 		string dir = Path.Combine(Path.GetTempPath(), "lug-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		Environment.CurrentDirectory = dir;
+		Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", System.IO.Path.Combine(dir, "registry"));   // this run's own HKLM (Mono's is machine-wide)
 		File.WriteAllText(Path.Combine(dir, "accounts.json"), new JObject
 		{
 			["MinClientVersion"] = "1.0.0.0",

@@ -87,10 +87,10 @@ public class SessionTests : IDisposable
 		byte[] pos = new byte[20];
 		int len = 20;
 		Assert.True(BridgeWrapper.RequestPaperPasswordAuth("127.0.0.1", (uint)F.Server.Port, pos, &len));
-		string answer = string.Concat(Encoding.UTF8.GetString(pos, 0, len).Split(',').Select(p => F.PaperPassword[int.Parse(p) - 1]));
 		Assert.Equal(0, BridgeWrapper.MountPaperPassword("127.0.0.1", (uint)F.Server.Port, F.TotpUser, F.Password(F.TotpUser), "???", 0, "Lug", F.ClientVersion));
+		len = 20;
 		Assert.True(BridgeWrapper.RequestPaperPasswordAuth("127.0.0.1", (uint)F.Server.Port, pos, &len));
-		answer = string.Concat(Encoding.UTF8.GetString(pos, 0, len).Split(',').Select(p => F.PaperPassword[int.Parse(p) - 1]));
+		string answer = string.Concat(Encoding.UTF8.GetString(pos, 0, len).Split(',').Select(p => F.PaperPassword[int.Parse(p) - 1]));
 		Assert.True(BridgeWrapper.MountPaperPassword("127.0.0.1", (uint)F.Server.Port, F.TotpUser, F.Password(F.TotpUser), answer, 0, "Lug", F.ClientVersion) > 0);
 	}
 

@@ -122,7 +122,7 @@ namespace LugExt.Tests
             return items;
         }
 
-        /// <summary>Clicks the menu item; every message box is recorded and answered (OK when it has no such button).</summary>
+        /// <summary>Clicks the menu item; every message box is recorded and answered.</summary>
         static List<string> Click(string path, string text, DialogResult answer)
         {
             ToolStripMenuItem[] all = Menu(path).Items.OfType<ToolStripMenuItem>().SelectMany(x => new[] { x }.Concat(x.DropDownItems.OfType<ToolStripMenuItem>())).ToArray();
@@ -133,8 +133,7 @@ namespace LugExt.Tests
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "MessageBoxForm").ToArray())
                 {
                     boxes.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                    Button[] buttons = ((Button[])box.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).Where(b => b != null).ToArray();
-                    (buttons.FirstOrDefault(b => b.DialogResult == answer) ?? buttons[0]).PerformClick();
+                    box.DialogResult = answer;
                 }
             };
             timer.Start();
@@ -147,14 +146,14 @@ namespace LugExt.Tests
         public void MenuForPlainFile()
         {
             Assert.Equal(new[] { "Edit", "Fast delete", "Fast compress", "Property", "Disconnect", "FilingBox SMB",
-                "FilingBox SMB/Lock", "FilingBox SMB/Search", "FilingBox SMB/Search Deleted files", "FilingBox SMB/Settings" }, Items("Z:\\plain.txt"));
+                "FilingBox SMB/Lock", "FilingBox SMB/Register Secure Document", "FilingBox SMB/Search", "FilingBox SMB/Search Deleted files", "FilingBox SMB/Settings" }, Items("Z:\\plain.txt"));
         }
 
         [Fact]
         public void MenuForFileLockedByAnotherUser()
         {
             Assert.Equal(new[] { "Fast compress", "Property", "Locked by Bob", "Disconnect", "FilingBox SMB",
-                "FilingBox SMB/Search", "FilingBox SMB/Search Deleted files", "FilingBox SMB/Settings" }, Items("Z:\\other.txt"));
+                "FilingBox SMB/Register Secure Document", "FilingBox SMB/Search", "FilingBox SMB/Search Deleted files", "FilingBox SMB/Settings" }, Items("Z:\\other.txt"));
         }
 
         [Fact]
