@@ -1,6 +1,6 @@
 // Does Explorer's part for the Explorer extension LugExt, where there is no Explorer: signs in as the
 // desktop program does, asks the four overlays about each path, builds LugExt's menu for the selection,
-// prints it and clicks the named item. Message boxes are printed and answered Yes (or OK).
+// prints it and clicks the named item. Message boxes are printed and answered Yes.
 // Usage: ExplorerHost <server address> <port> <user> <password> <menu item or ""> <drive path>...
 //        (a single path ending in '\' is a click on that folder's background)
 using System;
@@ -29,7 +29,19 @@ namespace ExplorerHost
                 return 2;
             }
             string[] paths = args.Skip(5).ToArray();
-            Func<bool> exist = () => paths.All(p => File.Exists(p) || Directory.Exists(p));
+            // Under Mono, File.Exists is false for "Z:\..." paths that File.GetAttributes finds (MONO_IOMAP).
+            Func<bool> exist = () => paths.All(p =>
+            {
+                try
+                {
+                    File.GetAttributes(p);
+                    return true;
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            });
 
             BridgeWrapper.reportCallbackFunc = (code, p1, p2) => Console.WriteLine("report {0} [{1}] [{2}]", code, p1, p2);
             sbyte drive = BridgeWrapper.Mount(args[0], uint.Parse(args[1]), args[2], args[3], (sbyte)char.ToUpper(paths[0][0]), AppName, "1.7.4");
@@ -127,14 +139,13 @@ namespace ExplorerHost
             return null;
         }
 
-        // Mono's message box is a form holding its text in msgbox_text and its buttons in buttons.
+        // Mono's message box is a form that keeps its text in msgbox_text; setting its DialogResult answers it.
         static void AnswerMessageBoxes()
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
             {
                 Console.WriteLine("message box: {0}", box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                Button[] buttons = ((Button[])box.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).Where(b => b != null).ToArray();
-                (buttons.FirstOrDefault(b => b.DialogResult == DialogResult.Yes) ?? buttons[0]).PerformClick();
+                box.DialogResult = DialogResult.Yes;
             }
         }
     }

@@ -40,8 +40,8 @@ namespace LugExt
         /// </summary>
         protected bool IsPastable()
         {
-            // An empty file drop list means there is nothing to paste.
-            if (Clipboard.GetFileDropList().Count < 1)
+            // An empty file drop list (null under Mono) means there is nothing to paste.
+            if ((Clipboard.GetFileDropList()?.Count ?? 0) < 1)
             {
                 return false;
             }
@@ -217,7 +217,7 @@ namespace LugExt
                 return menu;
             }
 
-            bool pastable = false;
+            bool pastable = IsPastable();
 
             // A folder background click, with no selection, gets only search, deleted-file search,
             // settings and disconnect.
