@@ -292,7 +292,7 @@ internal partial class Module1
 	/// <summary>
 	/// Signs in and mounts: the drive letter on success, 0 on a wrong ID, password or second factor, -100 client version
 	/// too old, -101 no user licence left, -102 security enforcement failed, else minus the two-factor flags
-	/// (1: TOTP to set up, 2: TOTP code required). second is the TOTP code, or the paper password answer when paper.
+	/// (1: TOTP required, 2: TOTP set up). second is the TOTP code, or the paper password answer when paper.
 	/// </summary>
 	internal unsafe static sbyte gyp(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* userID, sbyte* password, sbyte* second, [MarshalAs(UnmanagedType.U1)] bool paper, sbyte driveLetter, sbyte* driveLabel, sbyte* version)
 	{

@@ -108,6 +108,9 @@ namespace LugServer
 							else
 								CopyItem(from, to);
 						}
+						if (action == "delete" || action == "move" && from != to)   // a lock does not stay on a path that is gone
+							foreach (string k in Locks.Keys.Where(k => Under(p, k)).ToList())
+								Locks.Remove(k);
 					}
 				}
 				lock (Sync)

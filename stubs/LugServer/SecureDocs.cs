@@ -1,6 +1,5 @@
 // Stand-in for the Lug server's secure documents: a file registered with a level, a type and allowed users; only its
-// registering user and the allowed users may edit it, users whose access level reaches its level may read it; each
-// access (access mode) is kept in its history.
+// registering user and the allowed users may access (edit) it; each access (access mode) is kept in its history.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,14 +50,13 @@ namespace LugServer
 		}
 
 		/// <summary>
-		/// The registering user and the allowed users may edit the document; a user whose access level (1 highest, 10000
-		/// none) is at or above its level may read it; nobody else may access it.
+		/// The registering user and the allowed users may edit the document; nobody else may access it.
 		/// </summary>
 		int AccessType(Session s, SecureDoc doc)
 		{
 			if (doc.Owner == s.User.ID || doc.Users.Contains(s.User.ID, StringComparer.OrdinalIgnoreCase))
 				return AccessEditable;
-			return s.User.AccessLevel != 10000 && s.User.AccessLevel <= doc.Level ? AccessReadOnly : AccessNone;
+			return AccessNone;
 		}
 
 		/// <summary>The secure document at path that the caller may access; throws otherwise.</summary>

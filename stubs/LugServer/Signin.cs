@@ -58,11 +58,11 @@ namespace LugServer
 			var u = FindAccount((string)a["id"]);
 			if (u == null || u.Password != (string)a["password"])
 				throw new LugException("Wrong ID or password");
-			if (u.TOTPRequired)
+			if (u.TOTPRequired || u.TOTPSecret != null)
 			{
 				string second = (string)a["second"];
-				if (second == null)
-					throw new LugException("Two-factor authentication required", u.TOTPSecret == null ? -1 : -2);
+				if (second == null)   // minus the flags of 001_SyleTia Common.cs: TOTPRequired 1, TOTPSetup 2
+					throw new LugException("Two-factor authentication required", -((u.TOTPRequired ? 1 : 0) | (u.TOTPSecret != null ? 2 : 0)));
 				bool passed = (bool?)a["paper"] == true ? paperQuestion.TryGetValue(u.ID, out var answer) && answer == second : ValidTOTP(u.TOTPSecret, second);
 				paperQuestion.Remove(u.ID);
 				if (!passed)

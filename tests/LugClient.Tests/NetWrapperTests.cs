@@ -154,8 +154,10 @@ public class NetWrapperTests
 		Assert.Equal(0, Run(Op("copy", true, "a.txt")));
 		Assert.Equal(0, Run(Op("compress", false, "a.txt", "b.txt")));
 		Assert.True(File.Exists(Path.Combine(f.Drive + ":", "net-src", "a.zip")));
+		Assert.True((bool)JObject.Parse(LugClientNetWrapper.Lock(a))["locked"]);
 		Assert.Equal(0, Run(Op("delete", false, "a.txt")));
 		Assert.False(File.Exists(Path.Combine(F.Server.Root, "net-src", "a.txt")));
+		Assert.False(F.Server.Locks.ContainsKey("\\net-src\\a.txt"));   // the lock went with the file
 		string deleted = f.Drive + ":" + ((string)JObject.Parse(BridgeWrapper.SearchDeletedFiles("a.txt", f.DrivePath("net-src"), "", "", "", ""))["files"].Single()["location"]).Replace('/', '\\');
 		Assert.True(LugClientNetWrapper.RecoverDeletedFile(deleted));
 		Assert.True(File.Exists(Path.Combine(F.Server.Root, "net-src", "a.txt")));

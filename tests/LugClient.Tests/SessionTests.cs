@@ -76,8 +76,11 @@ public class SessionTests : IDisposable
 		Assert.True(BridgeWrapper.RegisterTOTP("127.0.0.1", (uint)F.Server.Port, secret, code));
 		Assert.Equal(0, BridgeWrapper.MountTOTP("127.0.0.1", (uint)F.Server.Port, F.TotpUser, F.Password(F.TotpUser), "x", 0, "Lug", F.ClientVersion));
 		Assert.True(BridgeWrapper.MountTOTP("127.0.0.1", (uint)F.Server.Port, F.TotpUser, F.Password(F.TotpUser), code, 0, "Lug", F.ClientVersion) > 0);
-		Assert.Equal(-2, f.SignIn(F.TotpUser));
+		Assert.Equal(-3, f.SignIn(F.TotpUser));   // required and set up
 		F.Server.FindAccount(F.TotpUser).TOTPSecret = null;
+		F.Server.FindAccount(F.User2).TOTPSecret = secret;   // set up in Options, not required
+		Assert.Equal(-2, f.SignIn(F.User2));
+		F.Server.FindAccount(F.User2).TOTPSecret = null;
 	}
 
 	[Fact]

@@ -194,6 +194,26 @@ namespace LugExt.Tests
         }
 
         [Fact]
+        public void FastPasteMovesTheCutFileOnTheServer()
+        {
+            File.WriteAllText(Path.Combine(f.Root, "dir", "cut.txt"), "cut");
+            var data = new DataObject();
+            data.SetFileDropList(new System.Collections.Specialized.StringCollection { "Z:\\dir\\cut.txt" });
+            data.SetData("Preferred Dropeffect", new MemoryStream(new byte[] { (byte)DragDropEffects.Move, 0, 0, 0 }));
+            Clipboard.SetDataObject(data);
+            var ext = new global::LugExt.LugExt();
+            ext.Initialize("Z:", new string[0]);
+            ext.QueryContextMenu().Items.OfType<ToolStripMenuItem>().Single(x => x.Text == "Fast paste").PerformClick();
+
+            for (int i = 0; i < 50 && File.Exists(Path.Combine(f.Root, "cut.txt")) == false; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("cut", File.ReadAllText(Path.Combine(f.Root, "cut.txt")));
+            Assert.False(File.Exists(Path.Combine(f.Root, "dir", "cut.txt")));
+        }
+
+        [Fact]
         public void EachOverlaysRule()
         {
             SharpIconOverlayHandler[] overlays = { new LugExtOverlayIcon(), new LugExtOverlayIconLockedSecureDoc(), new LugExtOverlayIconSecureDoc(), new LugExtOverlayIconSecureDocAccessMode() };
