@@ -23,7 +23,7 @@ namespace SyleTia
             // so RunUI has to return only after the action has run on the dispatcher.
             Common.Init(act => Dispatcher.Invoke(act));
             BridgeWrapper.reportCallbackFunc = Common.Instance.ReportControl.Report;
-            BridgeWrapper.setLogPath(logPath);
+            BridgeWrapper.setLogPath(logPath + @"\Bridge.log");
             new SigninWindow().Show();
         }
 
