@@ -82,10 +82,8 @@ internal partial class Module1
 			}
 			using (TcpClient client = new TcpClient(address, (int)port))
 			{
-				NetworkStream stream = client.GetStream();
-				byte[] bytes = new UTF8Encoding(false).GetBytes(request.ToString(Formatting.None) + "\n");
-				stream.Write(bytes, 0, bytes.Length);
-				reply = JObject.Parse(new StreamReader(stream, new UTF8Encoding(false)).ReadLine());
+				WriteLine(client.GetStream(), request);
+				reply = ReadLine(client.GetStream());
 			}
 		}
 		catch (Exception)
@@ -109,6 +107,20 @@ internal partial class Module1
 	internal static JObject Call(string cmd, object args)
 	{
 		return CallAt(ServerAddress, ServerPort, cmd, args);
+	}
+
+	/// <summary>
+	/// One JSON object as one UTF-8 line: the server's, the loopback listener's and LugClientNetWrapper's protocol.
+	/// </summary>
+	internal static void WriteLine(Stream stream, JObject o)
+	{
+		byte[] bytes = new UTF8Encoding(false).GetBytes(o.ToString(Formatting.None) + "\n");
+		stream.Write(bytes, 0, bytes.Length);
+	}
+
+	internal static JObject ReadLine(Stream stream)
+	{
+		return JObject.Parse(new StreamReader(stream, new UTF8Encoding(false)).ReadLine());
 	}
 
 	internal static bool Ok(JObject reply)
@@ -153,7 +165,11 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static string ToServer(sbyte* drivePath)
 	{
-		string s = DecodeUtf8(drivePath);
+		return ToServer(DecodeUtf8(drivePath));
+	}
+
+	internal static string ToServer(string s)
+	{
 		if (s == null)
 		{
 			return null;
@@ -224,8 +240,13 @@ internal partial class Module1
 			return;
 		}
 		string local = LocalDrivePath(serverFolder);
+		if (reply["result"].Type == JTokenType.Null)
+		{
+			Delete(local);
+			return;
+		}
 		HashSet<string> listed = new HashSet<string>();
-		foreach (JObject f in reply["result"] as JArray ?? new JArray())
+		foreach (JObject f in reply["result"])
 		{
 			string path = LocalDrivePath((string)f["path"]);
 			listed.Add(path);
@@ -240,7 +261,7 @@ internal partial class Module1
 				File.SetLastWriteTimeUtc(path, (DateTime)f["modified"]);
 			}
 		}
-		if (reply["result"].Type == JTokenType.Array && !listed.Contains(local))
+		if (!listed.Contains(local))
 		{
 			Directory.CreateDirectory(local);
 		}
@@ -250,10 +271,6 @@ internal partial class Module1
 			{
 				Delete(path);
 			}
-		}
-		if (reply["result"].Type == JTokenType.Null)
-		{
-			Delete(local);
 		}
 	}
 
@@ -531,7 +548,7 @@ internal partial class Module1
 
 	// ---- Saved domain, ID and password: HKCU\Software\EldaDex\FilingBox Standard\Bridge ----
 
-	const string SavedKey = "Software\\EldaDex\\FilingBox Standard\\Bridge";
+	const string SavedKey = BridgeRegKey + "\\Bridge";
 
 	unsafe static bool Save(string name, sbyte* value)
 	{

@@ -205,7 +205,7 @@ internal partial class Module1
 		JObject req = JObject.Parse(DecodeUtf8(jsonReq));
 		foreach (JToken f in (JArray)req["files"] ?? new JArray())
 		{
-			f["path"] = ToServer(fei((string)f["path"]));
+			f["path"] = ToServer((string)f["path"]);
 		}
 		return Result(Call("CreateWebLinkPrepare", req));
 	}

@@ -1,12 +1,9 @@
 using cutie_strpacket;
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Microsoft.Win32;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -66,10 +63,8 @@ internal partial class Module1
 		{
 			using (c)
 			{
-				NetworkStream stream = c.GetStream();
-				JObject request = JObject.Parse(new StreamReader(stream, new UTF8Encoding(false)).ReadLine());
-				byte[] line = new UTF8Encoding(false).GetBytes(new JObject { ["reply"] = Answer((string)request["cmd"], (JArray)request["args"]) }.ToString(Formatting.None) + "\n");
-				stream.Write(line, 0, line.Length);
+				JObject request = ReadLine(c.GetStream());
+				WriteLine(c.GetStream(), new JObject { ["reply"] = Answer((string)request["cmd"], (JArray)request["args"]) });
 			}
 		}
 		catch (Exception)
@@ -133,8 +128,8 @@ internal partial class Module1
 				return (bool?)JObject.Parse(DecodeUtf8(gxl(b)) ?? "{}")["connectable"] ?? false;
 			case "DirectOperation":
 				JObject op = JObject.Parse(s0);
-				op["source_path"] = ToServer(fei((string)op["source_path"]));
-				op["dest_path"] = ToServer(fei((string)op["dest_path"]));
+				op["source_path"] = ToServer((string)op["source_path"]);
+				op["dest_path"] = ToServer((string)op["dest_path"]);
 				return DecodeUtf8(Result(Call("DirectOperation", op)));
 			case "CheckDirectOperationRunning":
 				JObject progress = Call("CheckDirectOperationRunning", null);
@@ -204,7 +199,7 @@ internal partial class Module1
 	unsafe static string ReportAndReply(uint code, string param1, string param2)
 	{
 		ReportAndWait(code, param1, param2);
-		string error = DecodeUtf8(gwr(gvi()));
+		string error = LastError;
 		return error == "Succeed" ? "success" : error;
 	}
 }

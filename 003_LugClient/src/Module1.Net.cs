@@ -1,11 +1,8 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
-using System.Text;
 using Microsoft.Win32;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -41,10 +38,8 @@ internal partial class Module1
 			using (TcpClient c = new TcpClient())
 			{
 				c.Connect(IPAddress.Loopback, port);
-				NetworkStream stream = c.GetStream();
-				byte[] line = new UTF8Encoding(false).GetBytes(new JObject { ["cmd"] = cmd, ["args"] = JArray.FromObject(args) }.ToString(Formatting.None) + "\n");
-				stream.Write(line, 0, line.Length);
-				return JObject.Parse(new StreamReader(stream, new UTF8Encoding(false)).ReadLine())["reply"];
+				WriteLine(c.GetStream(), new JObject { ["cmd"] = cmd, ["args"] = JArray.FromObject(args) });
+				return ReadLine(c.GetStream())["reply"];
 			}
 		}
 		catch (Exception)
@@ -55,8 +50,7 @@ internal partial class Module1
 
 	unsafe static sbyte* Text(JToken reply)
 	{
-		string s = (string)reply;
-		return s == null ? null : fei(s);
+		return fei((string)reply);
 	}
 
 	internal unsafe static sbyte* LockLugFile(HINSTANCE__* h, sbyte* file) => Text(Send("LockLugFile", DecodeUtf8(file)));

@@ -49,7 +49,7 @@ namespace LugServer
 				return DirectResult(10, dest);
 			foreach (string p in items)
 			{
-				if (!File.Exists(Local(p)) && !Directory.Exists(Local(p)))
+				if (!Exists(p))
 					return DirectResult(5, p);
 				if (IsSystem(p))
 					return DirectResult(8, p);
@@ -58,9 +58,9 @@ namespace LugServer
 				if (!copy && !compress && IsLockedByOther(s, p))
 					return DirectResult(2, p);
 			}
-			foreach (string p in copy || move ? items.Select(p => Child(dest, p.Substring(p.LastIndexOf('\\') + 1))) : new string[0])
+			foreach (string p in copy || move ? items.Select(p => Child(dest, Name(p))) : new string[0])
 			{
-				if ((File.Exists(Local(p)) || Directory.Exists(Local(p))) && !(bool)a["overwrite"])
+				if (Exists(p) && !(bool)a["overwrite"])
 					return DirectResult(4, p);
 				if (IsLockedByOther(s, p))
 					return DirectResult(3, p);
@@ -68,9 +68,9 @@ namespace LugServer
 			string zip = null;
 			if (compress)
 			{
-				string name = Path.GetFileNameWithoutExtension(items[0].Substring(items[0].LastIndexOf('\\') + 1));
+				string name = Path.GetFileNameWithoutExtension(Name(items[0]));
 				zip = Child(source, name + ".zip");
-				for (int n = 2; File.Exists(Local(zip)) || Directory.Exists(Local(zip)); n++)
+				for (int n = 2; Exists(zip); n++)
 					zip = Child(source, name + " (" + n + ").zip");
 			}
 			var progress = directOperations[s.Token] = new JObject { ["result"] = true, ["finish_code"] = 1, ["err_file"] = null };
@@ -94,7 +94,7 @@ namespace LugServer
 					lock (Sync)
 					{
 						current = p;
-						string name = p.Substring(p.LastIndexOf('\\') + 1), from = Local(p), to = zip == null ? Local(Child(dest, name)) : Path.Combine(stage, name);
+						string name = Name(p), from = Local(p), to = zip == null ? Local(Child(dest, name)) : Path.Combine(stage, name);
 						if (action == "delete")
 							MoveToTrash(s, p);
 						else if (from != to)

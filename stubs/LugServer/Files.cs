@@ -127,10 +127,10 @@ namespace LugServer
 			r.Remove("locked");
 			r["is_secure_document"] = doc != null;
 			r["secure_document_access_type"] = doc == null ? -1 : AccessType(s, doc);
-			r["is_secure_document_access_mode"] = doc != null && doc.History.Any(x => x.End == null && x.User == s.User.ID);
+			r["is_secure_document_access_mode"] = OpenAccess(s, doc) != null;
 			r["can_share"] = CanShare(s, p);
 			r["can_stop_share"] = CanStopShare(s, p);
-			var d = trash.FirstOrDefault(x => string.Equals(x.Location, p, StringComparison.OrdinalIgnoreCase));
+			var d = Deleted(p);
 			r["can_recover"] = d != null;
 			r["can_purge"] = d != null && Permission(s, d.Path, "trash") >= 1;
 			r["has_revisions"] = revisions.TryGetValue(p, out var rs) && rs.List.Count > 0;
@@ -194,7 +194,7 @@ namespace LugServer
 		JToken Cmd_CreateWebLinkPrepare(Session s, JObject a)
 		{
 			var requested = (JArray)a["files"] ?? new JArray();
-			var files = new JArray(requested.Select(f => Canonical((string)f["path"])).Where(p => (File.Exists(Local(p)) || Directory.Exists(Local(p))) && Permission(s, p, "file") >= 1));
+			var files = new JArray(requested.Select(f => Canonical((string)f["path"])).Where(p => Exists(p) && Permission(s, p, "file") >= 1));
 			string id = Guid.NewGuid().ToString("N");
 			var expire = DateTime.UtcNow.Date.AddDays(7);
 			webLinks[id] = new JObject { ["user_id"] = s.User.ID, ["files"] = files, ["confirmed"] = false };

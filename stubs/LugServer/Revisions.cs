@@ -70,7 +70,7 @@ namespace LugServer
 			string p = Existing((string)a["path"]);
 			Require(s, p, "file", 1);
 			FindRevision(p, (int)a["seq"], out var set);
-			string copy = "\\.revisions\\" + set.Fid + "-" + (int)a["seq"] + p.Substring(p.LastIndexOf('\\'));
+			string copy = "\\.revisions\\" + set.Fid + "-" + (int)a["seq"] + "\\" + Name(p);
 			Directory.CreateDirectory(Path.GetDirectoryName(Local(copy)));
 			File.Copy(RevisionFile(set, (int)a["seq"]), Local(copy), true);
 			revisionCopies[copy] = p;

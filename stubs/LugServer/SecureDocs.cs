@@ -27,7 +27,6 @@ namespace LugServer
 	{
 		public const int AccessNone = -1, AccessReadOnly = 1, AccessEditable = 2;   // 004_LugExt Common.cs SECUREDOCUMENTACCESSTYPE_*
 		readonly Dictionary<string, SecureDoc> secureDocs = new Dictionary<string, SecureDoc>(StringComparer.OrdinalIgnoreCase);   // server path -> doc
-		readonly HashSet<string> openingWithAccessMode = new HashSet<string>(StringComparer.OrdinalIgnoreCase);                     // "user|path"
 
 		/// <summary>The secure document at a path (a revision copy counts as its file), or null.</summary>
 		SecureDoc SecureDocOf(string p)
@@ -35,6 +34,12 @@ namespace LugServer
 			revisionCopies.TryGetValue(p, out var file);
 			secureDocs.TryGetValue(file ?? p, out var doc);
 			return doc;
+		}
+
+		/// <summary>The caller's access to the document that has not finished, or null (also when doc is null).</summary>
+		DocAccess OpenAccess(Session s, SecureDoc doc)
+		{
+			return doc?.History.FirstOrDefault(x => x.End == null && x.User == s.User.ID);
 		}
 
 		internal bool IsSecureDoc(string serverPath)
@@ -133,14 +138,13 @@ namespace LugServer
 
 		JToken Cmd_OpenWithAccessMode(Session s, JObject a)
 		{
-			AccessibleDoc(s, (string)a["path"], out string p);
-			openingWithAccessMode.Add(s.User.ID + "|" + p);
+			AccessibleDoc(s, (string)a["path"], out _);
 			return true;
 		}
 
 		JToken Cmd_AbortOpenWithAccessMode(Session s, JObject a)
 		{
-			return openingWithAccessMode.Remove(s.User.ID + "|" + Canonical((string)a["path"]));
+			return true;
 		}
 
 		/// <summary>Starts the caller's access to the document; a password, given or required by the configuration, must be the caller's.</summary>
@@ -151,16 +155,15 @@ namespace LugServer
 				throw new LugException("Wrong password");
 			if ((int)a["access_type"] > AccessType(s, doc))
 				throw new LugException("You have no permission to access this secure document");
-			if (doc.History.Any(x => x.End == null && x.User == s.User.ID))
+			if (OpenAccess(s, doc) != null)
 				throw new LugException("The secure document is in access mode already");
-			openingWithAccessMode.Remove(s.User.ID + "|" + p);
 			doc.History.Add(new DocAccess { User = s.User.ID, Path = p, Start = DateTime.UtcNow });
 			return true;
 		}
 
 		JToken Cmd_FinishSecureDocAccessMode(Session s, JObject a)
 		{
-			var h = SecureDocOf(Canonical((string)a["path"]))?.History.FirstOrDefault(x => x.End == null && x.User == s.User.ID);
+			var h = OpenAccess(s, SecureDocOf(Canonical((string)a["path"])));
 			if (h == null)
 				throw new LugException("The secure document is not in access mode");
 			h.End = DateTime.UtcNow;

@@ -179,6 +179,18 @@ namespace LugServer
 			return "\\" + p.Substring(Math.Min(p.Length, Root.Length)).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
 		}
 
+		/// <summary>"\dir\f" -> "f".</summary>
+		static string Name(string serverPath)
+		{
+			return serverPath.Substring(serverPath.LastIndexOf('\\') + 1);
+		}
+
+		/// <summary>A file or a folder is at serverPath.</summary>
+		bool Exists(string serverPath)
+		{
+			return File.Exists(Local(serverPath)) || Directory.Exists(Local(serverPath));
+		}
+
 		public Account FindAccount(string id)
 		{
 			return Accounts.FirstOrDefault(x => string.Equals(x.ID, id, StringComparison.OrdinalIgnoreCase));

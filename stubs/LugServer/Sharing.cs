@@ -81,9 +81,9 @@ namespace LugServer
 				throw new LugException("Not a shared folder");
 			if (!CanShare(s, p))
 				throw new LugException("The folder can't be shared");
-			string name = p.Substring(p.LastIndexOf('\\') + 1);
+			string name = Name(p);
 			for (int i = 2; sharedFolders.Values.Any(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)); i++)
-				name = p.Substring(p.LastIndexOf('\\') + 1) + " (" + i + ")";
+				name = Name(p) + " (" + i + ")";
 			return sharedFolders[p] = new SharedFolder { Owner = s.User.ID, Name = name };
 		}
 

@@ -55,9 +55,7 @@ namespace LugServer
 		{
 			if (OlderThan((string)a["client_version"], MinClientVersion))
 				throw new LugException("Client version too old", -100);
-			var u = FindAccount((string)a["id"]);
-			if (u == null || u.Password != (string)a["password"])
-				throw new LugException("Wrong ID or password");
+			var u = Caller(none, a);
 			if (u.TOTPRequired || u.TOTPSecret != null)
 			{
 				string second = (string)a["second"];

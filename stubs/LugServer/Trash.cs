@@ -36,16 +36,17 @@ namespace LugServer
 			int n = 1;
 			while (Directory.Exists(Local("\\.trash\\" + n)))
 				n++;
-			var d = new DeletedFile { Path = p, Location = "\\.trash\\" + n + p.Substring(p.LastIndexOf('\\')), User = s.User.ID, At = DateTime.UtcNow };
+			var d = new DeletedFile { Path = p, Location = "\\.trash\\" + n + "\\" + Name(p), User = s.User.ID, At = DateTime.UtcNow };
 			d.Size = Directory.Exists(local) ? new DirectoryInfo(local).EnumerateFiles("*", SearchOption.AllDirectories).Sum(x => x.Length) : new FileInfo(local).Length;
 			Move(local, Local(d.Location));
 			trash.Add(d);
 		}
 
+		/// <summary>The deleted file now at location in the trash, or null.</summary>
 		DeletedFile Deleted(string location)
 		{
 			string p = Canonical(location);
-			return trash.FirstOrDefault(x => string.Equals(x.Location, p, StringComparison.OrdinalIgnoreCase)) ?? throw new LugException("Not a deleted file");
+			return trash.FirstOrDefault(x => string.Equals(x.Location, p, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>
@@ -58,7 +59,7 @@ namespace LugServer
 			bool dated = DateTime.TryParseExact((string)a["start"], "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var start)
 				& DateTime.TryParseExact((string)a["end"], "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var end);
 			var files = new JArray();
-			foreach (var d in trash.Where(x => Under(b, x.Path) && x.Path.Substring(x.Path.LastIndexOf('\\') + 1).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0
+			foreach (var d in trash.Where(x => Under(b, x.Path) && Name(x.Path).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0
 				&& (!dated || x.At >= start && x.At < end.AddDays(1)) && x.User.IndexOf(id, StringComparison.OrdinalIgnoreCase) >= 0
 				&& UserName(x.User).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0))
 				files.Add(Stamp(new JObject { ["path"] = d.Path.Replace('\\', '/'), ["location"] = d.Location.Replace('\\', '/'), ["user_id"] = d.User, ["user_name"] = UserName(d.User), ["size"] = d.Size }, d.At));
@@ -68,9 +69,9 @@ namespace LugServer
 		/// <summary>Moves a deleted file back to where it was, unless something is there now.</summary>
 		JToken Cmd_RecoverDeletedFile(Session s, JObject a)
 		{
-			var d = Deleted((string)a["path"]);
+			var d = Deleted((string)a["path"]) ?? throw new LugException("Not a deleted file");
 			Require(s, d.Path, "file", 2);
-			if (File.Exists(Local(d.Path)) || Directory.Exists(Local(d.Path)))
+			if (Exists(d.Path))
 				throw new LugException("A file exists at the original location");
 			Move(Local(d.Location), Local(d.Path));
 			Directory.Delete(Path.GetDirectoryName(Local(d.Location)));
@@ -80,7 +81,7 @@ namespace LugServer
 
 		JToken Cmd_PurgeDeletedFile(Session s, JObject a)
 		{
-			var d = Deleted((string)a["path"]);
+			var d = Deleted((string)a["path"]) ?? throw new LugException("Not a deleted file");
 			Require(s, d.Path, "trash", 1);
 			Directory.Delete(Path.GetDirectoryName(Local(d.Location)), true);
 			trash.Remove(d);

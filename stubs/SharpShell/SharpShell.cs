@@ -86,15 +86,5 @@ namespace SharpShell.SharpIconOverlayHandler
 		{
 			return CanShowOverlay(path, attributes);
 		}
-
-		public Icon OverlayIcon
-		{
-			get { return GetOverlayIcon(); }
-		}
-
-		public int Priority
-		{
-			get { return GetPriority(); }
-		}
 	}
 }

@@ -17,15 +17,6 @@ public class FilesTests
 		this.f = f;
 	}
 
-	/// <summary>Writes a file on the server and shows its folder on the drive; returns its drive path.</summary>
-	string Put(string folder, string name, string text = "text")
-	{
-		Directory.CreateDirectory(Path.Combine(F.Server.Root, folder));
-		File.WriteAllText(Path.Combine(F.Server.Root, folder, name), text);
-		BridgeWrapper.FolderChangeNotify(f.DrivePath(folder));
-		return f.DrivePath(folder + "\\" + name);
-	}
-
 	static JObject Attr(string path) => JObject.Parse(BridgeWrapper.GetFileActionAttribute(path));
 
 	/// <summary>Under Mono, File.Exists does not map "Z:\x" (MONO_IOMAP) as other calls do.</summary>
@@ -34,7 +25,7 @@ public class FilesTests
 	[Fact]
 	public void LockBlocksOthersAndIsForcedOpenOnlyWhenStale()
 	{
-		string p = Put("locks", "a.txt");
+		string p = f.Put("locks", "a.txt");
 		Assert.True(Exists(p));
 		var l = JObject.Parse(BridgeWrapper.Lock(p));
 		Assert.True((bool)l["result"] && (bool)l["locked"]);
@@ -59,7 +50,7 @@ public class FilesTests
 	[Fact]
 	public void FilesAreFoundByNameAndTagAndLinked()
 	{
-		string report = Put("search", "report-2024.txt"), notes = Put("search", "notes.doc");
+		string report = f.Put("search", "report-2024.txt"), notes = f.Put("search", "notes.doc");
 		Assert.True(BridgeWrapper.SetTags(notes, "budget,plan"));
 		Assert.Equal("budget,plan", BridgeWrapper.GetTags(notes));
 		string Find(string text, string option, bool tagOnly, string exts = "") =>
@@ -80,9 +71,9 @@ public class FilesTests
 	[Fact]
 	public void RevisionIsOpenedAsCopyAndRolledBack()
 	{
-		string p = Put("rev", "r.txt", "v1");
+		string p = f.Put("rev", "r.txt", "v1");
 		Assert.Equal(1, BridgeWrapper.CreateRevision(p, "first"));
-		Put("rev", "r.txt", "v2");
+		f.Put("rev", "r.txt", "v2");
 		Assert.True(BridgeWrapper.SetRevisionComment(p, 1, "one"));
 		var rev = JObject.Parse(BridgeWrapper.GetRevisionList(p))["revisions"].Single();
 		Assert.Equal(new object[] { 1, "User One", "one", 2L }, new object[] { (int)rev["seq"], (string)rev["user_name"], (string)rev["comment"], (long)rev["size"] });
@@ -104,7 +95,7 @@ public class FilesTests
 	[Fact]
 	public void SecureDocumentIsRefusedToUserNotAllowed()
 	{
-		string p = Put("secure", "s.txt");
+		string p = f.Put("secure", "s.txt");
 		Assert.True(BridgeWrapper.SetSecureDoc(p, 5, "{\"users\":[\"admin\"]}"));
 		Assert.False(BridgeWrapper.SetSecureDoc(p, 5, "{\"users\":[]}"));
 		var info = JObject.Parse(BridgeWrapper.GetSecureDocInfo(p));
@@ -141,7 +132,7 @@ public class FilesTests
 	[Fact]
 	public void DeletedFileIsRecoveredAndAnotherPurged()
 	{
-		string keep = Put("trash", "keep.txt"), gone = Put("trash", "gone.txt");
+		string keep = f.Put("trash", "keep.txt"), gone = f.Put("trash", "gone.txt");
 		var me = new Session { User = F.Server.FindAccount(F.User1) };
 		lock (F.Server.Sync)
 		{

@@ -18,13 +18,6 @@ public class NetWrapperTests
 		this.f = f;
 	}
 
-	string Put(string folder, string name)
-	{
-		Directory.CreateDirectory(Path.Combine(F.Server.Root, folder));
-		File.WriteAllText(Path.Combine(F.Server.Root, folder, name), name);
-		return f.DrivePath(folder + "\\" + name);
-	}
-
 	string Op(string action, bool overwrite, params string[] names)
 	{
 		return new JObject { ["action"] = action, ["source_path"] = f.DrivePath("net-src"), ["dest_path"] = action == "delete" ? "" : f.DrivePath("net-dst"), ["overwrite"] = overwrite, ["files"] = new JArray(names.Select(n => new JObject { ["name"] = n })) }.ToString();
@@ -45,7 +38,7 @@ public class NetWrapperTests
 	[Fact]
 	public void FileRequestsRunTheBridgeOperations()
 	{
-		string p = Put("net", "a.txt");
+		string p = f.Put("net", "a.txt");
 		var l = JObject.Parse(LugClientNetWrapper.OpenWithLock(p));
 		Assert.True((bool)l["result"] && (bool)l["locked"]);
 		Assert.Equal(F.User1, (string)JObject.Parse(LugClientNetWrapper.IsLocked(p))["lock_owner"]);
@@ -64,7 +57,7 @@ public class NetWrapperTests
 	[Fact]
 	public void SharedFolderRequestsRunTheBridgeOperations()
 	{
-		Put("net-team", "t.txt");
+		f.Put("net-team", "t.txt");
 		string folder = f.DrivePath("net-team");
 		Assert.True(LugClientNetWrapper.CreateSharedFolder(folder));
 		Assert.False(LugClientNetWrapper.CreateSharedFolder(folder));
@@ -141,7 +134,7 @@ public class NetWrapperTests
 	[Fact]
 	public void DirectOperationsStopAtALockedFileAndOtherwiseRunOnTheServer()
 	{
-		string a = Put("net-src", "a.txt"), b = Put("net-src", "b.txt");
+		string a = f.Put("net-src", "a.txt"), b = f.Put("net-src", "b.txt");
 		Directory.CreateDirectory(Path.Combine(F.Server.Root, "net-dst"));
 		using (f.As(F.User2))
 			Assert.True((bool)JObject.Parse(LugClientNetWrapper.Lock(b))["locked"]);
@@ -158,18 +151,17 @@ public class NetWrapperTests
 		Assert.Equal(0, Run(Op("delete", false, "a.txt")));
 		Assert.False(File.Exists(Path.Combine(F.Server.Root, "net-src", "a.txt")));
 		Assert.False(F.Server.Locks.ContainsKey("\\net-src\\a.txt"));   // the lock went with the file
-		string deleted = f.Drive + ":" + ((string)JObject.Parse(BridgeWrapper.SearchDeletedFiles("a.txt", f.DrivePath("net-src"), "", "", "", ""))["files"].Single()["location"]).Replace('/', '\\');
-		Assert.True(LugClientNetWrapper.RecoverDeletedFile(deleted));
+		string Deleted() => f.Drive + ":" + ((string)JObject.Parse(BridgeWrapper.SearchDeletedFiles("a.txt", f.DrivePath("net-src"), "", "", "", ""))["files"].Single()["location"]).Replace('/', '\\');
+		Assert.True(LugClientNetWrapper.RecoverDeletedFile(Deleted()));
 		Assert.True(File.Exists(Path.Combine(F.Server.Root, "net-src", "a.txt")));
 		Assert.Equal(0, Run(Op("delete", false, "a.txt")));
-		deleted = f.Drive + ":" + ((string)JObject.Parse(BridgeWrapper.SearchDeletedFiles("a.txt", f.DrivePath("net-src"), "", "", "", ""))["files"].Single()["location"]).Replace('/', '\\');
-		Assert.True(LugClientNetWrapper.PurgeDeletedFile(deleted));
+		Assert.True(LugClientNetWrapper.PurgeDeletedFile(Deleted()));
 	}
 
 	[Fact]
 	public void RequestsFailWithNoBridgeListening()
 	{
-		string p = Put("net", "n.txt");
+		string p = f.Put("net", "n.txt");
 		BridgeWrapper.UnmountAll();
 		try
 		{

@@ -2,6 +2,7 @@
 // Use it: put [Collection("Server")] on the test class and take `ServerFixture f` in its constructor.
 //   ServerFixture.Server        the in-process LugServer.Server on 127.0.0.1 (its Root, DataDir, Local(), ...)
 //   f.Drive                     the mounted drive letter (signed in as User1); drive paths are f.DrivePath("dir\\f.txt") = "Z:\dir\f.txt"
+//   f.Put(folder, name)         writes a file on the server, shows its folder on the drive and returns its drive path
 //   Admin, User1, User2, TotpUser: account IDs; Password(id) gives the password; TotpUser must sign in with TOTP
 //   f.As(User2)                 signs in as another user until the returned IDisposable is disposed (back to User1)
 //   f.SignIn(id)                signs out and mounts as id (returns the Mount result)
@@ -36,7 +37,7 @@ public class ServerFixture : IDisposable
 		string dir = Path.Combine(Path.GetTempPath(), "lug-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		Environment.CurrentDirectory = dir;
-		Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", System.IO.Path.Combine(dir, "registry"));   // this run's own HKLM (Mono's is machine-wide)
+		Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));   // this run's own HKLM (Mono's is machine-wide)
 		File.WriteAllText(Path.Combine(dir, "accounts.json"), new JObject
 		{
 			["MinClientVersion"] = "1.0.0.0",
@@ -72,6 +73,15 @@ public class ServerFixture : IDisposable
 	public static string Password(string id) => id + "-secret";
 
 	public string DrivePath(string path) => Drive + ":\\" + path;
+
+	/// <summary>Writes a file on the server and shows its folder on the drive; returns its drive path.</summary>
+	public string Put(string folder, string name, string text = "text")
+	{
+		Directory.CreateDirectory(Path.Combine(Server.Root, folder));
+		File.WriteAllText(Path.Combine(Server.Root, folder, name), text);
+		BridgeWrapper.FolderChangeNotify(DrivePath(folder));
+		return DrivePath(folder + "\\" + name);
+	}
 
 	/// <summary>Signs out (if signed in) and mounts as id; returns the Mount result (the drive letter on success).</summary>
 	public sbyte SignIn(string id, string password = null)

@@ -31,6 +31,7 @@ namespace LugExt.Tests
         public ExtFixture()
         {
             string dir = Path.Combine(Path.GetTempPath(), "lugext-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));   // this run's own HKLM (Mono's is machine-wide)
             Root = Path.Combine(dir, "files");
             Directory.CreateDirectory(Path.Combine(Root, "dir"));
             foreach (string name in new[] { "plain.txt", "other.txt", "secret.txt", "gone.txt", "lockme.txt", "ov-secure.txt", "ov-access.txt", "ov-access-mine.txt" })
