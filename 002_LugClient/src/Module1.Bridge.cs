@@ -19,8 +19,7 @@ using System.Text;
 using System.Threading;
 
 // The bridge's core (server requests, reports, the drive) and the natives of sign-in, session, settings and
-// secure programs. The virtual drive (CBFS) and the security driver have plain stand-ins here, marked as such:
-// the LugClient assembly can't reference stubs/.
+// secure programs. The virtual drive (CBFS), the security driver and the opened documents are stand-ins in stubs/Bridge.
 
 /// <summary>
 /// The bridge: the state behind gvi(). The managed bridge keeps its state in Module1's static fields.
@@ -228,83 +227,12 @@ internal partial class Module1
 		Report(code, DecodeUtf8((sbyte*)p1), DecodeUtf8((sbyte*)p2));
 	}
 
-	/// <summary>
-	/// Stands in for the virtual drive (CBFS): the drive's files are a folder named "<Drive>:" in the current
-	/// directory. This refreshes serverFolder there from the server (files added, changed and removed).
-	/// </summary>
-	internal static void SyncDrive(string serverFolder)
-	{
-		JObject reply = Call("SyncDrive", new { path = serverFolder });
-		if (Drive == '\0' || !Ok(reply))
-		{
-			return;
-		}
-		string local = LocalDrivePath(serverFolder);
-		if (reply["result"].Type == JTokenType.Null)
-		{
-			Delete(local);
-			return;
-		}
-		HashSet<string> listed = new HashSet<string>();
-		foreach (JObject f in reply["result"])
-		{
-			string path = LocalDrivePath((string)f["path"]);
-			listed.Add(path);
-			if ((bool)f["folder"])
-			{
-				Directory.CreateDirectory(path);
-			}
-			else
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(path));
-				File.WriteAllBytes(path, Convert.FromBase64String((string)f["data"]));
-				File.SetLastWriteTimeUtc(path, (DateTime)f["modified"]);
-			}
-		}
-		if (!listed.Contains(local))
-		{
-			Directory.CreateDirectory(local);
-		}
-		if (Directory.Exists(local))
-		{
-			foreach (string path in Directory.GetFileSystemEntries(local, "*", SearchOption.AllDirectories).Where(p => !listed.Contains(p)).OrderByDescending(p => p.Length))
-			{
-				Delete(path);
-			}
-		}
-	}
-
-	static void Delete(string path)
-	{
-		if (Directory.Exists(path))
-		{
-			Directory.Delete(path, true);
-		}
-		else if (File.Exists(path))
-		{
-			File.Delete(path);
-		}
-	}
-
-	/// <summary>
-	/// Drive stand-in: "\dir\f" -> the local path "./Z:/dir/f".
-	/// </summary>
-	internal static string LocalDrivePath(string serverPath)
-	{
-		return Path.GetFullPath(Path.Combine(Drive + ":", serverPath.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar)));
-	}
-
 	// ---- Sign-in, session and drive ----
 
 	static string loginID;
 	static string loginPassword;
 	static string clientVersion;
 	static Func<sbyte> lastMount;
-
-	/// <summary>
-	/// Stands in for the security driver: always running (a mount with security enforcement fails with -102 otherwise).
-	/// </summary>
-	internal static bool SecurityDriverRunning = true;
 
 	/// <summary>
 	/// Signs in and mounts: the drive letter on success, 0 on a wrong ID, password or second factor, -100 client version
@@ -324,6 +252,10 @@ internal partial class Module1
 
 	static sbyte Mount(string address, uint port, string id, string password, string second, bool paper, sbyte driveLetter, string label, string version)
 	{
+		if (SessionToken != null)
+		{
+			Call("Logout", null);   // the session this sign-in replaces is not left open
+		}
 		ServerAddress = address;
 		ServerPort = port;
 		loginID = id;
@@ -343,7 +275,15 @@ internal partial class Module1
 			SessionToken = null;
 			return -102;
 		}
-		lastMount = () => Mount(address, port, id, loginPassword, second, paper, (sbyte)letter, label, version);
+		lastMount = () => SessionToken != null && Ok(Call("GetSessionInfo", null)) ? Mounted(letter) : Mount(address, port, id, loginPassword, second, paper, (sbyte)letter, label, version);
+		return Mounted(letter);
+	}
+
+	/// <summary>
+	/// Shows the signed-in session's drive at letter; returns the letter.
+	/// </summary>
+	static sbyte Mounted(char letter)
+	{
 		Drive = letter;
 		SyncDrive("\\");
 		StartListener();
@@ -352,20 +292,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Drive stand-in: the first letter from Z down to D with no "<letter>:" folder here.
+	/// RetryMount: mounts the drive again in the session while the server still knows it, else signs in again as the
+	/// last Mount did.
 	/// </summary>
-	static char FreeDrive()
-	{
-		for (char c = 'Z'; c > 'C'; c--)
-		{
-			if (!Directory.Exists(c + ":"))
-			{
-				return c;
-			}
-		}
-		return '\0';
-	}
-
 	internal unsafe static sbyte gyq(Bridge* b)
 	{
 		if (lastMount == null)
@@ -374,25 +303,6 @@ internal partial class Module1
 		}
 		UnmountDrive();
 		return lastMount();
-	}
-
-	/// <summary>
-	/// Drive stand-in: removes the "<letter>:" folder and raises report 100 (UNMOUNT).
-	/// </summary>
-	static void UnmountDrive()
-	{
-		StopListener();
-		if (Drive == '\0')
-		{
-			return;
-		}
-		char letter = Drive;
-		Drive = '\0';
-		if (Directory.Exists(letter + ":"))
-		{
-			Directory.Delete(letter + ":", true);
-		}
-		Report(100u, letter.ToString(), null);
 	}
 
 	/// <summary>
@@ -800,89 +710,5 @@ internal partial class Module1
 	internal unsafe static bool gxi(Bridge* b, int pid)
 	{
 		return CheckProcess3(b, pid);
-	}
-
-	// Stands in for the security driver's secure program test: a process under test passes while it is alive.
-
-	static readonly HashSet<int> testedProcesses = new HashSet<int>();
-
-	/// <summary>
-	/// Security driver stand-in: its handle.
-	/// </summary>
-	internal unsafe static Bridge* fig()
-	{
-		return theBridge;
-	}
-
-	static bool Alive(int pid)
-	{
-		try
-		{
-			return !Process.GetProcessById(pid).HasExited;
-		}
-		catch (Exception)
-		{
-			return false;
-		}
-	}
-
-	/// <summary>
-	/// Security driver stand-in: starts testing a running process.
-	/// </summary>
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gvc(Bridge* driver, int pid)
-	{
-		if (!Alive(pid))
-		{
-			return false;
-		}
-		lock (testedProcesses)
-		{
-			testedProcesses.Add(pid);
-		}
-		return true;
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gvd(Bridge* driver, int pid)
-	{
-		lock (testedProcesses)
-		{
-			return testedProcesses.Contains(pid) && Alive(pid);
-		}
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gve(Bridge* driver, int pid)
-	{
-		lock (testedProcesses)
-		{
-			return testedProcesses.Remove(pid);
-		}
-	}
-
-	// ---- Opened documents: a plain stand-in list (title, window) that the bridge fills when it opens a document ----
-
-	internal static readonly List<KeyValuePair<string, IntPtr>> OpenedDocuments = new List<KeyValuePair<string, IntPtr>>();
-
-	internal unsafe static LockHandler* ieb()
-	{
-		return (LockHandler*)theBridge;
-	}
-
-	internal unsafe static sbyte* iep(LockHandler* b, uint index)
-	{
-		lock (OpenedDocuments)
-		{
-			return index < OpenedDocuments.Count ? fei(OpenedDocuments[(int)index].Key) : null;
-		}
-	}
-
-	internal unsafe static HWND__* ieo(LockHandler* b, uint index)
-	{
-		lock (OpenedDocuments)
-		{
-			return index < OpenedDocuments.Count ? (HWND__*)OpenedDocuments[(int)index].Value : null;
-		}
 	}
 }

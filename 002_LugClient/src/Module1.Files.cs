@@ -17,29 +17,53 @@ internal partial class Module1
 		return Result(Call("Lock", new { path = ToServer(file) }));
 	}
 
+	/// <summary>
+	/// OpenWithLock and OpenWithRentalLock: a file whose lock is granted is added to the opened documents.
+	/// </summary>
+	unsafe static sbyte* OpenWith(string cmd, sbyte* file)
+	{
+		JObject reply = Call(cmd, new { path = ToServer(file) });
+		if (Ok(reply) && (bool)reply["result"]["locked"])
+		{
+			DocumentOpened(ToServer(file));
+		}
+		return Result(reply);
+	}
+
 	internal unsafe static sbyte* gxm(Bridge* b, sbyte* file)
 	{
-		return Result(Call("OpenWithLock", new { path = ToServer(file) }));
+		return OpenWith("OpenWithLock", file);
 	}
 
 	internal unsafe static bool gxn(Bridge* b, sbyte* file)
 	{
-		return Ok(Call("OpenWithAccessMode", new { path = ToServer(file) }));
+		if (!Ok(Call("OpenWithAccessMode", new { path = ToServer(file) })))
+		{
+			return false;
+		}
+		DocumentOpened(ToServer(file));
+		return true;
 	}
 
 	internal unsafe static void gxo(Bridge* b, sbyte* file)
 	{
 		Call("AbortOpenWithAccessMode", new { path = ToServer(file) });
+		DocumentClosed(ToServer(file));
 	}
 
 	internal unsafe static sbyte* gxp(Bridge* b, sbyte* file)
 	{
-		return Result(Call("OpenWithRentalLock", new { path = ToServer(file) }));
+		return OpenWith("OpenWithRentalLock", file);
 	}
 
 	internal unsafe static bool gxr(Bridge* b, sbyte* file, bool forcedUnlock)
 	{
-		return Ok(Call("Unlock", new { path = ToServer(file), forced = forcedUnlock }));
+		if (!Ok(Call("Unlock", new { path = ToServer(file), forced = forcedUnlock })))
+		{
+			return false;
+		}
+		DocumentClosed(ToServer(file));
+		return true;
 	}
 
 	internal unsafe static bool gxs(Bridge* b)
@@ -164,7 +188,12 @@ internal partial class Module1
 
 	internal unsafe static bool gxv(Bridge* b, sbyte* file)
 	{
-		return Ok(Call("FinishSecureDocAccessMode", new { path = ToServer(file) }));
+		if (!Ok(Call("FinishSecureDocAccessMode", new { path = ToServer(file) })))
+		{
+			return false;
+		}
+		DocumentClosed(ToServer(file));
+		return true;
 	}
 
 	internal unsafe static sbyte* gyo(Bridge* b, sbyte* searchString, sbyte* excludeString, sbyte* findOption, bool excludeFolderName, bool andSearching, bool tagOnly, sbyte* exts, sbyte* basePath)

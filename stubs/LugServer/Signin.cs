@@ -15,7 +15,6 @@ namespace LugServer
 {
 	public partial class Server
 	{
-		public int DiscoveryPort = 10080;     // UDP port answering FindLugServers
 		UdpClient discovery;
 		readonly Dictionary<string, string> pendingTOTP = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);   // ID -> secret shown, not yet registered
 		readonly Dictionary<string, string> paperQuestion = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); // ID -> expected answer
@@ -265,7 +264,7 @@ namespace LugServer
 		{
 			try
 			{
-				discovery = new UdpClient(new IPEndPoint(IPAddress.Parse(address), DiscoveryPort));
+				discovery = new UdpClient(new IPEndPoint(IPAddress.Parse(address), Port));
 			}
 			catch (SocketException)
 			{

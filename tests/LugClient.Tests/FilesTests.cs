@@ -48,6 +48,16 @@ public class FilesTests
 	}
 
 	[Fact]
+	public void OpenedWithLockIsAnOpenedDocumentUntilUnlocked()
+	{
+		string p = f.Put("opened", "doc.txt");
+		Assert.True((bool)JObject.Parse(BridgeWrapper.OpenWithLock(p))["locked"]);
+		Assert.Equal("doc.txt", BridgeWrapper.GetOpenedDocumentTitle(0));
+		Assert.True(BridgeWrapper.Unlock(p, false));
+		Assert.Null(BridgeWrapper.GetOpenedDocumentTitle(0));
+	}
+
+	[Fact]
 	public void FilesAreFoundByNameAndTagAndLinked()
 	{
 		string report = f.Put("search", "report-2024.txt"), notes = f.Put("search", "notes.doc");

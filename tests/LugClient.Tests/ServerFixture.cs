@@ -49,9 +49,8 @@ public class ServerFixture : IDisposable
 				new JObject { ["ID"] = TotpUser, ["Name"] = "TOTP User", ["Password"] = Password(TotpUser), ["TOTPRequired"] = true, ["PaperPassword"] = PaperPassword }),
 		}.ToString());
 		Server = new Server("127.0.0.1", 0, Path.Combine(dir, "files"));
-		Server.DiscoveryPort = FreeUdpPort();
 		Server.Start();
-		Environment.SetEnvironmentVariable("LUG_DISCOVERY", "127.0.0.1:" + Server.DiscoveryPort);
+		Environment.SetEnvironmentVariable("LUG_DISCOVERY", "127.0.0.1:" + Server.Port);
 		BridgeWrapper.reportCallbackFunc = (code, p1, p2) =>
 		{
 			lock (Reports)
@@ -105,12 +104,6 @@ public class ServerFixture : IDisposable
 		readonly ServerFixture f;
 		public Back(ServerFixture f) { this.f = f; }
 		public void Dispose() => f.SignIn(User1);
-	}
-
-	static int FreeUdpPort()
-	{
-		using (var u = new System.Net.Sockets.UdpClient(0))
-			return ((System.Net.IPEndPoint)u.Client.LocalEndPoint).Port;
 	}
 
 	public void Dispose()

@@ -94,7 +94,9 @@ public class SessionTests : IDisposable
 		len = 20;
 		Assert.True(BridgeWrapper.RequestPaperPasswordAuth("127.0.0.1", (uint)F.Server.Port, pos, &len));
 		string answer = string.Concat(Encoding.UTF8.GetString(pos, 0, len).Split(',').Select(p => F.PaperPassword[int.Parse(p) - 1]));
-		Assert.True(BridgeWrapper.MountPaperPassword("127.0.0.1", (uint)F.Server.Port, F.TotpUser, F.Password(F.TotpUser), answer, 0, "Lug", F.ClientVersion) > 0);
+		sbyte drive = BridgeWrapper.MountPaperPassword("127.0.0.1", (uint)F.Server.Port, F.TotpUser, F.Password(F.TotpUser), answer, 0, "Lug", F.ClientVersion);
+		Assert.True(drive > 0);
+		Assert.Equal(drive, BridgeWrapper.RetryMount());   // the session goes on: the paper question is not asked again
 	}
 
 	[Fact]
