@@ -407,43 +407,45 @@ namespace SyleTia
                                                 mountedDrive = wc.MountedDrive;
                                             }
                                             else if (setupWindow.Result != 1) return;
-
-                                            CommonProgressWindow progressWindow = new CommonProgressWindow();
-                                            progressWindow.Init();
-                                            progressWindow.SetIntermeidate(Common.GetString("Connecting"), Common.GetString("Authentication signing into the server..."));
-                                            progressWindow.ReserveProcessing(new Action(() =>
+                                            else
                                             {
-                                                sbyte totpMountedDrive = BridgeWrapper.MountTOTP(Common.Instance.LugServerAddress
-                                                                                                , Common.Instance.LugServicePort
-                                                                                                , loginID
-                                                                                                , loginPassword
-                                                                                                , setupWindow.TOTPValue
-                                                                                                , driveLetter
-                                                                                                , Common.GetString("AppName")
-                                                                                                , Common.Instance.Info.CInfo.Version);
-                                                Common.RunUI(new Action(() =>
+                                                CommonProgressWindow progressWindow = new CommonProgressWindow();
+                                                progressWindow.Init();
+                                                progressWindow.SetIntermeidate(Common.GetString("Connecting"), Common.GetString("Authentication signing into the server..."));
+                                                progressWindow.ReserveProcessing(new Action(() =>
                                                 {
-                                                    // mountedDrive is captured by both lambdas. It is
-                                                    // set on the UI thread before the progress window
-                                                    // closes, so it already holds the TOTP result when
-                                                    // ShowDialog returns below.
-                                                    mountedDrive = totpMountedDrive;
-                                                    progressWindow.Close();
+                                                    sbyte totpMountedDrive = BridgeWrapper.MountTOTP(Common.Instance.LugServerAddress
+                                                                                                    , Common.Instance.LugServicePort
+                                                                                                    , loginID
+                                                                                                    , loginPassword
+                                                                                                    , setupWindow.TOTPValue
+                                                                                                    , driveLetter
+                                                                                                    , Common.GetString("AppName")
+                                                                                                    , Common.Instance.Info.CInfo.Version);
+                                                    Common.RunUI(new Action(() =>
+                                                    {
+                                                        // mountedDrive is captured by both lambdas. It is
+                                                        // set on the UI thread before the progress window
+                                                        // closes, so it already holds the TOTP result when
+                                                        // ShowDialog returns below.
+                                                        mountedDrive = totpMountedDrive;
+                                                        progressWindow.Close();
+                                                    }));
                                                 }));
-                                            }));
-                                            progressWindow.ShowDialog();
-                                            // Zero or a negative result from the TOTP mount counts
-                                            // as failure. Unlike the branches above, the stored ID
-                                            // and password are not reset here.
-                                            if (mountedDrive <= 0)
-                                            {
-                                                SavePassword.IsChecked = false;
-                                                Password.Password = "";
-                                                Password.Focus();
-                                                ValidatePasswordEnable();
-                                                Signin.IsEnabled = true;
-                                                Settings.IsEnabled = true;
-                                                return;
+                                                progressWindow.ShowDialog();
+                                                // Zero or a negative result from the TOTP mount counts
+                                                // as failure. Unlike the branches above, the stored ID
+                                                // and password are not reset here.
+                                                if (mountedDrive <= 0)
+                                                {
+                                                    SavePassword.IsChecked = false;
+                                                    Password.Password = "";
+                                                    Password.Focus();
+                                                    ValidatePasswordEnable();
+                                                    Signin.IsEnabled = true;
+                                                    Settings.IsEnabled = true;
+                                                    return;
+                                                }
                                             }
                                         }
                                         else
