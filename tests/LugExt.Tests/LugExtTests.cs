@@ -215,6 +215,18 @@ namespace LugExt.Tests
         }
 
         [Fact]
+        public void RegisterSecureProgramOnTheFolderBackgroundRaisesItsReport()
+        {
+            var reported = new ManualResetEventSlim();
+            BridgeWrapper.reportCallbackFunc = (code, p1, p2) => { if (code == 1019) reported.Set(); };
+            var ext = new global::LugExt.LugExt();
+            ext.Initialize("Z:\\dir", new string[0]);
+            ToolStripMenuItem program = ext.QueryContextMenu().Items.OfType<ToolStripMenuItem>().Single(x => x.Text == "FilingBox SMB");
+            program.DropDownItems.OfType<ToolStripMenuItem>().Single(x => x.Text == "Register Secure Program").PerformClick();
+            Assert.True(reported.Wait(5000));
+        }
+
+        [Fact]
         public void EachOverlaysRule()
         {
             SharpIconOverlayHandler[] overlays = { new LugExtOverlayIcon(), new LugExtOverlayIconLockedSecureDoc(), new LugExtOverlayIconSecureDoc(), new LugExtOverlayIconSecureDocAccessMode() };

@@ -186,6 +186,9 @@ namespace LugExt
             var configMenuItem = new ToolStripMenuItem(Resource.Settings, subIcon);
             configMenuItem.Click += (sender, args) => Options();
 
+            var registerSecureProgramMenuItem = new ToolStripMenuItem(Resource.Register_Secure_Program, subIcon);
+            registerSecureProgramMenuItem.Click += (sender, args) => RegisterSecureProgram();
+
             // SelectedItemPaths is copied into a list so Count can be checked more than once.
             List<String> items = new List<string>(SelectedItemPaths);
 
@@ -220,7 +223,7 @@ namespace LugExt
             bool pastable = IsPastable();
 
             // A folder background click, with no selection, gets only search, deleted-file search,
-            // settings and disconnect.
+            // settings, secure program registration and disconnect.
             if (items.Count == 0 )
             {
                 if (pastable == true)
@@ -233,6 +236,7 @@ namespace LugExt
                 parentMenuItem.DropDownItems.Add(searchMenuItem);
                 parentMenuItem.DropDownItems.Add(searchDeleteFilesMenuItem);
                 parentMenuItem.DropDownItems.Add(configMenuItem);
+                parentMenuItem.DropDownItems.Add(registerSecureProgramMenuItem);
                 menu.Items.Add(disconnectMenuItem);
                 menu.Items.Add(parentMenuItem);
                 menu.Items.Add(new ToolStripSeparator());
