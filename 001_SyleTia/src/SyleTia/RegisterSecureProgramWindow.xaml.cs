@@ -244,6 +244,7 @@ namespace SyleTia
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
+            Close();
         }
     }
 }
