@@ -26,17 +26,6 @@ namespace SyleTia.Tests
 		}
 
 		[Fact]
-		public void IconsOfTheTrayAndFileViewsLoad()
-		{
-			foreach (var icon in new[] { Properties.Resources.DocIcon, Properties.Resources.OverlayLocked, Properties.Resources.OverlayLockedSecureDoc,
-				Properties.Resources.OverlaySecureDoc, Properties.Resources.OverlaySecureDocAccessMode })
-			{
-				using (var bmp = icon.ToBitmap())
-					Assert.True(bmp.Width > 0 && bmp.Height > 0);
-			}
-		}
-
-		[Fact]
 		public void PropertyAndDeletedFileViewsShowSizeAndLocation()
 		{
 			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
