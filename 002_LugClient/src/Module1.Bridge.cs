@@ -252,16 +252,12 @@ internal partial class Module1
 
 	static sbyte Mount(string address, uint port, string id, string password, string second, bool paper, sbyte driveLetter, string label, string version)
 	{
-		if (SessionToken != null)
-		{
-			Call("Logout", null);   // the session this sign-in replaces is not left open
-		}
+		Logout();   // the session this sign-in replaces is not left open
 		ServerAddress = address;
 		ServerPort = port;
 		loginID = id;
 		loginPassword = password;
 		clientVersion = version;
-		SessionToken = null;
 		char letter = driveLetter != 0 ? char.ToUpperInvariant((char)driveLetter) : FreeDrive();
 		JObject reply = Call("Mount", new { id, password, second, paper, drive = letter.ToString(), label, client_version = version });
 		if (!Ok(reply))
@@ -271,8 +267,7 @@ internal partial class Module1
 		SessionToken = (string)reply["result"]["session"];
 		if ((bool)reply["result"]["security_enforcement"] && !SecurityDriverRunning)
 		{
-			Call("Logout", null);
-			SessionToken = null;
+			Logout();
 			return -102;
 		}
 		lastMount = () => SessionToken != null && Ok(Call("GetSessionInfo", null)) ? Mounted(letter) : Mount(address, port, id, loginPassword, second, paper, (sbyte)letter, label, version);
@@ -309,6 +304,11 @@ internal partial class Module1
 	/// Shutdown: signs out of the server.
 	/// </summary>
 	internal unsafe static void gzg(Bridge* b)
+	{
+		Logout();
+	}
+
+	static void Logout()
 	{
 		if (SessionToken != null)
 		{
