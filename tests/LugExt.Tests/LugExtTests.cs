@@ -34,7 +34,7 @@ namespace LugExt.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));   // this run's own HKLM (Mono's is machine-wide)
             Root = Path.Combine(dir, "files");
             Directory.CreateDirectory(Path.Combine(Root, "dir"));
-            foreach (string name in new[] { "plain.txt", "other.txt", "secret.txt", "gone.txt", "lockme.txt", "ov-secure.txt", "ov-access.txt", "ov-access-mine.txt" })
+            foreach (string name in new[] { "plain.txt", "other.txt", "secret.txt", "gone.txt", "gone2.txt", "lockme.txt", "ov-secure.txt", "ov-access.txt", "ov-access-mine.txt" })
             {
                 File.WriteAllText(Path.Combine(Root, name), name);
             }
@@ -52,7 +52,7 @@ namespace LugExt.Tests
             Do("alice", "StartSecureDocAccessMode", new { path = "\\ov-access.txt", password = "", access_type = 2 });
             Do("alice", "StartSecureDocAccessMode", new { path = "\\ov-access-mine.txt", password = "", access_type = 2 });
             Do("alice", "Lock", new { path = "\\ov-access-mine.txt" });
-            Do("alice", "DirectOperation", new { action = "delete", source_path = "\\", dest_path = "", overwrite = false, files = new[] { new { name = "gone.txt" } } });
+            Do("alice", "DirectOperation", new { action = "delete", source_path = "\\", dest_path = "", overwrite = false, files = new[] { new { name = "gone.txt" }, new { name = "gone2.txt" } } });
             while ((int)Do("alice", "CheckDirectOperationRunning", new { })["result"]["finish_code"] == 1)
             {
                 Thread.Sleep(50);
@@ -104,10 +104,10 @@ namespace LugExt.Tests
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
         }
 
-        static ContextMenuStrip Menu(string path)
+        static ContextMenuStrip Menu(params string[] paths)
         {
             var ext = new global::LugExt.LugExt();
-            ext.Initialize(null, new[] { path });
+            ext.Initialize(null, paths);
             return ext.QueryContextMenu();
         }
 
@@ -124,9 +124,9 @@ namespace LugExt.Tests
         }
 
         /// <summary>Clicks the menu item; every message box is recorded and answered.</summary>
-        static List<string> Click(string path, string text, DialogResult answer)
+        static List<string> Click(string path, string text, DialogResult answer, params string[] more)
         {
-            ToolStripMenuItem[] all = Menu(path).Items.OfType<ToolStripMenuItem>().SelectMany(x => new[] { x }.Concat(x.DropDownItems.OfType<ToolStripMenuItem>())).ToArray();
+            ToolStripMenuItem[] all = Menu(new[] { path }.Concat(more).ToArray()).Items.OfType<ToolStripMenuItem>().SelectMany(x => new[] { x }.Concat(x.DropDownItems.OfType<ToolStripMenuItem>())).ToArray();
             var boxes = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
@@ -234,7 +234,7 @@ namespace LugExt.Tests
             Assert.Empty(claims("Z:\\plain.txt"));
             Assert.Empty(claims("C:\\other.txt"));
             Assert.Equal(new[] { nameof(LugExtOverlayIcon) }, claims("Z:\\other.txt"));
-            Assert.Equal(new[] { nameof(LugExtOverlayIconLockedSecureDoc), nameof(LugExtOverlayIconSecureDoc) }, claims("Z:\\secret.txt"));
+            Assert.Equal(new[] { nameof(LugExtOverlayIconLockedSecureDoc) }, claims("Z:\\secret.txt"));
             Assert.Equal(new[] { nameof(LugExtOverlayIconSecureDoc) }, claims("Z:\\ov-secure.txt"));
             Assert.Equal(new[] { nameof(LugExtOverlayIconSecureDocAccessMode) }, claims("Z:\\ov-access.txt"));
             Assert.Equal(new[] { nameof(LugExtOverlayIconLockedSecureDoc) }, claims("Z:\\ov-access-mine.txt"));
@@ -246,6 +246,14 @@ namespace LugExt.Tests
             Assert.Equal(new[] { "Are you sure purge the selected the file(s)?" }, Click("Z:\\.trash\\1\\gone.txt", "Purge Deleted File", DialogResult.No));
             Assert.True(File.Exists(Path.Combine(f.Root, ".trash", "1", "gone.txt")));
             Assert.Contains("Recover Deleted File", Items("Z:\\.trash\\1\\gone.txt"));
+        }
+
+        [Fact]
+        public void PurgeOfAMixedSelectionPurgesOnlyTheDeletedFile()
+        {
+            Assert.Equal(new[] { "Are you sure purge the selected the file(s)?" }, Click("Z:\\.trash\\2\\gone2.txt", "Purge Deleted File", DialogResult.Yes, "Z:\\plain.txt"));
+            Assert.False(File.Exists(Path.Combine(f.Root, ".trash", "2", "gone2.txt")));
+            Assert.True(File.Exists(Path.Combine(f.Root, "plain.txt")));
         }
     }
 }

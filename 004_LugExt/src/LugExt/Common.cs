@@ -19,8 +19,8 @@ namespace LugExt
         /// <summary>
         /// Shell change-notification event and flag values passed to SHChangeNotify.
         /// </summary>
-        const long SHCNE_DRIVEADD = 0x08000000;
-        const long SHCNE_UPDATEDIR = 0x00001000;
+        const int SHCNE_DRIVEADD = 0x08000000;
+        const int SHCNE_UPDATEDIR = 0x00001000;
         const uint SHCNF_PATH = 0x0000;
 
         string mountedDrive = null;
@@ -103,7 +103,7 @@ namespace LugExt
         public CopiedInfo Copied = new CopiedInfo();
 
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
-        static extern void SHChangeNotify(long wEventId, UInt32 uFlags, IntPtr dwItem1, IntPtr dwItem2);
+        static extern void SHChangeNotify(int wEventId, UInt32 uFlags, IntPtr dwItem1, IntPtr dwItem2);
 
         public void RefreshExplorer()
         {
@@ -146,9 +146,7 @@ namespace LugExt
 
                         JObject j_res = JObject.Parse(res);
 
-                        // Missing keys count as false here; the other two getters cast directly,
-                        // so a missing key there throws, is logged, and leaves the flags
-                        // unchecked.
+                        // Missing keys count as false, here and in the other two getters.
                         isCloudService = (j_res["multi-domain"] != null) && ((bool)j_res["multi-domain"]);
                         isSecurityEnforcement = (j_res["security_enforcement"] != null) && ((bool)j_res["security_enforcement"]);
                         isWebclientSupport = (j_res["webclient_support"] != null) && ((bool)j_res["webclient_support"]);
@@ -181,9 +179,9 @@ namespace LugExt
 
                         JObject j_res = JObject.Parse(res);
 
-                        isCloudService = (bool)j_res["multi-domain"];
-                        isSecurityEnforcement = (bool)j_res["security_enforcement"];
-                        isWebclientSupport = (bool)j_res["webclient_support"];
+                        isCloudService = (j_res["multi-domain"] != null) && ((bool)j_res["multi-domain"]);
+                        isSecurityEnforcement = (j_res["security_enforcement"] != null) && ((bool)j_res["security_enforcement"]);
+                        isWebclientSupport = (j_res["webclient_support"] != null) && ((bool)j_res["webclient_support"]);
                         checkedServerConfiguration = true;
                     }
                     catch (Exception Ex)
@@ -213,9 +211,9 @@ namespace LugExt
 
                         JObject j_res = JObject.Parse(res);
 
-                        isCloudService = (bool)j_res["multi-domain"];
-                        isSecurityEnforcement = (bool)j_res["security_enforcement"];
-                        isWebclientSupport = (bool)j_res["webclient_support"];
+                        isCloudService = (j_res["multi-domain"] != null) && ((bool)j_res["multi-domain"]);
+                        isSecurityEnforcement = (j_res["security_enforcement"] != null) && ((bool)j_res["security_enforcement"]);
+                        isWebclientSupport = (j_res["webclient_support"] != null) && ((bool)j_res["webclient_support"]);
                         checkedServerConfiguration = true;
                     }
                     catch (Exception Ex)

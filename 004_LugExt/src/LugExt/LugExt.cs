@@ -1246,8 +1246,7 @@ namespace LugExt
                         catch (Exception err)
                         {
                             // Only this one HResult leads to the "Open With" dialog. Any other
-                            // exception from Process.Start is swallowed, and the file stays locked
-                            // with no error shown.
+                            // exception from Process.Start is shown, and the file stays locked.
                             if (err.HResult == -2147467259)
                             {
                                 try
@@ -1258,6 +1257,10 @@ namespace LugExt
                                 {
                                     Common.Instance.ShowError(Resource.Failed_to_open_with_a_lock + ". " + e.ToString());
                                 }
+                            }
+                            else
+                            {
+                                Common.Instance.ShowError(Resource.Failed_to_open_with_a_lock + ". " + err.ToString());
                             }
                         }
                     }
@@ -1325,6 +1328,10 @@ namespace LugExt
                                     Common.Instance.ShowError(Resource.Failed_to_open_with_the_access_mode + ". " + e.ToString());
                                 }
                             }
+                            else
+                            {
+                                Common.Instance.ShowError(Resource.Failed_to_open_with_the_access_mode + ". " + err.ToString());
+                            }
                         }
                     }
                 }
@@ -1351,14 +1358,12 @@ namespace LugExt
                     }
                 }
 
-                // Progress is counted over every selected path, but it is divided by the number of
-                // unlockable paths.
                 int progressCount = 0;
                 bool failed = false;
 
                 LugClientNetWrapper.ShowProgress(Resource.Unlocking_files___);
 
-                foreach (String path in SelectedItemPaths)
+                foreach (String path in unlockablePaths)
                 {
                     if (progressCount == 0)
                     {
@@ -1812,7 +1817,7 @@ namespace LugExt
 
                 // Each purge result is checked on its own. Any false sets the shared failure flag,
                 // which is reported once at the end.
-                foreach (String path in SelectedItemPaths)
+                foreach (String path in purgeablePaths)
                 {
                     if (count == 0)
                     {
@@ -1912,6 +1917,7 @@ namespace LugExt
                         if (String.IsNullOrEmpty(lockRet))
                         {
                             failed = true;
+                            secureDocumentMap.Remove(path);
                         }
                         else
                         {

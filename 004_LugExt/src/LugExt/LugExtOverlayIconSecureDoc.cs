@@ -19,9 +19,9 @@ namespace LugExt
             {
                 Common.FileActionAttribute attr = Common.Instance.GetFileActionAttribute(path, false);
 
-                // Matches protected documents outside access mode regardless of lock owner, so a
-                // locked one also qualifies for the locked-protected overlay.
-                if (attr != null && attr.IsSecureDocument == true && attr.IsSecureDocumentAccessMode == false)
+                // Matches unlocked protected documents outside access mode; a locked one is left to
+                // the locked-protected overlay.
+                if (attr != null && string.IsNullOrEmpty(attr.LockOwner) && attr.IsSecureDocument == true && attr.IsSecureDocumentAccessMode == false)
                 {
                     return true;
                 }

@@ -118,7 +118,7 @@ namespace cutie
                 return "";
             }
 
-            return (String)BaseKey.GetValue(key);
+            return BaseKey.GetValue(key) as String;
         }
 
 
