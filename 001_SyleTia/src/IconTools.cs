@@ -26,6 +26,9 @@ public static class IconTools {
     [DllImport("user32.dll")]
     static extern bool DestroyIcon(IntPtr hIcon);
 
+    [DllImport("gdi32.dll")]
+    public static extern bool DeleteObject(IntPtr hObject);
+
     public static Icon GetIconForFile(string path, ShellIconSize size) {
         return GetIcon(path, 0, (uint)size);
     }

@@ -38,5 +38,14 @@ namespace SyleTia.Tests
 			string path = @"Z:\docs\a.txt";
 			Assert.Equal(@"Z:\docs", path.SubstringEx(0, path.LastIndexOf("\\")));
 		}
+
+		[Fact]
+		public void JsonIndexerReadsAMissingKeyAsNull()
+		{
+			NMJsonPaser json = new NMJsonPaser();
+			json.NMJsonParser("{\"user_id\":\"kim\"}");
+			Assert.Equal("kim", json["user_id"]);
+			Assert.Null(json["user_name"]);
+		}
 	}
 }

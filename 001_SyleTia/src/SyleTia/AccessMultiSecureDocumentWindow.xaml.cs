@@ -55,7 +55,9 @@ namespace SyleTia
             if (string.IsNullOrEmpty(session))
             {
                 BridgeWrapper.SetLastError(Common.GetString("Can't get the session information. Contact with an administrator"));
-                this.Close();
+                // Closing inside the constructor would make the caller's ShowDialog throw, so the
+                // window closes once it is shown.
+                Loaded += (sender, args) => Close();
             }
             else
             {
@@ -69,7 +71,7 @@ namespace SyleTia
                 catch (Exception)
                 {
                     BridgeWrapper.SetLastError(Common.GetString("Exception occurred while processing the start secure document access mode. Contact with an administrator"));
-                    this.Close();
+                    Loaded += (sender, args) => Close();
                     return;
                 }
 

@@ -50,8 +50,8 @@ namespace SyleTia {
 			}
 		}
 
-		const long SHCNE_DRIVEADD = 0x08000000;
-		const long SHCNE_UPDATEDIR = 0x00001000;
+		const int SHCNE_DRIVEADD = 0x08000000;
+		const int SHCNE_UPDATEDIR = 0x00001000;
 		const UInt32 SHCNF_PATH = 0;
 
 		public string LugServerAddress = null;
@@ -123,7 +123,7 @@ namespace SyleTia {
 		public LanguageType Language = LanguageType.Korean;
 
 		[DllImport("shell32.dll", CharSet = CharSet.Auto)]
-		static extern void SHChangeNotify(long wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
+		static extern void SHChangeNotify(int wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
 
 		[DllImport("user32.dll")]
 		private static extern bool SetForegroundWindow(IntPtr hWnd);
@@ -265,7 +265,7 @@ namespace SyleTia {
 					}
 					return false;
 				}
-			} else if (Instance.Info.SSLCertificates.IsAllowdInvalidCertificates) {
+			} else if (Instance.Info.SSLCertificates.IsAllowdInvalidCertificates && sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && !string.IsNullOrWhiteSpace(trustedMsg)) {
 				NMLog.Warrning(string.Format("RemoteCertificateValidationCallback :{0}", trustedMsg));
 				return true;
 			}
@@ -489,6 +489,7 @@ namespace SyleTia {
 		}
 
 		public static void StartMultiSecureDocAccessMode(string files) {
+			BridgeWrapper.SetLastError("");
 			StartMultiSecureDocumentAccessModeWindow startmultisecuredocsaccessmodewindow = new StartMultiSecureDocumentAccessModeWindow(files);
 			startmultisecuredocsaccessmodewindow.ShowDialog();
 			if (BridgeWrapper.GetLastError().IsEmpty())
@@ -688,7 +689,10 @@ namespace SyleTia {
 						}
 
 						HideProgress();
-						Common.ExitApplication();
+						if (result)
+							Common.ExitApplication();
+						else
+							ShowError("업데이트 파일 실행에 실패하였습니다.\n증상 반복 시 관리자가에 문의하시기 바랍니다.");
 					});
 				} else {
 					RunUI(() => {

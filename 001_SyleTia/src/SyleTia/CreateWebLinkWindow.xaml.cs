@@ -44,8 +44,8 @@ namespace SyleTia
             var info = new FileInfo(path);
             // A directory is expanded only one level deep in practice through recursion on
             // Directory.GetFiles, which lists files only, so subfolders inside it are not
-            // collected.
-            if (info != null)
+            // collected. A listed path that no longer exists adds nothing.
+            if (info.Exists || Directory.Exists(path))
             {
                 if ((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                 {
@@ -117,9 +117,8 @@ namespace SyleTia
             var year = (int)resultObj["expire_year"];
             var month = (int)resultObj["expire_month"];
             var day = (int)resultObj["expire_day"];
-            // The server date is midnight UTC; converting to local time can move the shown day,
-            // for example 2 at 00:00 UTC becomes day 1 at 19:00 in UTC-5.
-            var expireDate = new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
+            // The server date is a day; it is shown as that day in every time zone.
+            var expireDate = new DateTime(year, month, day);
             ExpiredAt.SelectedDate = expireDate;
 
             Validate();
@@ -148,15 +147,16 @@ namespace SyleTia
         
         private bool Process()
         {
-            if (Password.Password != PasswordConfirm.Password)
+            if (ProtectedByPassword.IsChecked.Value && Password.Password != PasswordConfirm.Password)
             {
                 Common.ShowError(Common.GetString("Passwords are mismatch"));
                 return false;
             }
 
-            // A non-numeric or overflowing count is swallowed and sent as 0.
+            // A count is sent only while the count limit is checked; a non-numeric or overflowing
+            // count is refused.
             int downloadLimits = 0;
-            if (!string.IsNullOrEmpty(DownloadLimits.Text))
+            if (LimitedByCount.IsChecked.Value && !string.IsNullOrEmpty(DownloadLimits.Text))
             {
                 try
                 {
@@ -164,15 +164,21 @@ namespace SyleTia
                 }
                 catch (Exception)
                 {
+                    Common.ShowError(Common.GetString("Input Values"));
+                    return false;
                 }
             }
-            // The picked local midnight is converted back to UTC before splitting into year, month
-            // and day, mirroring the conversion in Init.
-            var expireDate = ExpiredAt.SelectedDate.Value.ToUniversalTime();
+            if (!ExpiredAt.SelectedDate.HasValue)
+            {
+                Common.ShowError(Common.GetString("Input Values"));
+                return false;
+            }
+            // The picked day is sent as is, as the server reads it as a day.
+            var expireDate = ExpiredAt.SelectedDate.Value;
 
             var send = new JObject();
             send["id"] = ID;
-            send["password"] = Password.Password;
+            send["password"] = ProtectedByPassword.IsChecked.Value ? Password.Password : "";
             send["download_limits"] = downloadLimits;
             send["expire_year"] = expireDate.Year;
             send["expire_month"] = expireDate.Month;

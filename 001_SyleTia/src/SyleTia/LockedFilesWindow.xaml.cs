@@ -143,9 +143,6 @@ namespace SyleTia
                     if (diff.TotalHours > 72)
                     {
                         forcely = true;
-                        // Stops scanning at the first stale foreign lock, so secure-document
-                        // access is not checked for the selected files after it.
-                        break;
                     }
                 }
 
@@ -254,9 +251,13 @@ namespace SyleTia
                             {
                                 var icon = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon);
                                 var bmp = icon.ToBitmap();
+                                var hBitmap = bmp.GetHbitmap();
                                 var bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+                                    hBitmap, IntPtr.Zero, Int32Rect.Empty,
                                     BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
+                                IconTools.DeleteObject(hBitmap);
+                                bmp.Dispose();
+                                icon.Dispose();
                                 // Icons for other extensions are cached in Common.AppIconBitmaps
                                 // keyed by upper-case extension, so every item with the same
                                 // extension shares one bitmap.
@@ -268,9 +269,13 @@ namespace SyleTia
                         {
                             var icon = IconTools.GetIconForFile(Path, ShellIconSize.LargeIcon);
                             var bmp = icon.ToBitmap();
+                            var hBitmap = bmp.GetHbitmap();
                             var bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+                                    hBitmap, IntPtr.Zero, Int32Rect.Empty,
                                     BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
+                            IconTools.DeleteObject(hBitmap);
+                            bmp.Dispose();
+                            icon.Dispose();
                             DocIconSource = bmpSrc;
                             return bmpSrc;
                         }

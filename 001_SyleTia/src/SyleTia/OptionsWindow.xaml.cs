@@ -166,6 +166,22 @@ namespace SyleTia
 			}
 			else
 			{
+				if (IsCloudService.IsChecked.Value == false)
+				{
+					int port;
+					if (!int.TryParse(ServicePort.Text, out port) || port < 0 || port > 65535)
+					{
+						Common.ShowError(Common.GetString("The service port is invalid"));
+						return;
+					}
+					Common.Instance.LugServerAddress = ServerAddress.Text;
+					Common.Instance.LugServicePort = (uint)port;
+					Common.RegCtrl.Reg_KeySetValue(Controls.RegstrCtrl.Reg_Type.HKLM_TYPE, Common.RegKey, "ServerAddress", Common.Instance.LugServerAddress);
+					Common.RegCtrl.Reg_KeySetValue(Controls.RegstrCtrl.Reg_Type.HKLM_TYPE, Common.RegKey, "ServerPort", Common.Instance.LugServicePort.ToString());
+				}
+				Common.Instance.Info.IsCloud = IsCloudService.IsChecked.Value;
+				GartaNo.Util.NMXmlHelper.XmlSerializerToFile(Common.Instance.Info, string.Format(@"{0}Resources\Info.xml", AppDomain.CurrentDomain.BaseDirectory));
+
 				string mountDrive = MountDrive.Text;
                 // Storing "*" keeps the drive automatic instead of pinning the letter that happens
                 // to be shown now.

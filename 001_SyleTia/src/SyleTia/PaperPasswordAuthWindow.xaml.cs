@@ -97,7 +97,7 @@ namespace SyleTia
             {
                 // Mounting can block on the network, so it runs off the UI thread; answer is
                 // copied first because controls may only be read on the UI thread.
-                sbyte mountedDrive = BridgeWrapper.MountPaperPassword(serverAddress, servicePort, loginID, password, answer, driveLetter, "FilingBox", Common.Instance.Info.CInfo.Version);
+                sbyte mountedDrive = BridgeWrapper.MountPaperPassword(serverAddress, servicePort, loginID, password, answer, driveLetter, driveLabel, clientVersion);
                 Common.RunUI(delegate ()
                 {
                     this.MountedDrive = mountedDrive;

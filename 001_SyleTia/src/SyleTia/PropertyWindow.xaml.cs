@@ -110,10 +110,9 @@ namespace SyleTia
                 Revisions.Text = "-";
             }
 
-            // Searches the whole path, so a dot in a folder name with none in the file name yields
-            // an "extension" containing path separators.
+            // A dot before the last backslash belongs to a folder name, so the file has no extension.
             idx = path.LastIndexOf('.');
-            if (idx == -1)
+            if (idx == -1 || idx < path.LastIndexOf('\\'))
             {
                 FileIcon.Source = Common.Instance.DefaultAppIcon();
             } else
@@ -124,8 +123,13 @@ namespace SyleTia
                 // file itself and never cached by extension.
                 if (ext.Equals("EXE") || ext.Equals("ICO"))
                 {
-                    System.Drawing.Bitmap b = IconTools.GetIconForFile(path, ShellIconSize.LargeIcon).ToBitmap();
-                    BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(b.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
+                    System.Drawing.Icon icon = IconTools.GetIconForFile(path, ShellIconSize.LargeIcon);
+                    System.Drawing.Bitmap b = icon.ToBitmap();
+                    IntPtr hBitmap = b.GetHbitmap();
+                    BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
+                    IconTools.DeleteObject(hBitmap);
+                    b.Dispose();
+                    icon.Dispose();
 
                     FileIcon.Source = source;
                 } else
@@ -135,8 +139,13 @@ namespace SyleTia
                     if (Common.AppIconBitmaps.Contains(ext))
                         FileIcon.Source = (BitmapSource)Common.AppIconBitmaps[ext];
 
-                    System.Drawing.Bitmap b = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon).ToBitmap();
-                    BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(b.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
+                    System.Drawing.Icon icon = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon);
+                    System.Drawing.Bitmap b = icon.ToBitmap();
+                    IntPtr hBitmap = b.GetHbitmap();
+                    BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
+                    IconTools.DeleteObject(hBitmap);
+                    b.Dispose();
+                    icon.Dispose();
 
                     // Shared cache keyed by upper-cased extension, for example "DOCX", reused by
                     // later windows.

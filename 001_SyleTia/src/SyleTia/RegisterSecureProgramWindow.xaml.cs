@@ -11,10 +11,10 @@ namespace SyleTia
     public partial class RegisterSecureProgramWindow : Window
     {
         /// <summary>
-        /// Static, so every instance of this window shares one stop flag; volatile so the polling
-        /// thread sees a Stop click.
+        /// One per examination, so a Stop click or closing the window ends only the polling
+        /// thread of that run.
         /// </summary>
-        static volatile bool stopRequested = false;
+        CancellationTokenSource stopRequested = null;
         public RegisterSecureProgramWindow()
         {
             InitializeComponent();
@@ -48,6 +48,7 @@ namespace SyleTia
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            stopRequested?.Cancel();
         }
 
         /// <summary>
@@ -116,19 +117,19 @@ namespace SyleTia
                 return;
             }
 
-            // Reset only after a successful start, so a stop from an earlier run does not end the
-            // new loop at once.
-            stopRequested = false;
+            // A new source only after a successful start, so a stop of an earlier run neither
+            // ends the new loop nor lets the earlier one go on.
+            CancellationTokenSource stop = stopRequested = new CancellationTokenSource();
 
             Thread t = new Thread(() =>
             {
                 bool passed = false;
-                while (!stopRequested)
+                while (!stop.IsCancellationRequested)
                 {
                     // The pass state is checked once per second; a Stop click can take up to a
                     // second to end the loop.
                     Thread.Sleep(1000);
-                    if (LugClient.BridgeWrapper.IsPassedTestingSecureProgram(pid))
+                    if (!stop.IsCancellationRequested && LugClient.BridgeWrapper.IsPassedTestingSecureProgram(pid))
                     {
                         passed = true;
                         break;
@@ -163,7 +164,7 @@ namespace SyleTia
             ProcessID.IsEnabled = true;
             Exam.IsEnabled = true;
             ProcessID.Focus();
-            stopRequested = true;
+            stopRequested.Cancel();
         }
 
         private unsafe void Register_Click(object sender, RoutedEventArgs e)

@@ -25,6 +25,8 @@ namespace SyleTia
         {
             InitializeComponent();
             Comment.Text = comment;
+            // Setting Text raised TextChanged; only the user's edits count.
+            updated = false;
             this.path = path;
             this.seq = seq;
         }

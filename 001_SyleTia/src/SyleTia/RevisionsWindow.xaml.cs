@@ -171,9 +171,14 @@ namespace SyleTia
                 {
                     // This reads the icon from the file at path itself, so the file has to exist
                     // locally.
-                    Bitmap sBitmap = System.Drawing.Icon.ExtractAssociatedIcon(path).ToBitmap();
+                    System.Drawing.Icon sIcon = System.Drawing.Icon.ExtractAssociatedIcon(path);
+                    Bitmap sBitmap = sIcon.ToBitmap();
+                    IntPtr sHBitmap = sBitmap.GetHbitmap();
 
-                    BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
+                    BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
+                    IconTools.DeleteObject(sHBitmap);
+                    sBitmap.Dispose();
+                    sIcon.Dispose();
 
                     Common.AppIconBitmaps[ext] = docIconSource;
                     DocIcon.Source = docIconSource;
@@ -374,12 +379,18 @@ namespace SyleTia
                             try
                             {
                                 Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + sFilePath);
+                                break;
                             }
                             catch (Exception ex3)
                             {
                                 Common.ShowError(Common.GetString("Failed to open a file") + ". " + ex3.ToString());
                             }
                         }
+
+                        // Nothing was opened, so the copy is released as on the failure paths above.
+                        if (sActionAttribute != null && sActionAttribute.IsSecureDocument)
+                            BridgeWrapper.AbortOpenWithAccessMode(sFilePath);
+                        BridgeWrapper.ReleaseRevisionCopy(sFilePath);
                     }
                 }
                 break;

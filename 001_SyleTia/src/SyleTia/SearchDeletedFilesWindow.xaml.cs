@@ -52,9 +52,14 @@ namespace SyleTia
                         {
                             if ( DocIconSource == null )
                             {
-                                Bitmap sBitmap = IconTools.GetIconForFile( Location, ShellIconSize.LargeIcon).ToBitmap();
+                                Icon sIcon = IconTools.GetIconForFile( Location, ShellIconSize.LargeIcon);
+                                Bitmap sBitmap = sIcon.ToBitmap();
+                                IntPtr sHBitmap = sBitmap.GetHbitmap();
 
-                                BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
+                                BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
+                                IconTools.DeleteObject(sHBitmap);
+                                sBitmap.Dispose();
+                                sIcon.Dispose();
 
                                 DocIconSource = docIconSource;
 
@@ -70,9 +75,14 @@ namespace SyleTia
                         }
                         else
                         {
-                            Bitmap sBitmap = IconTools.GetIconForExtension( "." + ext, ShellIconSize.LargeIcon).ToBitmap();
+                            Icon sIcon = IconTools.GetIconForExtension( "." + ext, ShellIconSize.LargeIcon);
+                            Bitmap sBitmap = sIcon.ToBitmap();
+                            IntPtr sHBitmap = sBitmap.GetHbitmap();
 
-                            BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
+                            BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
+                            IconTools.DeleteObject(sHBitmap);
+                            sBitmap.Dispose();
+                            sIcon.Dispose();
 
                             Common.AppIconBitmaps[ext] = docIconSource;
                             return docIconSource;

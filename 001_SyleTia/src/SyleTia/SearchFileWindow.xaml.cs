@@ -49,24 +49,34 @@ namespace SyleTia
                         {
                             if (Common.AppIconBitmaps.Contains(ext))
                                 return (BitmapSource)Common.AppIconBitmaps[ext]; 
-                            var isBitmap = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon).ToBitmap();
+                            var icon = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon);
+                            var isBitmap = icon.ToBitmap();
+                            var hBitmap = isBitmap.GetHbitmap();
                             BitmapSource bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    isBitmap.GetHbitmap(),
+                                    hBitmap,
                                     IntPtr.Zero,
                                     System.Windows.Int32Rect.Empty,
                                     BitmapSizeOptions.FromWidthAndHeight(isBitmap.Width, isBitmap.Height));
+                            IconTools.DeleteObject(hBitmap);
+                            isBitmap.Dispose();
+                            icon.Dispose();
                             Common.AppIconBitmaps[ext] = bs;
                             return bs; 
                         }
                         else {
                             if (DocIconSource == null) {
-                                var isBitmap = IconTools.GetIconForFile(FullPath,  ShellIconSize.LargeIcon).ToBitmap();
+                                var icon = IconTools.GetIconForFile(FullPath,  ShellIconSize.LargeIcon);
+                                var isBitmap = icon.ToBitmap();
+                                var hBitmap = isBitmap.GetHbitmap();
 
                                 BitmapSource bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    isBitmap.GetHbitmap(),
+                                    hBitmap,
                                     IntPtr.Zero,
                                     System.Windows.Int32Rect.Empty,
                                     BitmapSizeOptions.FromWidthAndHeight(isBitmap.Width, isBitmap.Height));
+                                IconTools.DeleteObject(hBitmap);
+                                isBitmap.Dispose();
+                                icon.Dispose();
                                 DocIconSource = bs;
                                 return bs;
                             } else return DocIconSource;
@@ -239,7 +249,6 @@ namespace SyleTia
             foreach (ResultFile rr in lst.SelectedItems)
             {
                 var srcPath = rr.FullPath;
-                FileAttributes attr = File.GetAttributes(srcPath);
                 Common.FileActionAttribute ret = Common.Instance.GetFileActionAttribute(srcPath, true);
 
                 if (ret == null)
@@ -262,6 +271,7 @@ namespace SyleTia
 
                 // Folders cannot be locked or opened for editing, so only files feed the lock and
                 // secure-document flags. File.GetAttributes throws if the path no longer exists.
+                FileAttributes attr = File.GetAttributes(srcPath);
                 if ((attr & FileAttributes.Directory) != FileAttributes.Directory)
                 {
                     if (string.IsNullOrEmpty(ret.LockOwner))
@@ -606,8 +616,10 @@ namespace SyleTia
                     continue;
                 }
 
-                // Same rules as the context menu, except no directory check is made here, so a
-                // selected folder can also enable edit mode.
+                // Same rules as the context menu: folders do not feed the lock and secure-document
+                // flags.
+                if (Directory.Exists(srcPath))
+                    continue;
                 if (string.IsNullOrEmpty(ret.LockOwner))
                 {
                     anyCanLock = true;

@@ -1,5 +1,6 @@
 using SyleTia.cutie;
 using SyleTia.Controls;
+using GartaNo.Util;
 using LugClient;
 using Newtonsoft.Json.Linq;
 using System;
@@ -137,17 +138,17 @@ namespace SyleTia
 			if(!IsCloudService.IsChecked.Value)
 			{
 				int port;
-				if (!int.TryParse(ServicePort.Text, out port))
+				if (!int.TryParse(ServicePort.Text, out port) || port < 0 || port > 65535)
 				{
 					Common.ShowError(Common.GetString("The service port is invalid"));
 					return;
 				}
 				Common.Instance.LugServerAddress = ServerAddress.Text;
-				// TryParse accepts negative numbers, and the cast to uint wraps them, so -1 is
-				// stored as 4294967295.
 				Common.Instance.LugServicePort = (uint)port;
 			}
 			Common.Instance.OpenExplorer = OpenExplorer.IsChecked.Value;
+			Common.Instance.Info.IsCloud = IsCloudService.IsChecked.Value;
+			NMXmlHelper.XmlSerializerToFile(Common.Instance.Info, string.Format(@"{0}Resources\Info.xml", AppDomain.CurrentDomain.BaseDirectory));
 			string selected = MountDrive.Text;
 			// The automatic entry is stored as "*", which matches what Window_Initialized checks
 			// for.

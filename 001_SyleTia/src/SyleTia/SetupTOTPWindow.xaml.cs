@@ -99,7 +99,9 @@ namespace SyleTia
 			{
 				Common.ShowError(Common.GetString("Can't communicate with the server"));
 				Result = 0;
-				Close();
+				// Closing inside InitializeComponent would make the caller's ShowDialog throw,
+				// so the window closes once it is shown.
+				Loaded += (sender, args) => Close();
 				return;
 			}
 			// The countdown starts only after the server replies, so the time spent waiting for
@@ -114,6 +116,7 @@ namespace SyleTia
 			timer.Tick += eta;
 			timer.Interval = new TimeSpan(0, 0, 1);
 			timer.Start();
+			Closed += (sender, args) => timer.Stop();
 		}
 
 		private void eta(object sender, EventArgs e)

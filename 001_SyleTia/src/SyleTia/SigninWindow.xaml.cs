@@ -78,12 +78,13 @@ namespace SyleTia
                 {
                     if (Common.Instance.Info.IsCloud) DomainID.Text = BridgeWrapper.ReadSavedDomain();
                     ID.Text = savedID;
-                    // The box only shows a filler of fixed length. The real saved password is
-                    // passed to Login directly, and the box content is not used.
-                    Password.Password = "123456789012";
+                    // The box holds the saved password, so signing in again by hand after a failed
+                    // automatic sign-in sends it as well.
+                    Password.Password = savedPassword;
                     // Signs in at the first activation, after Window_Activated has read the server address.
                     EventHandler signin = null;
                     Activated += signin = (s, a) => { Activated -= signin; Login(savedID, savedPassword); };
+                    reg.Close();
                     return;
                 }
                 if (!String.IsNullOrEmpty(savedID))
@@ -107,6 +108,7 @@ namespace SyleTia
                     }
                 }
             }
+            reg.Close();
 
             ValidatePasswordEnable();
         }
@@ -124,13 +126,12 @@ namespace SyleTia
                 {
                     Common.Instance.LugServerAddress = Common.RegCtrl.Reg_KeyReadValue(Controls.RegstrCtrl.Reg_Type.HKLM_TYPE, "Software\\EldaDex\\FilingBox Standard", "ServerAddress");
                     string serverPort = Common.RegCtrl.Reg_KeyReadValue(Controls.RegstrCtrl.Reg_Type.HKLM_TYPE, "Software\\EldaDex\\FilingBox Standard", "ServerPort");                    
-                    // A missing port becomes 0, which opens the settings dialog below. A port that
-                    // is not a number makes Parse throw, and the catch only logs it, so no dialog
-                    // appears.
+                    // A missing port, or one that is not a number, becomes 0, which opens the
+                    // settings dialog below.
                     if (String.IsNullOrEmpty(serverPort))
                         Common.Instance.LugServicePort = 0;
                     else
-                        Common.Instance.LugServicePort = UInt32.Parse(serverPort);
+                        Common.Instance.LugServicePort = UInt32.TryParse(serverPort, out uint port) ? port : 0;
                     if (String.IsNullOrEmpty(Common.Instance.LugServerAddress) || Common.Instance.LugServicePort == 0)
                     {
                         SettingsWindow sw = new SettingsWindow();
@@ -310,6 +311,7 @@ namespace SyleTia
                                 // sign-in.
                                 RegDB reg = new RegDB(Registry.CurrentUser, "Software\\EldaDex\\FilingBox Standard", true);
                                 reg["Saved Password"] = 0;
+                                reg.Close();
 
                                 ValidatePasswordEnable();
                                 Signin.IsEnabled = true;
@@ -327,6 +329,11 @@ namespace SyleTia
                                     if (Common.ShowQuestion(Common.GetString("Update Application"), Common.GetString("There is new version of the FilingBox. Do you want to update it now?")))
                                     {
                                         Common.Instance.UpdateClient();
+                                    }
+                                    else
+                                    {
+                                        Signin.IsEnabled = true;
+                                        Settings.IsEnabled = true;
                                     }
                                 }
                                 else

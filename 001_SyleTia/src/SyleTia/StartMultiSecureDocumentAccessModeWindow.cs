@@ -2,13 +2,14 @@ using Newtonsoft.Json.Linq;
 using System;
 
 using LugClient;
+using SyleTia.cutie;
 
 namespace SyleTia
 {
     /// <summary>
     /// Starts the access mode of secure documents: the access window, then each document with the password typed there.
     /// Closing leaves the last error for the report's caller: "Succeed" when every document started, "Canceled" when the
-    /// user did not confirm, else the bridge's error.
+    /// user did not confirm, else the window's or the bridge's error.
     /// </summary>
     public class StartMultiSecureDocumentAccessModeWindow : AccessMultiSecureDocumentWindow
     {
@@ -31,7 +32,8 @@ namespace SyleTia
         {
             if (!Confirmed)
             {
-                BridgeWrapper.SetLastError("Canceled");
+                if (BridgeWrapper.GetLastError().IsEmpty())
+                    BridgeWrapper.SetLastError("Canceled");
                 return;
             }
             foreach (JToken t in (JArray)JObject.Parse(files)["files"])

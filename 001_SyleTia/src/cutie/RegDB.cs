@@ -56,7 +56,7 @@ namespace cutie
             // With no key open, reads return "" instead of throwing.
             if (BaseKey == null) return "";
             // A value name that is absent comes back as null, not "".
-            return (string)BaseKey.GetValue(key);
+            return BaseKey.GetValue(key) as string;
         }
 
         public int GetInt(string key)

@@ -28,8 +28,8 @@ namespace GartaNo.Util
                 if (JsonObject != null && 
                     !string.IsNullOrWhiteSpace(index))
                 {
-                    // A missing key makes JsonObject[index] null, so Value<string>() throws on it.
-                    value = JsonObject[index].Value<string>();
+                    // A missing key makes JsonObject[index] null, and the value is then null.
+                    value = JsonObject[index]?.Value<string>();
                 }
                 return value;
             }
@@ -70,7 +70,7 @@ namespace GartaNo.Util
         public string GetJsonKeyValue(string key)
         {
             string value = null;
-            if (!string.IsNullOrWhiteSpace(key))
+            if (JsonObject != null && !string.IsNullOrWhiteSpace(key))
                 value = (string)JsonObject[key];
 
             return value;
@@ -181,12 +181,12 @@ namespace GartaNo.Util
 					string sJson;
 
                     // With more than one top-level child, e.g. an XML declaration followed by the
-                    // root element, only the second child is reloaded, which drops the
-                    // declaration.
+                    // root element, only the root element is reloaded, which drops the
+                    // declaration, comments and doctype.
                     if(xml.ChildNodes.Count > 1)
                     {
                         string tempXml = string.Empty;
-                        tempXml = xml.ChildNodes[1].OuterXml;
+                        tempXml = xml.DocumentElement.OuterXml;
 						xml.LoadXml(tempXml);
                     }                    
 						

@@ -127,9 +127,7 @@ namespace GartaNo.Util {
             [CallerMemberName]string memberName = "",
             [CallerLineNumber] int lineNumber = 0,
             [CallerFilePath]string filePath = "") {
-            // Only level and text reach the model; the data, type and caller arguments are not
-            // passed on.
-            LogData = new NMLogEventModel(logLevel, log);
+            LogData = new NMLogEventModel(logLevel, log, data, type, memberName, lineNumber, filePath);
         }
     }
 
@@ -274,6 +272,7 @@ namespace GartaNo.Util {
                     sb.Append(SubModule);
                 }
                 LogFileTitle = $"{sb.ToString()}";
+                LogTitle = LogFileTitle;
                 LogCreateTime = DateTime.Now;
                 // One file per day of Init, e.g. A_S_20240305.log; a process running past midnight
                 // keeps writing to the first day's file.
@@ -314,8 +313,6 @@ namespace GartaNo.Util {
                     Trace.WriteLine("");
                     Trace.WriteLine("");
                     Trace.Flush();
-                    // LogTitle is never assigned in this class, so the banner shows an empty
-                    // title.
                     Log(LogLevel.Info, $"--------------------- LOG START - {LogTitle} --------------------- ");
                 }
             } catch(Exception) {

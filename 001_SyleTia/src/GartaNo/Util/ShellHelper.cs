@@ -35,6 +35,7 @@ namespace GartaNo.Util
 
             process.StartInfo.Verb = "open";
             bool ret = process.Start();
+            process.Dispose();
 
             return ret;
         }
@@ -61,6 +62,7 @@ namespace GartaNo.Util
                 process.StartInfo.FileName = $"\"{targetPath}\"";
                 process.StartInfo.Verb = "open";
                 ret = process.Start();
+                process.Dispose();
             }
             return ret;
         }

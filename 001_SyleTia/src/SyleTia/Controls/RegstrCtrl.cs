@@ -22,9 +22,9 @@ namespace SyleTia.Controls
             try
             {
                 if (RegType == Reg_Type.HKCU_TYPE)
-                    Registry.CurrentUser.CreateSubKey(key);
+                    Registry.CurrentUser.CreateSubKey(key).Close();
                 else
-                    Registry.LocalMachine.CreateSubKey(key);
+                    Registry.LocalMachine.CreateSubKey(key).Close();
                 return true;
             }
             catch (Exception e)
