@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media.Imaging;
 
 /// <summary>
 /// Shell icons of files and extensions, through SHGetFileInfo with the ShellIconSize flags.
@@ -27,7 +30,20 @@ public static class IconTools {
     static extern bool DestroyIcon(IntPtr hIcon);
 
     [DllImport("gdi32.dll")]
-    public static extern bool DeleteObject(IntPtr hObject);
+    static extern bool DeleteObject(IntPtr hObject);
+
+    /// <summary>
+    /// The icon as a WPF bitmap; the icon, its drawing bitmap and the GDI bitmap between them are released.
+    /// </summary>
+    public static BitmapSource ToBitmapSource(Icon icon) {
+        using (icon)
+        using (Bitmap bmp = icon.ToBitmap()) {
+            IntPtr hBitmap = bmp.GetHbitmap();
+            BitmapSource source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
+            DeleteObject(hBitmap);
+            return source;
+        }
+    }
 
     public static Icon GetIconForFile(string path, ShellIconSize size) {
         return GetIcon(path, 0, (uint)size);

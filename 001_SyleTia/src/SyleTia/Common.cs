@@ -189,11 +189,20 @@ namespace SyleTia {
 
 		static Action<Action> _actUIThread = null;
 
+		/// <summary>
+		/// Info.xml beside the program: read at start, written when the settings change the cloud choice.
+		/// </summary>
+		public static string InfoXmlPath {
+			get {
+				return string.Format(@"{0}Resources\Info.xml", AppDomain.CurrentDomain.BaseDirectory);
+			}
+		}
+
 		public static void Init(Action<Action> act) {
 			UIThread = act;
 
 			
-			string path = string.Format(@"{0}Resources\Info.xml", AppDomain.CurrentDomain.BaseDirectory);
+			string path = InfoXmlPath;
 			if (!string.IsNullOrWhiteSpace(path) && System.IO.File.Exists(path))
 				Common.Instance.Info = NMXmlHelper.DeserializeFromFile<InfoXmlModel>(path);
 

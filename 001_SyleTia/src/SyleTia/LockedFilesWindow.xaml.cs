@@ -249,15 +249,7 @@ namespace SyleTia
                                 return (BitmapSource)Common.AppIconBitmaps[ext];
                             else
                             {
-                                var icon = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon);
-                                var bmp = icon.ToBitmap();
-                                var hBitmap = bmp.GetHbitmap();
-                                var bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    hBitmap, IntPtr.Zero, Int32Rect.Empty,
-                                    BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
-                                IconTools.DeleteObject(hBitmap);
-                                bmp.Dispose();
-                                icon.Dispose();
+                                var bmpSrc = IconTools.ToBitmapSource(IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon));
                                 // Icons for other extensions are cached in Common.AppIconBitmaps
                                 // keyed by upper-case extension, so every item with the same
                                 // extension shares one bitmap.
@@ -267,15 +259,7 @@ namespace SyleTia
                         }
                         else if (DocIconSource == null)
                         {
-                            var icon = IconTools.GetIconForFile(Path, ShellIconSize.LargeIcon);
-                            var bmp = icon.ToBitmap();
-                            var hBitmap = bmp.GetHbitmap();
-                            var bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    hBitmap, IntPtr.Zero, Int32Rect.Empty,
-                                    BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
-                            IconTools.DeleteObject(hBitmap);
-                            bmp.Dispose();
-                            icon.Dispose();
+                            var bmpSrc = IconTools.ToBitmapSource(IconTools.GetIconForFile(Path, ShellIconSize.LargeIcon));
                             DocIconSource = bmpSrc;
                             return bmpSrc;
                         }

@@ -180,7 +180,7 @@ namespace SyleTia
 					Common.RegCtrl.Reg_KeySetValue(Controls.RegstrCtrl.Reg_Type.HKLM_TYPE, Common.RegKey, "ServerPort", Common.Instance.LugServicePort.ToString());
 				}
 				Common.Instance.Info.IsCloud = IsCloudService.IsChecked.Value;
-				GartaNo.Util.NMXmlHelper.XmlSerializerToFile(Common.Instance.Info, string.Format(@"{0}Resources\Info.xml", AppDomain.CurrentDomain.BaseDirectory));
+				GartaNo.Util.NMXmlHelper.XmlSerializerToFile(Common.Instance.Info, Common.InfoXmlPath);
 
 				string mountDrive = MountDrive.Text;
                 // Storing "*" keeps the drive automatic instead of pinning the letter that happens

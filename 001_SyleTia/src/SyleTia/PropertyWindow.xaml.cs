@@ -123,13 +123,7 @@ namespace SyleTia
                 // file itself and never cached by extension.
                 if (ext.Equals("EXE") || ext.Equals("ICO"))
                 {
-                    System.Drawing.Icon icon = IconTools.GetIconForFile(path, ShellIconSize.LargeIcon);
-                    System.Drawing.Bitmap b = icon.ToBitmap();
-                    IntPtr hBitmap = b.GetHbitmap();
-                    BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
-                    IconTools.DeleteObject(hBitmap);
-                    b.Dispose();
-                    icon.Dispose();
+                    BitmapSource source = IconTools.ToBitmapSource(IconTools.GetIconForFile(path, ShellIconSize.LargeIcon));
 
                     FileIcon.Source = source;
                 } else
@@ -139,13 +133,7 @@ namespace SyleTia
                     if (Common.AppIconBitmaps.Contains(ext))
                         FileIcon.Source = (BitmapSource)Common.AppIconBitmaps[ext];
 
-                    System.Drawing.Icon icon = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon);
-                    System.Drawing.Bitmap b = icon.ToBitmap();
-                    IntPtr hBitmap = b.GetHbitmap();
-                    BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(b.Width, b.Height));
-                    IconTools.DeleteObject(hBitmap);
-                    b.Dispose();
-                    icon.Dispose();
+                    BitmapSource source = IconTools.ToBitmapSource(IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon));
 
                     // Shared cache keyed by upper-cased extension, for example "DOCX", reused by
                     // later windows.

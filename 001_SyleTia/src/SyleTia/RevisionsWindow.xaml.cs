@@ -171,14 +171,7 @@ namespace SyleTia
                 {
                     // This reads the icon from the file at path itself, so the file has to exist
                     // locally.
-                    System.Drawing.Icon sIcon = System.Drawing.Icon.ExtractAssociatedIcon(path);
-                    Bitmap sBitmap = sIcon.ToBitmap();
-                    IntPtr sHBitmap = sBitmap.GetHbitmap();
-
-                    BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
-                    IconTools.DeleteObject(sHBitmap);
-                    sBitmap.Dispose();
-                    sIcon.Dispose();
+                    BitmapSource docIconSource = IconTools.ToBitmapSource(System.Drawing.Icon.ExtractAssociatedIcon(path));
 
                     Common.AppIconBitmaps[ext] = docIconSource;
                     DocIcon.Source = docIconSource;

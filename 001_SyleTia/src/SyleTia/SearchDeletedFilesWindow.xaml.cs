@@ -52,14 +52,7 @@ namespace SyleTia
                         {
                             if ( DocIconSource == null )
                             {
-                                Icon sIcon = IconTools.GetIconForFile( Location, ShellIconSize.LargeIcon);
-                                Bitmap sBitmap = sIcon.ToBitmap();
-                                IntPtr sHBitmap = sBitmap.GetHbitmap();
-
-                                BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
-                                IconTools.DeleteObject(sHBitmap);
-                                sBitmap.Dispose();
-                                sIcon.Dispose();
+                                BitmapSource docIconSource = IconTools.ToBitmapSource(IconTools.GetIconForFile( Location, ShellIconSize.LargeIcon));
 
                                 DocIconSource = docIconSource;
 
@@ -75,14 +68,7 @@ namespace SyleTia
                         }
                         else
                         {
-                            Icon sIcon = IconTools.GetIconForExtension( "." + ext, ShellIconSize.LargeIcon);
-                            Bitmap sBitmap = sIcon.ToBitmap();
-                            IntPtr sHBitmap = sBitmap.GetHbitmap();
-
-                            BitmapSource docIconSource = Imaging.CreateBitmapSourceFromHBitmap(sHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(sBitmap.Width, sBitmap.Height));
-                            IconTools.DeleteObject(sHBitmap);
-                            sBitmap.Dispose();
-                            sIcon.Dispose();
+                            BitmapSource docIconSource = IconTools.ToBitmapSource(IconTools.GetIconForExtension( "." + ext, ShellIconSize.LargeIcon));
 
                             Common.AppIconBitmaps[ext] = docIconSource;
                             return docIconSource;

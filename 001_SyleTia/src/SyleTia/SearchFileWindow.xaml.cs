@@ -49,34 +49,13 @@ namespace SyleTia
                         {
                             if (Common.AppIconBitmaps.Contains(ext))
                                 return (BitmapSource)Common.AppIconBitmaps[ext]; 
-                            var icon = IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon);
-                            var isBitmap = icon.ToBitmap();
-                            var hBitmap = isBitmap.GetHbitmap();
-                            BitmapSource bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    hBitmap,
-                                    IntPtr.Zero,
-                                    System.Windows.Int32Rect.Empty,
-                                    BitmapSizeOptions.FromWidthAndHeight(isBitmap.Width, isBitmap.Height));
-                            IconTools.DeleteObject(hBitmap);
-                            isBitmap.Dispose();
-                            icon.Dispose();
+                            BitmapSource bs = IconTools.ToBitmapSource(IconTools.GetIconForExtension("." + ext, ShellIconSize.LargeIcon));
                             Common.AppIconBitmaps[ext] = bs;
                             return bs; 
                         }
                         else {
                             if (DocIconSource == null) {
-                                var icon = IconTools.GetIconForFile(FullPath,  ShellIconSize.LargeIcon);
-                                var isBitmap = icon.ToBitmap();
-                                var hBitmap = isBitmap.GetHbitmap();
-
-                                BitmapSource bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                    hBitmap,
-                                    IntPtr.Zero,
-                                    System.Windows.Int32Rect.Empty,
-                                    BitmapSizeOptions.FromWidthAndHeight(isBitmap.Width, isBitmap.Height));
-                                IconTools.DeleteObject(hBitmap);
-                                isBitmap.Dispose();
-                                icon.Dispose();
+                                BitmapSource bs = IconTools.ToBitmapSource(IconTools.GetIconForFile(FullPath,  ShellIconSize.LargeIcon));
                                 DocIconSource = bs;
                                 return bs;
                             } else return DocIconSource;

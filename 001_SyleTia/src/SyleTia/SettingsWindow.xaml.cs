@@ -148,7 +148,7 @@ namespace SyleTia
 			}
 			Common.Instance.OpenExplorer = OpenExplorer.IsChecked.Value;
 			Common.Instance.Info.IsCloud = IsCloudService.IsChecked.Value;
-			NMXmlHelper.XmlSerializerToFile(Common.Instance.Info, string.Format(@"{0}Resources\Info.xml", AppDomain.CurrentDomain.BaseDirectory));
+			NMXmlHelper.XmlSerializerToFile(Common.Instance.Info, Common.InfoXmlPath);
 			string selected = MountDrive.Text;
 			// The automatic entry is stored as "*", which matches what Window_Initialized checks
 			// for.
