@@ -249,7 +249,8 @@ namespace SyleTia
                 }
 
                 // Folders cannot be locked or opened for editing, so only files feed the lock and
-                // secure-document flags. File.GetAttributes throws if the path no longer exists.
+                // secure-document flags. Deleted entries, which may be gone from disk, left the loop
+                // above, so File.GetAttributes reads only live paths.
                 FileAttributes attr = File.GetAttributes(srcPath);
                 if ((attr & FileAttributes.Directory) != FileAttributes.Directory)
                 {
