@@ -1,5 +1,5 @@
 // Stand-in for the Lug server's shared folders: a folder shared by a user gets a unique share name and per-user
-// folder/file/share/trash permissions (the values of 001_SyleTia Common.cs Permission*), enforced through Permission().
+// folder/file/share/trash permissions (the values of SyleTia Common.cs Permission*), enforced through Permission().
 using System;
 using System.Collections.Generic;
 using System.IO;

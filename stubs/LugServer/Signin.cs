@@ -58,7 +58,7 @@ namespace LugServer
 			if (u.TOTPRequired || u.TOTPSecret != null)
 			{
 				string second = (string)a["second"];
-				if (second == null)   // minus the flags of 001_SyleTia Common.cs: TOTPRequired 1, TOTPSetup 2
+				if (second == null)   // minus the flags of SyleTia Common.cs: TOTPRequired 1, TOTPSetup 2
 					throw new LugException("Two-factor authentication required", -((u.TOTPRequired ? 1 : 0) | (u.TOTPSecret != null ? 2 : 0)));
 				bool passed = (bool?)a["paper"] == true ? paperQuestion.TryGetValue(u.ID, out var answer) && answer == second : ValidTOTP(u.TOTPSecret, second);
 				paperQuestion.Remove(u.ID);
