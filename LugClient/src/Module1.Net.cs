@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 internal partial class Module1
 {
 	/// <summary>
-	/// The key 004_LugExt Common.IsMounted reads "Mounted Drive" from; the listening bridge keeps its port beside it.
+	/// The key LugExt Common.IsMounted reads "Mounted Drive" from; the listening bridge keeps its port beside it.
 	/// </summary>
 	internal const string BridgeRegKey = "Software\\EldaDex\\FilingBox Standard";
 	internal const string BridgePortValue = "Bridge Port";

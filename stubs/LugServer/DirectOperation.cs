@@ -1,6 +1,6 @@
 // Stand-in for the Lug server's direct operations (LugClientNetWrapper.DirectOperation): copy, move, delete (into the
 // trash) and compress (zip) of items of one folder, run in the background on the server; CheckDirectOperationRunning
-// reports the session's last operation. Codes: 004_LugExt Common.cs DIRECTOPERATION_*.
+// reports the session's last operation. Codes: LugExt Common.cs DIRECTOPERATION_*.
 using System;
 using System.Collections.Generic;
 using System.IO;

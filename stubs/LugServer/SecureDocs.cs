@@ -25,7 +25,7 @@ namespace LugServer
 
 	public partial class Server
 	{
-		public const int AccessNone = -1, AccessReadOnly = 1, AccessEditable = 2;   // 004_LugExt Common.cs SECUREDOCUMENTACCESSTYPE_*
+		public const int AccessNone = -1, AccessReadOnly = 1, AccessEditable = 2;   // LugExt Common.cs SECUREDOCUMENTACCESSTYPE_*
 		readonly Dictionary<string, SecureDoc> secureDocs = new Dictionary<string, SecureDoc>(StringComparer.OrdinalIgnoreCase);   // server path -> doc
 
 		/// <summary>The secure document at a path (a revision copy counts as its file), or null.</summary>
