@@ -95,7 +95,7 @@ namespace SyleTia {
 		public static Hashtable AppIconBitmapsQueue = new Hashtable();
 
 		public string AutomaticMountDrive = "Automatic";
-		public WarningManagerMdel warningManager = new WarningManagerMdel();
+		public WarningManagerModel warningManager = new WarningManagerModel();
 		public BridgeReportModel ReportControl = new BridgeReportModel();
 
 		private static Controls.XmlFileCtrl _XmlCtrl = new Controls.XmlFileCtrl();

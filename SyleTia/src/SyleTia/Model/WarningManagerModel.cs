@@ -33,7 +33,7 @@ namespace SyleTia.Model
     /// Shows access warnings reported by the drive, suppressing a second box with the same text
     /// while one is open.
     /// </summary>
-    public class WarningManagerMdel
+    public class WarningManagerModel
     {
         private Dictionary<string, int> _dicMsgBox = new Dictionary<string, int>();
 
