@@ -87,8 +87,8 @@ namespace GartaNo
                 // The first four letters of the level name form the tag, e.g. "<Exce> msg". A
                 // level name shorter than four characters throws, and the finally block then logs
                 // it as an exception.
-                string strLogevel = logLevel.ToString().Substring(0, 4);
-                strMessage = string.Format("<{0}> {1}", strLogevel, message);                
+                string strLogLevel = logLevel.ToString().Substring(0, 4);
+                strMessage = string.Format("<{0}> {1}", strLogLevel, message);                
 
                 NMLogEventModel eventModel = new NMLogEventModel(logLevel, strMessage, null, NMLogEventModel.LogEventType.None, memberName, lineNumber, filePath);
                 Fire_LogEvent(sender, new NMLogEventArgs(eventModel));

@@ -537,7 +537,7 @@ namespace SyleTia {
 					ProgressWin = new CommonProgressWindow();
 
 				ProgressWin.Init();
-				ProgressWin.SetIntermeidate(title, message);
+				ProgressWin.SetIntermediate(title, message);
 				ProgressWin.Show();
 				ProgressWin.BringTop();
 			}

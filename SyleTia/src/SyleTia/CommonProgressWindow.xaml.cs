@@ -36,7 +36,7 @@ namespace SyleTia
             Progress.Value = 0;
         }
 
-        public void SetIntermeidate(string title, string message)
+        public void SetIntermediate(string title, string message)
         {
             TitleText.Text = title;
             Message.Text = message;

@@ -418,7 +418,7 @@ namespace SyleTia
                                             {
                                                 CommonProgressWindow progressWindow = new CommonProgressWindow();
                                                 progressWindow.Init();
-                                                progressWindow.SetIntermeidate(Common.GetString("Connecting"), Common.GetString("Authentication signing into the server..."));
+                                                progressWindow.SetIntermediate(Common.GetString("Connecting"), Common.GetString("Authentication signing into the server..."));
                                                 progressWindow.ReserveProcessing(new Action(() =>
                                                 {
                                                     sbyte totpMountedDrive = BridgeWrapper.MountTOTP(Common.Instance.LugServerAddress

@@ -116,8 +116,8 @@ namespace GartaNo.Util
             }
             catch (Exception e)
             {
-                string textExcption = e.ToString();
-                GartaNoCommon.Fire_LogEvent(LogLevel.Exception, textExcption);
+                string textException = e.ToString();
+                GartaNoCommon.Fire_LogEvent(LogLevel.Exception, textException);
                 // Returns null on failure, unlike the generic overload, which returns an empty
                 // string.
                 strJson = null;
