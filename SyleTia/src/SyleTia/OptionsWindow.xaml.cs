@@ -38,13 +38,13 @@ namespace SyleTia
 		{
             // Bit 1 hides the two-factor option entirely; otherwise bit 2 tells whether two-factor
             // login is currently on.
-            if ((Common.Instance.TwoFactorAuthenticationFlag & 1) != 0)
+            if ((Common.Instance.TwoFactorAuthenticationFlag & Common.TOTPRequired) != 0)
             {
                 TwoFactorAuthentication.Visibility = Visibility.Collapsed;
             }
             else
             {
-                TwoFactorAuthentication.IsChecked = (Common.Instance.TwoFactorAuthenticationFlag & 2) == 2;
+                TwoFactorAuthentication.IsChecked = (Common.Instance.TwoFactorAuthenticationFlag & Common.TOTPSetup) == Common.TOTPSetup;
             }
 
 			// Opened read-only here; OK reopens the same key writable to store the choices.
@@ -308,7 +308,7 @@ namespace SyleTia
                     TwoFactorAuthentication.IsChecked = false;
                 else
                 {
-                    Common.Instance.TwoFactorAuthenticationFlag |= 0x2;
+                    Common.Instance.TwoFactorAuthenticationFlag |= Common.TOTPSetup;
                     Cancel.IsEnabled = false; // 현재 다음에 로그인하는 IP에서는 TOTP를 요구하므로 SetupTOTP 이전의 접속 정보로 접근하지 못하게 한다.
                     updated = true;
                 }
@@ -334,7 +334,7 @@ namespace SyleTia
                 }
 
                 Cancel.IsEnabled = false; // 현재 다음에 로그인하는 IP에서는 TOTP를 요구하므로 SetupTOTP 이전의 접속 정보로 접근하지 못하게 한다.
-                Common.Instance.TwoFactorAuthenticationFlag &= ~0x2;
+                Common.Instance.TwoFactorAuthenticationFlag &= ~Common.TOTPSetup;
                 updated = true;
             }
         }

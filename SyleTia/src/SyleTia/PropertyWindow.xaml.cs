@@ -165,10 +165,10 @@ namespace SyleTia
                 // text.
                 switch (doc_type)
                 {
-                    case 1:
+                    case Common.SecureDocumentTypeGeneral:
                         DocType.Text = (string)Common.GetString("General Secure Document");
                         break;
-                    case 2:
+                    case Common.SecureDocumentTypePII:
                         DocType.Text = (string)Common.GetString("Secure Document contains Pesonal Identifiable Information");
                         break;
                 }

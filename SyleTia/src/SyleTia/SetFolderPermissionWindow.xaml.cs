@@ -109,7 +109,7 @@ namespace SyleTia
                     // Only file_permission 2 (write) and trash_permission 1 are kept. Folder and
                     // share permissions are read but not stored, and Apply resends them as fixed
                     // values.
-                    PermissionUsers.Add(new PermissionUser(this) { Name=name, UserID=userID, CanWrite = filePerm == 2, CanTrashArrange=trashPerm == 1 });
+                    PermissionUsers.Add(new PermissionUser(this) { Name=name, UserID=userID, CanWrite = filePerm == Common.PermissionFileWrite, CanTrashArrange=trashPerm == Common.PermissionTrashPurge });
                 }
             }
             PermissionList.ItemsSource = PermissionUsers;
@@ -218,15 +218,15 @@ namespace SyleTia
                     // Rows added but never given a valid user have no UserID and are skipped.
                     if (string.IsNullOrEmpty(u.UserID)) continue;
 
-                    int fileP = 1;
-                    int trashP = 0;
+                    int fileP = Common.PermissionFileRead;
+                    int trashP = Common.PermissionNone;
 
-                    if (u.CanWrite) fileP = 2;
-                    if (u.CanTrashArrange) trashP = 1;
+                    if (u.CanWrite) fileP = Common.PermissionFileWrite;
+                    if (u.CanTrashArrange) trashP = Common.PermissionTrashPurge;
 
-                    // Each user is sent with the values 2, fileP, 0 and trashP. Only the write and
-                    // trash choices vary from row to row.
-                    BridgeWrapper.AddFolderPermission(u.UserID, 2, fileP, 0, trashP);
+                    // Each user is sent with folder write, fileP, no share permission and trashP. Only
+                    // the write and trash choices vary from row to row.
+                    BridgeWrapper.AddFolderPermission(u.UserID, Common.PermissionFolderWrite, fileP, Common.PermissionNone, trashP);
                 }
                 
                 if (!BridgeWrapper.ApplyFolderPermission(folderPath))

@@ -369,9 +369,9 @@ namespace SyleTia
                                     // here, so the flag is at least 1 and at most 128 (from -128).
                                     int _secondAuthFlag = mountedDrive * -1;
                                     Common.Instance.TwoFactorAuthenticationFlag = _secondAuthFlag;
-                                    if((_secondAuthFlag & 1) == 1)
+                                    if((_secondAuthFlag & Common.TOTPRequired) == Common.TOTPRequired)
                                     {
-                                        if ((_secondAuthFlag & 2) != 2)
+                                        if ((_secondAuthFlag & Common.TOTPSetup) != Common.TOTPSetup)
                                         {
                                             SetupTOTPWindow setupWindow = new SetupTOTPWindow(Common.Instance.LugServerAddress
                                                                                             , Common.Instance.LugServicePort
@@ -481,7 +481,7 @@ namespace SyleTia
                                             mountedDrive = wc.MountedDrive;
                                         }
                                     }
-                                    else if((_secondAuthFlag & 2) == 2)
+                                    else if((_secondAuthFlag & Common.TOTPSetup) == Common.TOTPSetup)
                                     {
                                         TOTPAuthWindow wc = new TOTPAuthWindow(Common.Instance.LugServerAddress
                                                                                 , Common.Instance.LugServicePort
