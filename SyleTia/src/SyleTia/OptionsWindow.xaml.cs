@@ -132,20 +132,20 @@ namespace SyleTia
 
 		private void OK_Click(object sender, RoutedEventArgs e)
 		{
-			string currentPassword = Password.Password;
+			string newPassword = Password.Password;
             // With no edits and no new password there is nothing to save, so the window just
             // closes.
-            if (!updated && currentPassword.IsEmpty())
+            if (!updated && newPassword.IsEmpty())
 			{
                 Common.Instance.OptionsWin = null;
 				Close();
 				return;
 			}
 
-            if (!currentPassword.IsEmpty())
+            if (!newPassword.IsEmpty())
             {
                 PasswordConfirmWindow win = new PasswordConfirmWindow();
-                win.Password1 = currentPassword;
+                win.FirstNewPassword = newPassword;
                 win.Owner = this;
                 win.ShowDialog();
 
@@ -156,7 +156,7 @@ namespace SyleTia
 
                 // After a password change the saved password would be stale, so saving it is
                 // switched off and written as 0 below.
-                SavePassword.IsChecked = false; // do not save the currentPassword again
+                SavePassword.IsChecked = false; // do not save the newPassword again
             }
 
             // A local server needs both address and port; on error the window stays open.

@@ -12,7 +12,7 @@ namespace SyleTia
         /// <summary>
         /// Set by the caller to the new password typed first; the second entry must match it.
         /// </summary>
-        public string Password1;
+        public string FirstNewPassword;
         public bool Result;
 
         public PasswordConfirmWindow()
@@ -28,18 +28,18 @@ namespace SyleTia
         private void ChangePassword_Click(object sender, RoutedEventArgs e)
         {
             string current = CurrentPassword.Password;
-            string password2 = NewPassword.Password;
+            string secondNewPassword = NewPassword.Password;
 
             // Empty fields keep the dialog open; a mismatch or a failed change below closes it
             // with Result false.
-            if (string.IsNullOrEmpty(current) || string.IsNullOrEmpty(password2))
+            if (string.IsNullOrEmpty(current) || string.IsNullOrEmpty(secondNewPassword))
             {
                 Common.ShowError(Common.GetString("The current password and the new password should be provided!"));
                 return;
             }
 
             // Compared before calling the server, so a mismatch never reaches ChangePassword.
-            if (password2.Equals(Password1) == false)
+            if (secondNewPassword.Equals(FirstNewPassword) == false)
             {
                 Common.ShowError(Common.GetString("The new passwords are mismatched!"));
                 Result = false;
@@ -47,7 +47,7 @@ namespace SyleTia
                 return;
             }
 
-            if (BridgeWrapper.ChangePassword(current, password2) == false)
+            if (BridgeWrapper.ChangePassword(current, secondNewPassword) == false)
             {
                 Common.ShowError(Common.GetString("Failed to change the password"));
                 Result = false;
