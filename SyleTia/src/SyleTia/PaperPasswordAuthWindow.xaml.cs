@@ -72,15 +72,15 @@ namespace SyleTia
                 return;
             }
 
-            string str = System.Text.Encoding.UTF8.GetString(charPosBuf, 0, charPosBufLen);
+            string charPositions = System.Text.Encoding.UTF8.GetString(charPosBuf, 0, charPosBufLen);
             if (System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US"))
                 this.Question.Text = String.Format(
                     "Input 3 values without white space continually that values placed at {0} in the paper password. The paper password would be usable if TOTP is not available, and it's the password table valid in 1 day, can be issued through the administrator only.",
-                    str);
+                    charPositions);
             else
                 this.Question.Text = String.Format(
                     "종이 암호에서 {0}에 위치하는 3개의 값을 공백 없이 연속적으로 입력하세요. 종이 암호는 관리자를 통해서 얻을 수 있으며 TOTP를 사용할 수 없는 경우에 한해 하루만 유효한 암호표 입니다.",
-                    str);
+                    charPositions);
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)

@@ -107,19 +107,19 @@ namespace SyleTia
 			// The countdown starts only after the server replies, so the time spent waiting for
 			// the network does not count against the 60 seconds.
 			started = DateTime.Now;
-			byte[] qrcode = new byte[qrCodeLen];
-			Array.Copy(qrCode, qrcode, qrCodeLen);
+			byte[] qrCodeImage = new byte[qrCodeLen];
+			Array.Copy(qrCode, qrCodeImage, qrCodeLen);
 			SecretKey = Encoding.UTF8.GetString(secretKeyBytes, 0, secretKeyLen);
 			SecretKeyDisplay.Text = SecretKey;
-			QRCode.Source = LoadImage(qrcode);
+			QRCode.Source = LoadImage(qrCodeImage);
 			DispatcherTimer timer = new DispatcherTimer();
-			timer.Tick += eta;
+			timer.Tick += Timer_Tick;
 			timer.Interval = new TimeSpan(0, 0, 1);
 			timer.Start();
 			Closed += (sender, args) => timer.Stop();
 		}
 
-		private void eta(object sender, EventArgs e)
+		private void Timer_Tick(object sender, EventArgs e)
 		{
 			// Time left is worked out from the start time on each tick, not by counting ticks, so
 			// a late tick cannot add time. For example, 59.4 seconds elapsed gives (int)0.6, which
