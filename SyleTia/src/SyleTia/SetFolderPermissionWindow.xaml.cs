@@ -44,9 +44,9 @@ namespace SyleTia
             /// <summary>
             /// Every row shares the window's single Users collection as its combo box source.
             /// </summary>
-            public ObservableCollection<string> Items { get { return super.Users; } }
-            private SetFolderPermissionWindow super;
-            public PermissionUser(SetFolderPermissionWindow parent) { super = parent; }
+            public ObservableCollection<string> Items { get { return window.Users; } }
+            private SetFolderPermissionWindow window;
+            public PermissionUser(SetFolderPermissionWindow parent) { window = parent; }
         }
         public ObservableCollection<string> Users = new ObservableCollection<string>();
         public ObservableCollection<PermissionUser> PermissionUsers = new ObservableCollection<PermissionUser>();
@@ -80,10 +80,10 @@ namespace SyleTia
                 }
             }
             //정렬하여 출력
-            string[] output = tmpUsers.OrderBy(c => c).ToArray();
-            foreach (string outPut in output)
+            string[] sortedUsers = tmpUsers.OrderBy(c => c).ToArray();
+            foreach (string user in sortedUsers)
             {
-                Users.Add(outPut);
+                Users.Add(user);
             }
             
             // 현재 폴더의 이름을 로드
@@ -176,14 +176,14 @@ namespace SyleTia
             else
             {
                 // LastIndexOf splits on the last "(" and ")", so a name that itself contains
-                // parentheses still yields the ID from the trailing pair. index1 - 1 drops the
+                // parentheses still yields the ID from the trailing pair. openParen - 1 drops the
                 // space before "(". For example, "Kim (kim01)" gives name "Kim" and ID "kim01".
-                int index1 = text.LastIndexOf('(');
-                int index2 = text.LastIndexOf(')');
-                if (index1 == -1 || index2 == -1) return;
+                int openParen = text.LastIndexOf('(');
+                int closeParen = text.LastIndexOf(')');
+                if (openParen == -1 || closeParen == -1) return;
 
-                string name = text.SubstringEx(0, index1 - 1);
-                string userID = text.SubstringEx(index1 + 1, index2);
+                string name = text.SubstringEx(0, openParen - 1);
+                string userID = text.SubstringEx(openParen + 1, closeParen);
                 user.Name = name;
                 user.UserID = userID;
             }

@@ -40,9 +40,9 @@ namespace SyleTia
             /// <summary>
             /// All rows share the window's single Users collection as their combo box source.
             /// </summary>
-            public ObservableCollection<string> Items { get { return super.Users; } }
-            private SetSecureDocumentWindow super;
-            public PermissionUser(SetSecureDocumentWindow parent) { super = parent;  }
+            public ObservableCollection<string> Items { get { return window.Users; } }
+            private SetSecureDocumentWindow window;
+            public PermissionUser(SetSecureDocumentWindow parent) { window = parent;  }
         }
         public ObservableCollection<string> Users = new ObservableCollection<string>();
         public ObservableCollection<PermissionUser> PermissionUsers = new ObservableCollection<PermissionUser>();
@@ -81,10 +81,10 @@ namespace SyleTia
                     tmpUsers.Add(string.Format("{0} ({1})", name, userID));
                 }
             }
-            string[] output = tmpUsers.OrderBy(c => c).ToArray();
-            foreach(string outPut in output)
+            string[] sortedUsers = tmpUsers.OrderBy(c => c).ToArray();
+            foreach(string user in sortedUsers)
             {
-                Users.Add(outPut);
+                Users.Add(user);
             }
 
             // 보안문서의 보안정보를 로드
@@ -205,14 +205,14 @@ namespace SyleTia
             }
             else
             {
-                // LastIndexOf takes the last parenthesis pair as the ID. index1 - 1 drops the
+                // LastIndexOf takes the last parenthesis pair as the ID. openParen - 1 drops the
                 // space before "(".
-                int index1 = text.LastIndexOf('(');
-                int index2 = text.LastIndexOf(')');
-                if (index1 == -1 || index2 == -1) return;
+                int openParen = text.LastIndexOf('(');
+                int closeParen = text.LastIndexOf(')');
+                if (openParen == -1 || closeParen == -1) return;
 
-                string name = text.SubstringEx(0, index1 - 1);
-                string userID = text.SubstringEx(index1 + 1, index2);
+                string name = text.SubstringEx(0, openParen - 1);
+                string userID = text.SubstringEx(openParen + 1, closeParen);
                 user.Name = name;
                 user.UserID = userID;
             }
