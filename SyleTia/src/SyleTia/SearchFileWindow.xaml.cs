@@ -75,20 +75,20 @@ namespace SyleTia
             {
                 get
                 {
-                    var ret = Common.Instance.GetFileActionAttribute(FullPath, true);
-                    if (ret == null)
+                    var actionAttr = Common.Instance.GetFileActionAttribute(FullPath, true);
+                    if (actionAttr == null)
                         return null;
 
-                    if (ret.IsSecureDocument)
+                    if (actionAttr.IsSecureDocument)
                     {
-                        if (ret.LockOwner != "")
+                        if (actionAttr.LockOwner != "")
                             return Common.Instance.OverlayLockedSecureDocIcon();
-                        else if (ret.IsSecureDocumentAccessMode)
+                        else if (actionAttr.IsSecureDocumentAccessMode)
                             return Common.Instance.OverlaySecureDocAccessModeIcon();
                         else
                             return Common.Instance.OverlaySecureDocIcon();
                     }
-                    else if (ret.LockOwner != "")
+                    else if (actionAttr.LockOwner != "")
                         return Common.Instance.OverlayLockedIcon();
                     return null;
                 }
@@ -160,24 +160,24 @@ namespace SyleTia
                     if (!results.IsEmpty())
                     {
                         var jarr = JArray.Parse(results);
-                        foreach (JToken jmr in jarr)
+                        foreach (JToken jtoken in jarr)
                         {
-                            var jobj = (JObject)jmr;
+                            var jobj = (JObject)jtoken;
                             string jpath = (string)jobj["path"];
                             // The backend returns paths with forward slashes relative to the
                             // share; this prefixes the mounted drive letter and converts to
                             // Windows separators so FullPath can be passed to File and Process
                             // calls.
-                            string cpath = string.Format("{0}:{1}", Common.Instance.MountedDrive, jpath.Replace('/', '\\'));
+                            string mountedPath = string.Format("{0}:{1}", Common.Instance.MountedDrive, jpath.Replace('/', '\\'));
                             // Timestamps arrive as separate UTC fields; kept as UTC here and
                             // converted only in DisplayDate. A missing or out-of-range field
                             // throws on the UI thread.
-                            var m = new DateTime((int)jobj["year"], (int)jobj["month"], (int)jobj["day"], (int)jobj["hour"], (int)jobj["minute"], (int)jobj["second"], DateTimeKind.Utc);
+                            var lastModified = new DateTime((int)jobj["year"], (int)jobj["month"], (int)jobj["day"], (int)jobj["hour"], (int)jobj["minute"], (int)jobj["second"], DateTimeKind.Utc);
                             ResultFiles.Add(new ResultFile()
                             {
                                 Name = (string)jobj["name"],
-                                Path = cpath,
-                                LastModified = m,
+                                Path = mountedPath,
+                                LastModified = lastModified,
                                 Size = (long)jobj["size"]
                             });
                         }
@@ -225,22 +225,22 @@ namespace SyleTia
             bool canRecover = false;
             bool canPurge = false;
 
-            foreach (ResultFile rr in lst.SelectedItems)
+            foreach (ResultFile file in lst.SelectedItems)
             {
-                var srcPath = rr.FullPath;
-                Common.FileActionAttribute ret = Common.Instance.GetFileActionAttribute(srcPath, true);
+                var srcPath = file.FullPath;
+                Common.FileActionAttribute actionAttr = Common.Instance.GetFileActionAttribute(srcPath, true);
 
-                if (ret == null)
+                if (actionAttr == null)
                     continue;
 
-                if (ret.CanRecover)
+                if (actionAttr.CanRecover)
                     canRecover = true;
-                if (ret.CanPurge)
+                if (actionAttr.CanPurge)
                     canPurge = true;
                 // Deleted entries only offer recover or purge, so lock and access flags gathered
                 // from earlier items are cleared. A later live item can set them again, so the
                 // result depends on selection order.
-                if (ret.CanRecover || ret.CanPurge)
+                if (actionAttr.CanRecover || actionAttr.CanPurge)
                 {
                     anyCanLock = false;
                     anyIsLocked = false;
@@ -254,7 +254,7 @@ namespace SyleTia
                 FileAttributes attr = File.GetAttributes(srcPath);
                 if ((attr & FileAttributes.Directory) != FileAttributes.Directory)
                 {
-                    if (string.IsNullOrEmpty(ret.LockOwner))
+                    if (string.IsNullOrEmpty(actionAttr.LockOwner))
                     {
                         anyCanLock = true;
                         // Edit mode is offered only for a single selection, even though
@@ -262,13 +262,13 @@ namespace SyleTia
                         if (lst.SelectedItems.Count == 1)
                             canLockOneItem = true;
                     }
-                    else if (ret.LockOwner.Equals(Common.Instance.UserID))
+                    else if (actionAttr.LockOwner.Equals(Common.Instance.UserID))
                         anyIsLocked = true;
-                    if (ret.IsSecureDocument)
+                    if (actionAttr.IsSecureDocument)
                     {
-                        if (ret.IsSecureDocumentAccessible())
+                        if (actionAttr.IsSecureDocumentAccessible())
                         {
-                            if (ret.IsSecureDocumentAccessMode)
+                            if (actionAttr.IsSecureDocumentAccessMode)
                                 canSecDocExit = true;
                             else
                                 canSecDocEnter = true;
@@ -292,15 +292,15 @@ namespace SyleTia
             Recover.IsEnabled = false;
             Refresh.IsEnabled = true;
 
-            var m = new ContextMenu();
+            var menu = new ContextMenu();
             bool bOpenMenu = false;
             if (canLockOneItem)
             {
                 OpenWithEditMode.IsEnabled = true;
-                MenuItem mCwlock = new MenuItem();
-                mCwlock.Header = Common.GetString("Open with Edit mode");
-                mCwlock.Click += (s, a) => OpenWithLock();
-                m.Items.Add(mCwlock);
+                MenuItem mOpenWithLock = new MenuItem();
+                mOpenWithLock.Header = Common.GetString("Open with Edit mode");
+                mOpenWithLock.Click += (s, a) => OpenWithLock();
+                menu.Items.Add(mOpenWithLock);
                 bOpenMenu = true;
             }
 
@@ -310,7 +310,7 @@ namespace SyleTia
                 MenuItem rec = new MenuItem();
                 rec.Header = Common.GetString("Recover");
                 rec.Click += (s, a) => RecoverDeletedFile();
-                m.Items.Add(rec);
+                menu.Items.Add(rec);
                 bOpenMenu = true;
             }
             if (canPurge)
@@ -319,7 +319,7 @@ namespace SyleTia
                 MenuItem prg = new MenuItem();
                 prg.Header = Common.GetString("Purge");
                 prg.Click += (s, a) => PurgeDeletedFile();
-                m.Items.Add(prg);
+                menu.Items.Add(prg);
                 bOpenMenu = true;
             }
             if (lst.SelectedItems.Count == 1)
@@ -328,26 +328,26 @@ namespace SyleTia
                 MenuItem mOpenloc = new MenuItem();
                 mOpenloc.Header = Common.GetString("Open the location");
                 mOpenloc.Click += (s, a) => OpenLocation();
-                m.Items.Add(mOpenloc);
+                menu.Items.Add(mOpenloc);
                 bOpenMenu = true;
             }
 
             if (bOpenMenu)
-                m.IsOpen = true;
+                menu.IsOpen = true;
         }
 
         private void OpenWithLock()
         {
-            foreach (ResultFile rr in FileList.SelectedItems)
+            foreach (ResultFile file in FileList.SelectedItems)
             {
-                var srcPath = rr.FullPath;
-                Common.FileActionAttribute ret = Common.Instance.GetFileActionAttribute(srcPath, true);
+                var srcPath = file.FullPath;
+                Common.FileActionAttribute actionAttr = Common.Instance.GetFileActionAttribute(srcPath, true);
                 // Files already locked by anyone, including the current user, are skipped. The
                 // first failure returns and leaves any remaining selected files unopened.
-                if (ret != null && string.IsNullOrEmpty(ret.LockOwner))
+                if (actionAttr != null && string.IsNullOrEmpty(actionAttr.LockOwner))
                 {
                     //open in RW mode
-                    if (ret != null && ret.IsSecureDocument && !ret.IsSecureDocumentAccessible())
+                    if (actionAttr != null && actionAttr.IsSecureDocument && !actionAttr.IsSecureDocumentAccessible())
                     {
                         Common.ShowError(Common.GetString("You have no permission to access this secure document"));
                         return;
@@ -362,10 +362,10 @@ namespace SyleTia
                         Common.ShowError(Common.GetString("Failed to open with a lock"));
                         return; 
                     }
-                    var job = Newtonsoft.Json.Linq.JObject.Parse(jsonret);
+                    var lockResult = Newtonsoft.Json.Linq.JObject.Parse(jsonret);
                     // Both flags must be true: the call can succeed without actually granting the
                     // lock, and the file must not be opened for editing without it.
-                    if ((bool)job["result"] == false || (bool)job["locked"] == false)
+                    if ((bool)lockResult["result"] == false || (bool)lockResult["locked"] == false)
                     {
                         Common.ShowError(Common.GetString("Failed to open with a lock"));
                         return;
@@ -373,14 +373,14 @@ namespace SyleTia
                     // Secure documents must be in access mode before opening. If entering it
                     // fails, the lock just taken is released so the file is not left locked with
                     // nothing open.
-                    if (ret.IsSecureDocument && ret.IsSecureDocumentAccessible() && !ret.IsSecureDocumentAccessMode)
+                    if (actionAttr.IsSecureDocument && actionAttr.IsSecureDocumentAccessible() && !actionAttr.IsSecureDocumentAccessMode)
                     {
                         // The last error is cleared first so a stale message cannot be read as
                         // this call's outcome; only the exact text "Succeed" counts as success.
                         BridgeWrapper.SetLastError("");
-                        Common.StartSecureDocAccessMode(srcPath, ret.SecureDocumentAccessType);
-                        var sdm = BridgeWrapper.GetLastError();
-                        if (!sdm.Equals("Succeed")) //if failed
+                        Common.StartSecureDocAccessMode(srcPath, actionAttr.SecureDocumentAccessType);
+                        var lastError = BridgeWrapper.GetLastError();
+                        if (!lastError.Equals("Succeed")) //if failed
                         {
                             BridgeWrapper.Unlock(srcPath, false);
                             Common.ShowError(Common.GetString("Failed to open with a lock"));
@@ -417,11 +417,11 @@ namespace SyleTia
         private void RecoverDeletedFile()
         {
             bool hasError = false;
-            foreach (ResultFile rr in FileList.SelectedItems)
+            foreach (ResultFile file in FileList.SelectedItems)
             {
-                var srcPath = rr.FullPath;
-                Common.FileActionAttribute ret = Common.Instance.GetFileActionAttribute(srcPath, true);
-                if (ret != null && ret.CanRecover)
+                var srcPath = file.FullPath;
+                Common.FileActionAttribute actionAttr = Common.Instance.GetFileActionAttribute(srcPath, true);
+                if (actionAttr != null && actionAttr.CanRecover)
                 {
                     if (!BridgeWrapper.RecoverDeletedFile(srcPath))
                         hasError = true;
@@ -441,16 +441,16 @@ namespace SyleTia
             // Purged items are collected first and removed afterwards, because removing from
             // ResultFiles while enumerating SelectedItems would alter the selection being looped.
             var removedItems = new List<ResultFile>();
-            foreach (ResultFile rr in FileList.SelectedItems)
+            foreach (ResultFile file in FileList.SelectedItems)
             {
-                var srcPath = rr.FullPath;
-                Common.FileActionAttribute ret = Common.Instance.GetFileActionAttribute(srcPath, true);
-                if (ret != null && ret.CanPurge)
+                var srcPath = file.FullPath;
+                Common.FileActionAttribute actionAttr = Common.Instance.GetFileActionAttribute(srcPath, true);
+                if (actionAttr != null && actionAttr.CanPurge)
                 {
                     if (!BridgeWrapper.PurgeDeletedFile(srcPath))
                         hasError = true;
                     else
-                        removedItems.Add(rr);
+                        removedItems.Add(file);
                 }
             }
             // Failed purges stay in the list so the user can see which ones remain.
@@ -470,11 +470,11 @@ namespace SyleTia
         private void FileList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var lst = sender as ListBox;
-            foreach (ResultFile rr in lst.SelectedItems)
+            foreach (ResultFile file in lst.SelectedItems)
             {
                 try
                 {
-                    var srcPath = rr.FullPath;
+                    var srcPath = file.FullPath;
                     var process = Process.Start(srcPath);
                 }
                 catch (Exception ex)
@@ -483,7 +483,7 @@ namespace SyleTia
                     {
                         try
                         {
-                            var process = Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + rr.FullPath);
+                            var process = Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + file.FullPath);
                         }
                         catch (Exception ex1)
                         {
@@ -498,9 +498,9 @@ namespace SyleTia
 
         private void OpenLocation()
         {
-            foreach (ResultFile rr in FileList.SelectedItems)
+            foreach (ResultFile file in FileList.SelectedItems)
             {
-                var srcPath = rr.Path;
+                var srcPath = file.Path;
                 ShellHelper.OpenExplorer(srcPath);
                 // Only the first selection's folder is opened; Path is the parent folder, not the
                 // file.
@@ -576,19 +576,19 @@ namespace SyleTia
             bool canRecover = false;
             bool canPurge = false;
 
-            foreach (ResultFile rr in lst.SelectedItems)
+            foreach (ResultFile file in lst.SelectedItems)
             {
-                var srcPath = rr.FullPath;
-                Common.FileActionAttribute ret = Common.Instance.GetFileActionAttribute(srcPath, true);
+                var srcPath = file.FullPath;
+                Common.FileActionAttribute actionAttr = Common.Instance.GetFileActionAttribute(srcPath, true);
 
-                if (ret == null)
+                if (actionAttr == null)
                     continue;
 
-                if (ret.CanRecover)
+                if (actionAttr.CanRecover)
                     canRecover = true;
-                if (ret.CanPurge)
+                if (actionAttr.CanPurge)
                     canPurge = true;
-                if (ret.CanRecover || ret.CanPurge)
+                if (actionAttr.CanRecover || actionAttr.CanPurge)
                 {
                     anyCanLock = false;
                     anyIsLocked = false;
@@ -600,19 +600,19 @@ namespace SyleTia
                 // flags.
                 if (Directory.Exists(srcPath))
                     continue;
-                if (string.IsNullOrEmpty(ret.LockOwner))
+                if (string.IsNullOrEmpty(actionAttr.LockOwner))
                 {
                     anyCanLock = true;
                     if (lst.SelectedItems.Count == 1)
                         canLockOneItem = true;
                 }
-                else if (ret.LockOwner.Equals(Common.Instance.UserID))
+                else if (actionAttr.LockOwner.Equals(Common.Instance.UserID))
                     anyIsLocked = true;
-                if (ret.IsSecureDocument)
+                if (actionAttr.IsSecureDocument)
                 {
-                    if (ret.IsSecureDocumentAccessible())
+                    if (actionAttr.IsSecureDocumentAccessible())
                     {
-                        if (ret.IsSecureDocumentAccessMode)
+                        if (actionAttr.IsSecureDocumentAccessMode)
                             canSecDocExit = true;
                         else
                             canSecDocEnter = true;
