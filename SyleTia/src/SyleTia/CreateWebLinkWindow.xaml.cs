@@ -221,7 +221,7 @@ namespace SyleTia
             send["id"] = ID;
             send["confirm"] = false;
 
-            var got = BridgeWrapper.CreateWebLink(send.ToString());
+            BridgeWrapper.CreateWebLink(send.ToString());
 
             Close();
         }

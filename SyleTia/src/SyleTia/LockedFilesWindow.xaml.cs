@@ -325,7 +325,7 @@ namespace SyleTia
             {
                 try
                 {
-                    var proc = Process.Start(file.Path);
+                    Process.Start(file.Path);
                 }
                 catch (Exception ex)
                 {

@@ -117,7 +117,7 @@ namespace SyleTia
             else
             {
                 if (level != 10000)
-                    AccessLevel.Text = String.Format("접근 레벨 {0}", (int)loginInfo["access_level"]);
+                    AccessLevel.Text = String.Format("접근 레벨 {0}", level);
                 else
                     AccessLevel.Text = "접근 레벨 없음";
             }
@@ -254,7 +254,6 @@ namespace SyleTia
                             }
                             else if (foundServers.Count == 1)
                             {
-                                string address = (string)foundServers[0]["address"];
                                 ServerAddress.Text = (string)foundServers[0]["address"];
                                 // Discovery gives only addresses, so the port is always set to
                                 // 10080.

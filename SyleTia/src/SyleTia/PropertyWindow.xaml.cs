@@ -103,7 +103,7 @@ namespace SyleTia
                 {
                     JArray revisions = (JArray)jp["revisions"];
 
-                    Revisions.Text = string.Format("{0}", ((JContainer)revisions).Count);
+                    Revisions.Text = string.Format("{0}", revisions.Count);
                 }
             } else
             {
@@ -166,10 +166,10 @@ namespace SyleTia
                 switch (doc_type)
                 {
                     case Common.SecureDocumentTypeGeneral:
-                        DocType.Text = (string)Common.GetString("General Secure Document");
+                        DocType.Text = Common.GetString("General Secure Document");
                         break;
                     case Common.SecureDocumentTypePII:
-                        DocType.Text = (string)Common.GetString("Secure Document contains Pesonal Identifiable Information");
+                        DocType.Text = Common.GetString("Secure Document contains Pesonal Identifiable Information");
                         break;
                 }
 

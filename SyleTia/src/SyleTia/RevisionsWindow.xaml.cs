@@ -361,7 +361,7 @@ namespace SyleTia
 
                     try
                     {
-                        Process p = Process.Start(sFilePath);
+                        Process.Start(sFilePath);
                     }
                     catch (Exception ex)
                     {

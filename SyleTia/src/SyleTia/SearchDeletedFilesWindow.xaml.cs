@@ -311,7 +311,7 @@ namespace SyleTia
             {
                 try
                 {
-                    Process p = Process.Start(sResultFile.Location);
+                    Process.Start(sResultFile.Location);
                 }
                 catch (Exception ex)
                 {

@@ -392,7 +392,7 @@ namespace SyleTia
                         // A short pause before launching, presumably so the lock and access mode
                         // are in place when the application opens the file.
                         Thread.Sleep(500);
-                        var process = Process.Start(srcPath);
+                        Process.Start(srcPath);
                     }
                     catch (Exception ex)
                     {
@@ -403,7 +403,7 @@ namespace SyleTia
                         {
                             try
                             {
-                                var process = Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + srcPath);
+                                Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + srcPath);
                             } catch (Exception ex1)
                             {
                                 Common.ShowError(Common.GetString("Failed to open with a lock") + ". " + ex1.ToString());
@@ -475,7 +475,7 @@ namespace SyleTia
                 try
                 {
                     var srcPath = file.FullPath;
-                    var process = Process.Start(srcPath);
+                    Process.Start(srcPath);
                 }
                 catch (Exception ex)
                 {
@@ -483,7 +483,7 @@ namespace SyleTia
                     {
                         try
                         {
-                            var process = Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + file.FullPath);
+                            Process.Start("RUNDLL32.EXE", "shell32.dll,OpenAs_RunDLL " + file.FullPath);
                         }
                         catch (Exception ex1)
                         {

@@ -44,8 +44,6 @@ namespace SyleTia.Model
         /// </summary>
         public void ShowWarningMsg(string title, string msg)
         {            
-            var key = msg;
-
             Task.Run(() =>
             {
                 Common.RunUI(() =>
@@ -53,11 +51,11 @@ namespace SyleTia.Model
                     if (_dicMsgBox.ContainsKey(msg))
                         return;
 
-                    _dicMsgBox.Add(key, 1);
+                    _dicMsgBox.Add(msg, 1);
 
                     Common.ShowError(title, msg);                    
 
-                    _dicMsgBox.Remove(key);
+                    _dicMsgBox.Remove(msg);
                 });
             });    
         }
