@@ -373,8 +373,8 @@ namespace SyleTia {
 			throw new System.Exception(message);
 		}
 
-		public static void BringToFront(Process pTemp) {
-			SetForegroundWindow(pTemp.MainWindowHandle);
+		public static void BringToFront(Process process) {
+			SetForegroundWindow(process.MainWindowHandle);
 		}
 
 		public static void UnmountDueToFailure(string drive, string json) {

@@ -342,9 +342,9 @@ namespace SyleTia
             bool sCanRecover = false;
             bool sCanPurge = false;
 
-            foreach (ResultFile c in sListBox.SelectedItems)
+            foreach (ResultFile sResultFile in sListBox.SelectedItems)
             {
-                Common.FileActionAttribute sActionAttribute = Common.Instance.GetFileActionAttribute(c.Location, true);
+                Common.FileActionAttribute sActionAttribute = Common.Instance.GetFileActionAttribute(sResultFile.Location, true);
 
                 if (sActionAttribute == null)
                     continue;

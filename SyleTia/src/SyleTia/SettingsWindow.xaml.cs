@@ -59,19 +59,19 @@ namespace SyleTia
 			// Hides the address and port panel when cloud mode is on; it runs before the list is
 			// filled because it depends only on the check box.
 			Validate();
-			List<string> aDrives = new List<string>();
+			List<string> freeDrives = new List<string>();
 			foreach (DictionaryEntry entry in available)
 			{
 				if ((bool)entry.Value)
 				{
-					aDrives.Add($"{entry.Key}");
+					freeDrives.Add($"{entry.Key}");
 				}
 			}
 			MountDrive.Items.Add(Common.Instance.AutomaticMountDrive);
 			if (!Common.Instance.MountDrive.IsEmpty() && Common.Instance.MountDrive != "*") MountDrive.Items.Add(Common.Instance.MountDrive);
 			// Hashtable order is not defined, so the free letters are sorted before they are
 			// listed.
-			string[] items = aDrives.OrderBy(c => c).ToArray();
+			string[] items = freeDrives.OrderBy(c => c).ToArray();
 			foreach (string name in items)
 			{
 				MountDrive.Items.Add(name);

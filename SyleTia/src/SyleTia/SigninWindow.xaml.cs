@@ -387,19 +387,19 @@ namespace SyleTia
                                             // above.
                                             if (setupWindow.Result == 2)
                                             {
-                                                PaperPasswordAuthWindow wc = new PaperPasswordAuthWindow(Common.Instance.LugServerAddress
+                                                PaperPasswordAuthWindow authWindow = new PaperPasswordAuthWindow(Common.Instance.LugServerAddress
                                                                                                 , Common.Instance.LugServicePort
                                                                                                 , loginID
                                                                                                 , loginPassword
                                                                                                 , driveLetter
                                                                                                 , Common.GetString("AppName")
                                                                                                 , Common.Instance.Info.CInfo.Version);
-                                                wc.Owner = this;
-                                                wc.ShowDialog();
+                                                authWindow.Owner = this;
+                                                authWindow.ShowDialog();
                                                 // Any result other than 1 ends the attempt and
                                                 // clears the stored credentials and the password
                                                 // box.
-                                                if (wc.Result != 1)
+                                                if (authWindow.Result != 1)
                                                 {
                                                     BridgeWrapper.ResetID();
                                                     BridgeWrapper.ResetPassword();
@@ -411,7 +411,7 @@ namespace SyleTia
                                                     Settings.IsEnabled = true;
                                                     return;
                                                 }
-                                                mountedDrive = wc.MountedDrive;
+                                                mountedDrive = authWindow.MountedDrive;
                                             }
                                             else if (setupWindow.Result != 1) return;
                                             else
@@ -457,16 +457,16 @@ namespace SyleTia
                                         }
                                         else
                                         {
-                                            TOTPAuthWindow wc = new TOTPAuthWindow(Common.Instance.LugServerAddress
+                                            TOTPAuthWindow authWindow = new TOTPAuthWindow(Common.Instance.LugServerAddress
                                                                                     , Common.Instance.LugServicePort
                                                                                     , loginID
                                                                                     , loginPassword
                                                                                     , driveLetter
                                                                                     , Common.GetString("AppName")
                                                                                     , Common.Instance.Info.CInfo.Version);
-                                            wc.Owner = this;
-                                            wc.ShowDialog();
-                                            if (wc.Result != 1)
+                                            authWindow.Owner = this;
+                                            authWindow.ShowDialog();
+                                            if (authWindow.Result != 1)
                                             {
                                                 BridgeWrapper.ResetID();
                                                 BridgeWrapper.ResetPassword();
@@ -478,21 +478,21 @@ namespace SyleTia
                                                 Settings.IsEnabled = true;
                                                 return;
                                             }
-                                            mountedDrive = wc.MountedDrive;
+                                            mountedDrive = authWindow.MountedDrive;
                                         }
                                     }
                                     else if((_secondAuthFlag & Common.TOTPSetup) == Common.TOTPSetup)
                                     {
-                                        TOTPAuthWindow wc = new TOTPAuthWindow(Common.Instance.LugServerAddress
+                                        TOTPAuthWindow authWindow = new TOTPAuthWindow(Common.Instance.LugServerAddress
                                                                                 , Common.Instance.LugServicePort
                                                                                 , loginID
                                                                                 , loginPassword
                                                                                 , driveLetter
                                                                                 , Common.GetString("AppName")
                                                                                 , Common.Instance.Info.CInfo.Version);
-                                        wc.Owner = this;
-                                        wc.ShowDialog();
-                                        if (wc.Result != 1)
+                                        authWindow.Owner = this;
+                                        authWindow.ShowDialog();
+                                        if (authWindow.Result != 1)
                                         {
                                             BridgeWrapper.ResetID();
                                             BridgeWrapper.ResetPassword();
@@ -504,7 +504,7 @@ namespace SyleTia
                                             Settings.IsEnabled = true;
                                             return;
                                         }
-                                        mountedDrive = wc.MountedDrive;
+                                        mountedDrive = authWindow.MountedDrive;
                                     }
                                 }
                                 #endregion Second Check

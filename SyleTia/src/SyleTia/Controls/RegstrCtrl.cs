@@ -112,8 +112,8 @@ namespace SyleTia.Controls
             {
                 // Without a backslash, IndexOf returns -1 and the whole path is used as the
                 // subkey.
-                int it = path.IndexOf('\\');
-                key = path.Substring(it + 1, path.Length - it - 1);
+                int backslash = path.IndexOf('\\');
+                key = path.Substring(backslash + 1, path.Length - backslash - 1);
                 RegistryKey reg = null;
                 if (path.StartsWith("HKEY_CURRENT_USER"))
                     reg = Registry.CurrentUser.OpenSubKey(key, false);
