@@ -50,9 +50,9 @@ namespace SyleTia {
 			}
 		}
 
-		const int SHCNE_DRIVEADD = 0x08000000;
+		const int SHCNE_ASSOCCHANGED = 0x08000000;
 		const int SHCNE_UPDATEDIR = 0x00001000;
-		const UInt32 SHCNF_PATH = 0;
+		const UInt32 SHCNF_IDLIST = 0;
 
 		public string LugServerAddress = null;
 
@@ -600,7 +600,7 @@ namespace SyleTia {
 		}
 
 		public void RefreshExplorer() {
-			SHChangeNotify(SHCNE_DRIVEADD, SHCNF_PATH, IntPtr.Zero, IntPtr.Zero);
+			SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_IDLIST, IntPtr.Zero, IntPtr.Zero);
 		}
 
 		// Common Functions
