@@ -481,14 +481,14 @@ namespace LugExt
             {
                 if (items.Count == 1)
                 {
-                    var unlockMenuItem = new ToolStripMenuItem(Resource.Lock, subIcon);
-                    unlockMenuItem.Click += (sender, args) => Lock();
-                    parentMenuItem.DropDownItems.Add(unlockMenuItem);
+                    var lockMenuItem = new ToolStripMenuItem(Resource.Lock, subIcon);
+                    lockMenuItem.Click += (sender, args) => Lock();
+                    parentMenuItem.DropDownItems.Add(lockMenuItem);
                 }
                 else {
-                    var unlockMenuItem = new ToolStripMenuItem(Resource.Lock, mainIcon);
-                    unlockMenuItem.Click += (sender, args) => Lock();
-                    menu.Items.Add(unlockMenuItem);
+                    var lockMenuItem = new ToolStripMenuItem(Resource.Lock, mainIcon);
+                    lockMenuItem.Click += (sender, args) => Lock();
+                    menu.Items.Add(lockMenuItem);
 
                 }
             }
@@ -511,16 +511,16 @@ namespace LugExt
 
             if (openWithLockable == true)
             {
-                var unlockMenuItem = new ToolStripMenuItem(Resource.Edit, mainIcon);
-                unlockMenuItem.Click += (sender, args) => OpenWithLock();
-                menu.Items.Add(unlockMenuItem);
+                var openWithLockMenuItem = new ToolStripMenuItem(Resource.Edit, mainIcon);
+                openWithLockMenuItem.Click += (sender, args) => OpenWithLock();
+                menu.Items.Add(openWithLockMenuItem);
             }
 
             if (openWithSecureDocumentAccessMode == true)
             {
-                var unlockMenuItem = new ToolStripMenuItem(Resource.Open_with_Access_Mode, mainIcon);
-                unlockMenuItem.Click += (sender, args) => OpenWithAccessMode();
-                menu.Items.Add(unlockMenuItem);
+                var openWithAccessModeMenuItem = new ToolStripMenuItem(Resource.Open_with_Access_Mode, mainIcon);
+                openWithAccessModeMenuItem.Click += (sender, args) => OpenWithAccessMode();
+                menu.Items.Add(openWithAccessModeMenuItem);
             }
 
             if (unlockable == true && includedDirectory == false)
@@ -601,16 +601,16 @@ namespace LugExt
 
             if (setSecureDocument == true && recoverable == false)
             {
-                var sharableMenuItem = new ToolStripMenuItem(Resource.RegisterSecureDocument, subIcon);
-                sharableMenuItem.Click += (sender, args) => SetSecureDocument();
-                parentMenuItem.DropDownItems.Add(sharableMenuItem);
+                var setSecureDocumentMenuItem = new ToolStripMenuItem(Resource.RegisterSecureDocument, subIcon);
+                setSecureDocumentMenuItem.Click += (sender, args) => SetSecureDocument();
+                parentMenuItem.DropDownItems.Add(setSecureDocumentMenuItem);
             }
 
             if (updateSecureDocument == true && recoverable == false)
             {
-                var sharableMenuItem = new ToolStripMenuItem(Resource.Update_Secure_Document, subIcon);
-                sharableMenuItem.Click += (sender, args) => SetSecureDocument();
-                parentMenuItem.DropDownItems.Add(sharableMenuItem);
+                var updateSecureDocumentMenuItem = new ToolStripMenuItem(Resource.Update_Secure_Document, subIcon);
+                updateSecureDocumentMenuItem.Click += (sender, args) => SetSecureDocument();
+                parentMenuItem.DropDownItems.Add(updateSecureDocumentMenuItem);
             }
 
             // A single folder gets folder-scoped searches. Word order follows the UI culture:
@@ -623,13 +623,13 @@ namespace LugExt
             else if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == false)
             {
 
-                var serachUnderPathMenu = new ToolStripMenuItem(String.Format("{0} {1}", folderName, Resource.Show_locked_files_under), subIcon);
-                serachUnderPathMenu.Click += (sender, args) => LockedFiles();
-                parentMenuItem.DropDownItems.Add(serachUnderPathMenu);
-
-                var showLockedFilesMenu = new ToolStripMenuItem(String.Format("{0} {1}", folderName, Resource.Search_files_under), subIcon);
-                showLockedFilesMenu.Click += (sender, args) => SearchUnderPath();
+                var showLockedFilesMenu = new ToolStripMenuItem(String.Format("{0} {1}", folderName, Resource.Show_locked_files_under), subIcon);
+                showLockedFilesMenu.Click += (sender, args) => LockedFiles();
                 parentMenuItem.DropDownItems.Add(showLockedFilesMenu);
+
+                var searchUnderPathMenu = new ToolStripMenuItem(String.Format("{0} {1}", folderName, Resource.Search_files_under), subIcon);
+                searchUnderPathMenu.Click += (sender, args) => SearchUnderPath();
+                parentMenuItem.DropDownItems.Add(searchUnderPathMenu);
 
                 var searchDeleteFilesMenuItemUnderPath = new ToolStripMenuItem(String.Format("{0} {1}", folderName,Resource.Search_Deleted_files_under), subIcon);
                 searchDeleteFilesMenuItemUnderPath.Click += (sender, args) => SearchDeletedFilesUnderPath();
@@ -638,13 +638,13 @@ namespace LugExt
             else
             {
 
-                var serachUnderPathMenu = new ToolStripMenuItem(String.Format("{0} {1}", Resource.Show_locked_files_under, folderName), subIcon);
-                serachUnderPathMenu.Click += (sender, args) => LockedFiles();
-                parentMenuItem.DropDownItems.Add(serachUnderPathMenu);
-
-                var showLockedFilesMenu = new ToolStripMenuItem(String.Format("{0} {1}", Resource.Search_files_under, folderName), subIcon);
-                showLockedFilesMenu.Click += (sender, args) => SearchUnderPath();
+                var showLockedFilesMenu = new ToolStripMenuItem(String.Format("{0} {1}", Resource.Show_locked_files_under, folderName), subIcon);
+                showLockedFilesMenu.Click += (sender, args) => LockedFiles();
                 parentMenuItem.DropDownItems.Add(showLockedFilesMenu);
+
+                var searchUnderPathMenu = new ToolStripMenuItem(String.Format("{0} {1}", Resource.Search_files_under, folderName), subIcon);
+                searchUnderPathMenu.Click += (sender, args) => SearchUnderPath();
+                parentMenuItem.DropDownItems.Add(searchUnderPathMenu);
 
                 var searchDeleteFilesMenuItemUnderPath = new ToolStripMenuItem(String.Format("{0} {1}", Resource.Search_Deleted_files_under, folderName), subIcon);
                 searchDeleteFilesMenuItemUnderPath.Click += (sender, args) => SearchDeletedFilesUnderPath();
