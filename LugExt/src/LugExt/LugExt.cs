@@ -1449,11 +1449,11 @@ namespace LugExt
                 }
 
                 JObject jsecuredocsobj = new JObject();
-                JObject jFilesOjb = new JObject();
-                JArray jsecuredocs = new JArray();
+                JObject jdocsObj = new JObject();
+                JArray jdocs = new JArray();
 
-                String listSecuredoc = "";
-                String files = "";
+                String jsonDocs = "";
+                String jsonSecureDocs = "";
 
                 // The second argument stays an empty string when no secure documents are selected.
                 if (securePathList.Count > 0)
@@ -1468,26 +1468,26 @@ namespace LugExt
                     }
 
                     jsecuredocsobj["files"] = jsecdocs;
-                    files = jsecuredocsobj.ToString();
+                    jsonSecureDocs = jsecuredocsobj.ToString();
                 }
 
                 // The first argument lists every selected path, directories included. The secure
                 // subset goes separately in the second argument.
                 foreach (String path in SelectedItemPaths)
                 {
-                    JObject jsecuredocinfo = new JObject();
-                    jsecuredocinfo["path"] = path;
-                    jsecuredocs.Add(jsecuredocinfo);
+                    JObject jdocinfo = new JObject();
+                    jdocinfo["path"] = path;
+                    jdocs.Add(jdocinfo);
                 }
 
-                if (jsecuredocs.Count > 0)
+                if (jdocs.Count > 0)
                 {
-                    jFilesOjb["files"] = jsecuredocs;
-                    listSecuredoc = jFilesOjb.ToString();
+                    jdocsObj["files"] = jdocs;
+                    jsonDocs = jdocsObj.ToString();
                 }
 
 
-                String ret = LugClientNetWrapper.CreateWebLink(listSecuredoc, files);
+                String ret = LugClientNetWrapper.CreateWebLink(jsonDocs, jsonSecureDocs);
 
                 if (String.IsNullOrEmpty(ret))
                 {
