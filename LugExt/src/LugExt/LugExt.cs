@@ -700,7 +700,7 @@ namespace LugExt
         {
             switch (error)
             {
-                case 2:
+                case Common.DIRECTOPERATION_LOCKED_SOURCE:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation(String.Format("Operation has failed because '{0}' is locked", errFile));
@@ -710,7 +710,7 @@ namespace LugExt
                     }
 
                     break;
-                case 3:
+                case Common.DIRECTOPERATION_LOCKED_DESTINATION:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation(String.Format("Operation has failed because '{0}' is locked", errFile));
@@ -722,10 +722,10 @@ namespace LugExt
                     break;
                 // Code 6 uses a resource string rather than a culture check, so it follows the
                 // resource localisation.
-                case 6:
+                case Common.DIRECTOPERATION_STILL_RUNNING:
                     Common.Instance.ShowExclamation(Resource.Previous_job_still_running_);
                     break;
-                case 5:
+                case Common.DIRECTOPERATION_IO_FAIL:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation(String.Format("Operation has failed because can't process '{0}'", errFile));
@@ -735,8 +735,8 @@ namespace LugExt
                     }
                     break;
                 // Codes 7 and 8 share the system file or folder message.
-                case 7:
-                case 8:
+                case Common.DIRECTOPERATION_SOURCE_IS_SYSTEM:
+                case Common.DIRECTOPERATION_FILE_IS_SYSTEM:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation(String.Format("Operation has failed because '{0}' is a system file or folder", errFile));
@@ -746,8 +746,8 @@ namespace LugExt
                     }
                     break;
                 // Codes 9 and 10 share the permission message and do not name the file.
-                case 9:
-                case 10:
+                case Common.DIRECTOPERATION_NO_PERMISSION_FOR_SOURCE:
+                case Common.DIRECTOPERATION_NO_PERMISSION_FOR_DEST:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation("Operation has failed because you have no permission to do that");
@@ -757,7 +757,7 @@ namespace LugExt
                         Common.Instance.ShowExclamation("권한이 없어 처리할 수 없습니다");
                     }
                     break;
-                case 11:
+                case Common.DIRECTOPERATION_CONTAINS_SECURE_DOCS:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation(String.Format("'{0}' includes secure documents that can't be procssed", errFile));
@@ -766,7 +766,7 @@ namespace LugExt
                         Common.Instance.ShowExclamation(String.Format("'{0}'은(는) 보안문서들을 포함하고 있어 처리할 수 없습니다", errFile));
                     }
                     break;
-                case 12:
+                case Common.DIRECTOPERATION_SECURE_DOC:
                     if (Thread.CurrentThread.CurrentUICulture.Name.Equals("en-US") == true)
                     {
                         Common.Instance.ShowExclamation(String.Format("'{0}' is the secure document that can't be processed", errFile));
@@ -868,7 +868,7 @@ namespace LugExt
             {
                 // Result 4 means the destination already has files of the same names. "No" is the
                 // default; after a "Yes", the same request is sent again with overwrite set.
-                if (resultCode == 4)
+                if (resultCode == Common.DIRECTOPERATION_DESTINATION_EXISTS)
                 {
                     if (Common.Instance.ShowQuestion(Resource.Same_files_exists_in_the_destination_directory__Do_you_want_to_overwrite_, MessageBoxDefaultButton.Button2) != System.Windows.Forms.DialogResult.Yes)
                     {
@@ -951,7 +951,7 @@ namespace LugExt
                             return;
                         }
 
-                        if (finishCode != 1)
+                        if (finishCode != Common.DIRECTOPERATION_RUNNING)
                         {
                             break;
                         }
@@ -1060,7 +1060,7 @@ namespace LugExt
                             return;
                         }
 
-                        if (finishCode != 1)
+                        if (finishCode != Common.DIRECTOPERATION_RUNNING)
                         {
                             break;
                         }
@@ -1160,7 +1160,7 @@ namespace LugExt
                                 return;
                             }
 
-                            if (finishCode != 1)
+                            if (finishCode != Common.DIRECTOPERATION_RUNNING)
                             {
                                 break;
                             }
