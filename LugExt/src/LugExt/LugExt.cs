@@ -935,9 +935,8 @@ namespace LugExt
                     }
 
                     JObject j = JObject.Parse(progress);
-                    bool f = (bool)j["result"];
                     // Polls with "result" false are ignored, and polling goes on.
-                    if (f == true)
+                    if ((bool)j["result"] == true)
                     {
                         finishCode = (int)j["finish_code"];
                         errFile = (String)j["err_file"];
@@ -1047,8 +1046,7 @@ namespace LugExt
                     }
 
                     JObject j = JObject.Parse(progress);
-                    bool f = (bool)j["result"];
-                    if (f == true)
+                    if ((bool)j["result"] == true)
                     {
                         finishCode = (int)j["finish_code"];
                         errFile = (String)j["err_file"];
@@ -1147,8 +1145,7 @@ namespace LugExt
                         }
 
                         JObject j = JObject.Parse(progress);
-                        bool f = (bool)j["result"];
-                        if (f == true)
+                        if ((bool)j["result"] == true)
                         {
                             finishCode = (int)j["finish_code"];
                             errFile = (String)j["err_file"];
