@@ -881,9 +881,9 @@ namespace LugExt
 
                     // The retry response is parsed without an empty check, unlike the first
                     // request above.
-                    JObject f = JObject.Parse(contents);
-                    resultCode = (int)f["result_code"];
-                    errFile = (String)f["err_file"];
+                    JObject jretry = JObject.Parse(contents);
+                    resultCode = (int)jretry["result_code"];
+                    errFile = (String)jretry["err_file"];
 
                     // The retry handles -1 as a generic failure. Other nonzero codes go to the
                     // shared error messages.
@@ -1293,15 +1293,15 @@ namespace LugExt
                             return;
                         }
 
-                        String ret1 = LugClientNetWrapper.StartSecureDocAccessMode(path, attr.SecureDocumentAccessType);
+                        String accessModeRet = LugClientNetWrapper.StartSecureDocAccessMode(path, attr.SecureDocumentAccessType);
 
-                        if (String.IsNullOrEmpty(ret1))
+                        if (String.IsNullOrEmpty(accessModeRet))
                         {
                             Common.Instance.ShowError(Resource.Failed_to_open_with_the_access_mode);
                             return;
                         }
 
-                        if (ret1.Equals("success") == false)
+                        if (accessModeRet.Equals("success") == false)
                         {
                             Common.Instance.ShowError(Resource.Failed_to_open_with_the_access_mode);
                             return;
@@ -1939,7 +1939,7 @@ namespace LugExt
                 // accessible secure documents not yet in access mode.
                 if (secureDocumentMap.Count > 0)
                 {
-                    JObject secureDocIDs = new JObject();
+                    JObject secureDocFiles = new JObject();
                     JArray secureDocs = new JArray();
 
                     foreach (KeyValuePair<String, int> item in secureDocumentMap)
@@ -1950,12 +1950,12 @@ namespace LugExt
                         secureDocs.Add(file);
                     }
 
-                    secureDocIDs["files"] = secureDocs;
+                    secureDocFiles["files"] = secureDocs;
 
                     // If the batch answer is empty or is not exactly "success", the whole batch is
                     // treated as failed and every document in the map is rolled back.
-                    String ret1 = LugClientNetWrapper.StartMultiSecureDocAccessMode(secureDocIDs.ToString());
-                    if (String.IsNullOrEmpty(ret1) || ret1.Equals("success") == false)
+                    String accessModeRet = LugClientNetWrapper.StartMultiSecureDocAccessMode(secureDocFiles.ToString());
+                    if (String.IsNullOrEmpty(accessModeRet) || accessModeRet.Equals("success") == false)
                     {
                         // For the rollback, attributes are read again from the server side (the
                         // true argument), because the batch may have partly applied. Access mode
@@ -2035,10 +2035,10 @@ namespace LugExt
 
                     obj["files"] = array;
 
-                    String ret1 = LugClientNetWrapper.StartMultiSecureDocAccessMode(obj.ToString());
+                    String accessModeRet = LugClientNetWrapper.StartMultiSecureDocAccessMode(obj.ToString());
                     // On batch failure, only documents that the server now reports in access mode
                     // are finished. Documents that never entered it are left alone.
-                    if (String.IsNullOrEmpty(ret1) || ret1.Equals("success") == false)
+                    if (String.IsNullOrEmpty(accessModeRet) || accessModeRet.Equals("success") == false)
                     {
                         foreach (String path in accessAvailabledPaths)
                         {
