@@ -19,9 +19,9 @@ namespace LugExt
         /// <summary>
         /// Shell change-notification event and flag values passed to SHChangeNotify.
         /// </summary>
-        const int SHCNE_DRIVEADD = 0x08000000;
+        const int SHCNE_ASSOCCHANGED = 0x08000000;
         const int SHCNE_UPDATEDIR = 0x00001000;
-        const uint SHCNF_PATH = 0x0000;
+        const uint SHCNF_IDLIST = 0x0000;
 
         string mountedDrive = null;
         public const string RegKey = "Software\\EldaDex\\FilingBox Standard";
@@ -108,12 +108,12 @@ namespace LugExt
         public void RefreshExplorer()
         {
             // No item is passed, so the notice is not tied to one path.
-            SHChangeNotify(SHCNE_DRIVEADD, SHCNF_PATH, IntPtr.Zero, IntPtr.Zero);
+            SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_IDLIST, IntPtr.Zero, IntPtr.Zero);
         }
 
         public void RefreshExplorerFolder()
         {
-            SHChangeNotify(SHCNE_UPDATEDIR, SHCNF_PATH, IntPtr.Zero, IntPtr.Zero);
+            SHChangeNotify(SHCNE_UPDATEDIR, SHCNF_IDLIST, IntPtr.Zero, IntPtr.Zero);
         }
 
         static LogCtrl _Log = new LogCtrl();
