@@ -84,7 +84,7 @@ namespace LugExt
                 return SecureDocumentAccessType != SECUREDOCUMENTACCESSTYPE_NONE;
             }
         }
-        DateTime lastCheckedClientTypes = DateTime.Now;
+        DateTime lastCheckedRegistry = DateTime.Now;
 
         string Title = string.Empty;
         /// <summary>
@@ -238,7 +238,7 @@ namespace LugExt
                 {
                     // Trusts the cached drive for 4 seconds since the last registry read, and only
                     // for a match; a different letter always rereads the registry.
-                    if ((DateTime.Now.Subtract(lastCheckedClientTypes).TotalSeconds < 4) && (mountedDrive.Equals(drive, StringComparison.OrdinalIgnoreCase) == true))
+                    if ((DateTime.Now.Subtract(lastCheckedRegistry).TotalSeconds < 4) && (mountedDrive.Equals(drive, StringComparison.OrdinalIgnoreCase) == true))
                     {
                         return true;
                     }
@@ -250,7 +250,7 @@ namespace LugExt
                 mountedDrive = (string)reg["Mounted Drive"];
                 userID = (string)reg["User ID"];
 
-                lastCheckedClientTypes = DateTime.Now;
+                lastCheckedRegistry = DateTime.Now;
 
                 // A missing "Mounted Drive" value makes mountedDrive null and this throws, which
                 // the catch turns into false.
@@ -274,12 +274,12 @@ namespace LugExt
         {
             // Shares the 4 second window with IsMounted, so a recent IsMounted call lets the
             // cached userID stand in.
-            if ((DateTime.Now.Subtract(lastCheckedClientTypes).TotalSeconds < 4) && (string.IsNullOrEmpty(userID) == false))
+            if ((DateTime.Now.Subtract(lastCheckedRegistry).TotalSeconds < 4) && (string.IsNullOrEmpty(userID) == false))
             {
                 return userID;
             }
 
-            // Unlike IsMounted, this does not reset lastCheckedClientTypes, and registry errors
+            // Unlike IsMounted, this does not reset lastCheckedRegistry, and registry errors
             // are not caught here.
             RegDB reg = new RegDB(Registry.CurrentUser, RegKey, false);
             mountedDrive = (string)reg["Mounted Drive"];
