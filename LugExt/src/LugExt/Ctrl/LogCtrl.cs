@@ -102,17 +102,17 @@ namespace LugExt.Ctrl
                 if (!dir.Exists)
                     Directory.CreateDirectory(logDirectory);
 
-                string logType2 = logType.ToString();
+                string logTypeName = logType.ToString();
                 string newLogMsg = string.Empty;
                 // At Debug or Trace levels, or for Exception entries, the full caller file path is
                 // logged; otherwise only the file name.
                 if (UsingLogLevel == LogType.Debug || UsingLogLevel == LogType.Trace || logType == LogType.Exception)
                 {
-                    newLogMsg = string.Format("[{0}] : <{1,-5}> {2} [{3}-{4}({5})]", GetDateTime(), logType2, logMsg, memberName, filePath, lineNumber);
+                    newLogMsg = string.Format("[{0}] : <{1,-5}> {2} [{3}-{4}({5})]", GetDateTime(), logTypeName, logMsg, memberName, filePath, lineNumber);
                 }
                 else
                 {
-                    newLogMsg = string.Format("[{0}] : <{1,-5}> {2} [{3}-{4}({5})]", GetDateTime(), logType2, logMsg, memberName, Path.GetFileName(filePath), lineNumber);
+                    newLogMsg = string.Format("[{0}] : <{1,-5}> {2} [{3}-{4}({5})]", GetDateTime(), logTypeName, logMsg, memberName, Path.GetFileName(filePath), lineNumber);
                 }
                 // Both branches end by appending one line; a new file is created on the first
                 // message of the day.
