@@ -228,9 +228,9 @@ namespace LugExt
             {
                 if (pastable == true)
                 {
-                    var pastMenuItem = new ToolStripMenuItem(Resource.Fast_paste, mainIcon);
-                    pastMenuItem.Click += (sender, args) => Paste();
-                    menu.Items.Add(pastMenuItem);
+                    var pasteMenuItem = new ToolStripMenuItem(Resource.Fast_paste, mainIcon);
+                    pasteMenuItem.Click += (sender, args) => Paste();
+                    menu.Items.Add(pasteMenuItem);
                 }
 
                 parentMenuItem.DropDownItems.Add(searchMenuItem);
@@ -561,9 +561,9 @@ namespace LugExt
 
             if (pastable == true && recoverable == false)
             {
-                var pastMenuItem = new ToolStripMenuItem(Resource.Fast_paste, mainIcon);
-                pastMenuItem.Click += (sender, args) => Paste();
-                menu.Items.Add(pastMenuItem);
+                var pasteMenuItem = new ToolStripMenuItem(Resource.Fast_paste, mainIcon);
+                pasteMenuItem.Click += (sender, args) => Paste();
+                menu.Items.Add(pasteMenuItem);
             }
 
             if (sharable == true && recoverable == false)
