@@ -49,11 +49,11 @@ namespace LugExt.Tests
             {
                 Do("alice", "SetSecureDoc", new { path = name, level = 1, extra = "{}" });
             }
-            Do("alice", "StartSecureDocAccessMode", new { path = "\\ov-access.txt", password = "", access_type = 2 });
-            Do("alice", "StartSecureDocAccessMode", new { path = "\\ov-access-mine.txt", password = "", access_type = 2 });
+            Do("alice", "StartSecureDocAccessMode", new { path = "\\ov-access.txt", password = "", access_type = Common.SECUREDOCUMENTACCESSTYPE_EDITABLE });
+            Do("alice", "StartSecureDocAccessMode", new { path = "\\ov-access-mine.txt", password = "", access_type = Common.SECUREDOCUMENTACCESSTYPE_EDITABLE });
             Do("alice", "Lock", new { path = "\\ov-access-mine.txt" });
             Do("alice", "DirectOperation", new { action = "delete", source_path = "\\", dest_path = "", overwrite = false, files = new[] { new { name = "gone.txt" }, new { name = "gone2.txt" } } });
-            while ((int)Do("alice", "CheckDirectOperationRunning", new { })["result"]["finish_code"] == 1)
+            while ((int)Do("alice", "CheckDirectOperationRunning", new { })["result"]["finish_code"] == Common.DIRECTOPERATION_RUNNING)
             {
                 Thread.Sleep(50);
             }
