@@ -22,7 +22,7 @@ using System.Threading;
 // secure programs. The virtual drive (CBFS), the security driver and the opened documents are stand-ins in stubs/Bridge.
 
 /// <summary>
-/// The bridge: the state behind gvi(). The managed bridge keeps its state in Module1's static fields.
+/// The bridge: the state behind GetBridge(). The managed bridge keeps its state in Module1's static fields.
 /// </summary>
 internal struct Bridge
 {
@@ -43,7 +43,7 @@ internal partial class Module1
 	/// </summary>
 	internal static char Drive;
 
-	internal unsafe static Bridge* gvi()
+	internal unsafe static Bridge* GetBridge()
 	{
 		return theBridge;
 	}
@@ -51,7 +51,7 @@ internal partial class Module1
 	/// <summary>
 	/// A UTF-8, null-terminated copy of s (null for null). It is never freed.
 	/// </summary>
-	internal unsafe static sbyte* fei(string s)
+	internal unsafe static sbyte* EncodeUtf8(string s)
 	{
 		if (s == null)
 		{
@@ -138,7 +138,7 @@ internal partial class Module1
 			return null;
 		}
 		JToken result = ToDrive(reply["result"]);
-		return fei(result.Type == JTokenType.String ? (string)result : result.ToString(Formatting.None));
+		return EncodeUtf8(result.Type == JTokenType.String ? (string)result : result.ToString(Formatting.None));
 	}
 
 	internal static JToken ToDrive(JToken t)
@@ -210,7 +210,7 @@ internal partial class Module1
 				{
 					foreach (var r in reports.GetConsumingEnumerable())
 					{
-						ReportCall(r.Item1, fei(r.Item2), fei(r.Item3), null);
+						ReportCall(r.Item1, EncodeUtf8(r.Item2), EncodeUtf8(r.Item3), null);
 						r.Item4?.Set();
 					}
 				}) { IsBackground = true, Name = "Bridge reports" }.Start();
@@ -239,7 +239,7 @@ internal partial class Module1
 	/// too old, -101 no user licence left, -102 security enforcement failed, else minus the two-factor flags
 	/// (1: TOTP required, 2: TOTP set up). second is the TOTP code, or the paper password answer when paper.
 	/// </summary>
-	internal unsafe static sbyte gyp(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* userID, sbyte* password, sbyte* second, [MarshalAs(UnmanagedType.U1)] bool paper, sbyte driveLetter, sbyte* driveLabel, sbyte* version)
+	internal unsafe static sbyte Mount(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* userID, sbyte* password, sbyte* second, [MarshalAs(UnmanagedType.U1)] bool paper, sbyte driveLetter, sbyte* driveLabel, sbyte* version)
 	{
 		string address = DecodeUtf8(serverIP);
 		string id = DecodeUtf8(userID);
@@ -287,10 +287,10 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// RetryMount: mounts the drive again in the session while the server still knows it, else signs in again as the
+	/// Mounts the drive again in the session while the server still knows it, else signs in again as the
 	/// last Mount did.
 	/// </summary>
-	internal unsafe static sbyte gyq(Bridge* b)
+	internal unsafe static sbyte RetryMount(Bridge* b)
 	{
 		if (lastMount == null)
 		{
@@ -301,9 +301,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Shutdown: signs out of the server.
+	/// Signs out of the server.
 	/// </summary>
-	internal unsafe static void gzg(Bridge* b)
+	internal unsafe static void Shutdown(Bridge* b)
 	{
 		Logout();
 	}
@@ -318,17 +318,17 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// UnmountAll: removes the drive.
+	/// Removes the drive.
 	/// </summary>
-	internal unsafe static void gzh(Bridge* b)
+	internal unsafe static void UnmountAll(Bridge* b)
 	{
 		UnmountDrive();
 	}
 
 	/// <summary>
-	/// Release: forgets the server and the sign-in.
+	/// Forgets the server and the sign-in.
 	/// </summary>
-	internal unsafe static void gzi(Bridge* b)
+	internal unsafe static void Release(Bridge* b)
 	{
 		lastMount = null;
 		loginID = null;
@@ -337,47 +337,47 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gyc(Bridge* b)
+	internal unsafe static bool RegisterSession(Bridge* b)
 	{
 		return Ok(Call("RegisterSession", null));
 	}
 
-	internal unsafe static void gyd(Bridge* b)
+	internal unsafe static void UnregisterSession(Bridge* b)
 	{
 		Call("UnregisterSession", null);
 	}
 
 	/// <summary>
-	/// CheckConnection: {"connectable":bool,"messages":[{"message","ignorable"}]}.
+	/// The connection check: {"connectable":bool,"messages":[{"message","ignorable"}]}.
 	/// </summary>
-	internal unsafe static sbyte* gxl(Bridge* b)
+	internal unsafe static sbyte* CheckConnection(Bridge* b)
 	{
 		JObject reply = Call("CheckConnection", null);
-		return Ok(reply) ? Result(reply) : fei("{\"connectable\":false}");
+		return Ok(reply) ? Result(reply) : EncodeUtf8("{\"connectable\":false}");
 	}
 
 	/// <summary>
-	/// IsValidClientVersion: false only when the server refuses the signed-in client's version.
+	/// False only when the server refuses the signed-in client's version.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxj(Bridge* b)
+	internal unsafe static bool IsValidClientVersion(Bridge* b)
 	{
 		JObject reply = Call("IsValidClientVersion", new { client_version = clientVersion });
 		return !Ok(reply) || (bool)reply["result"];
 	}
 
-	internal unsafe static sbyte* gwc(Bridge* b)
+	internal unsafe static sbyte* GetLoginInfo(Bridge* b)
 	{
 		return Result(Call("GetLoginInfo", null));
 	}
 
-	internal unsafe static sbyte* gxw(Bridge* b)
+	internal unsafe static sbyte* GetSessionInfo(Bridge* b)
 	{
 		return Result(Call("GetSessionInfo", null));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gyz(Bridge* b, sbyte* currentPassword, sbyte* newPassword)
+	internal unsafe static bool ChangePassword(Bridge* b, sbyte* currentPassword, sbyte* newPassword)
 	{
 		string password = DecodeUtf8(newPassword);
 		if (!Ok(Call("ChangePassword", new { current = DecodeUtf8(currentPassword), @new = password })))
@@ -388,18 +388,18 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static sbyte* gwk(Bridge* b)
+	internal unsafe static sbyte* GetServerConfiguration(Bridge* b)
 	{
 		return Result(Call("GetServerConfiguration", null));
 	}
 
-	internal unsafe static sbyte* gwl(Bridge* b, sbyte* serverAddress, uint servicePort)
+	internal unsafe static sbyte* GetServerConfigurationEx(Bridge* b, sbyte* serverAddress, uint servicePort)
 	{
 		return Result(CallAt(DecodeUtf8(serverAddress), servicePort, "GetServerConfiguration", null));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gwt(Bridge* b, sbyte* serverAddress, uint port)
+	internal unsafe static bool CheckConnectable(Bridge* b, sbyte* serverAddress, uint port)
 	{
 		return Ok(CallAt(DecodeUtf8(serverAddress), port, "CheckConnectable", null));
 	}
@@ -407,11 +407,11 @@ internal partial class Module1
 	// ---- Two-factor sign-in (before a session: the ID and password of the last Mount go along) ----
 
 	/// <summary>
-	/// GetTOTPSecretKey: the server's new secret into secretKey and a PNG of its QR code (otpauth URI) into qrCode;
+	/// The server's new secret into secretKey and a PNG of its QR code (otpauth URI) into qrCode;
 	/// the lengths are written back. False when the server refuses or a buffer is too small.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gzd(Bridge* b, sbyte* serverAddress, uint servicePort, sbyte* accountName, byte* secretKey, int* secretKeyLen, byte* qrCode, int* qrCodeLen)
+	internal unsafe static bool GetTOTPSecretKey(Bridge* b, sbyte* serverAddress, uint servicePort, sbyte* accountName, byte* secretKey, int* secretKeyLen, byte* qrCode, int* qrCodeLen)
 	{
 		JObject reply = CallAt(DecodeUtf8(serverAddress), servicePort, "GetTOTPSecretKey", new { id = loginID, password = loginPassword, account = DecodeUtf8(accountName) });
 		if (!Ok(reply))
@@ -435,22 +435,22 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gzb(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* key, sbyte* value)
+	internal unsafe static bool RegisterTOTP(Bridge* b, sbyte* serverIP, uint serverPort, sbyte* key, sbyte* value)
 	{
 		return Ok(CallAt(DecodeUtf8(serverIP), serverPort, "RegisterTOTP", new { id = loginID, password = loginPassword, key = DecodeUtf8(key), value = DecodeUtf8(value) }));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gzc(Bridge* b)
+	internal unsafe static bool ReleaseTOTP(Bridge* b)
 	{
 		return Ok(Call("ReleaseTOTP", null));
 	}
 
 	/// <summary>
-	/// RequestPaperPasswordAuth: the positions to look up in the paper password, as text, into charPos.
+	/// The positions to look up in the paper password, as text, into charPos.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gze(Bridge* b, sbyte* serverAddress, uint servicePort, byte* charPos, int* charPosLen)
+	internal unsafe static bool RequestPaperPasswordAuth(Bridge* b, sbyte* serverAddress, uint servicePort, byte* charPos, int* charPosLen)
 	{
 		JObject reply = CallAt(DecodeUtf8(serverAddress), servicePort, "RequestPaperPasswordAuth", new { id = loginID, password = loginPassword });
 		return Ok(reply) && CopyOut(Encoding.UTF8.GetBytes((string)reply["result"]), charPos, charPosLen);
@@ -473,7 +473,7 @@ internal partial class Module1
 	{
 		using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SavedKey))
 		{
-			return fei(key?.GetValue(name) as string ?? "");
+			return EncodeUtf8(key?.GetValue(name) as string ?? "");
 		}
 	}
 
@@ -486,79 +486,82 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gyr(Bridge* b, sbyte* domain)
+	internal unsafe static bool SaveDomain(Bridge* b, sbyte* domain)
 	{
 		return Save("Domain", domain);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gys(Bridge* b, sbyte* id)
+	internal unsafe static bool SaveID(Bridge* b, sbyte* id)
 	{
 		return Save("ID", id);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gyt(Bridge* b, sbyte* password)
+	internal unsafe static bool SavePassword(Bridge* b, sbyte* password)
 	{
 		return Save("Password", password);
 	}
 
-	internal unsafe static sbyte* gyu(Bridge* b)
+	internal unsafe static sbyte* ReadSavedDomain(Bridge* b)
 	{
 		return ReadSaved("Domain");
 	}
 
-	internal unsafe static sbyte* gyv(Bridge* b)
+	internal unsafe static sbyte* ReadSavedID(Bridge* b)
 	{
 		return ReadSaved("ID");
 	}
 
-	internal unsafe static sbyte* gyw(Bridge* b)
+	internal unsafe static sbyte* ReadSavedPassword(Bridge* b)
 	{
 		return ReadSaved("Password");
 	}
 
-	internal unsafe static void gyx(Bridge* b)
+	internal unsafe static void ResetID(Bridge* b)
 	{
 		ResetSaved("ID");
 	}
 
-	internal unsafe static void gyy(Bridge* b)
+	internal unsafe static void ResetPassword(Bridge* b)
 	{
 		ResetSaved("Password");
 	}
 
 	// ---- Last error and log ----
 
-	internal unsafe static sbyte* gwr(Bridge* b)
+	internal unsafe static sbyte* GetLastError(Bridge* b)
 	{
-		return fei(LastError);
+		return EncodeUtf8(LastError);
 	}
 
-	internal unsafe static void gws(Bridge* b, sbyte* error)
+	internal unsafe static void SetLastError(Bridge* b, sbyte* error)
 	{
 		LastError = DecodeUtf8(error);
 	}
 
-	internal unsafe static Bridge* fdy()
+	/// <summary>
+	/// The log: the bridge, which keeps the log path.
+	/// </summary>
+	internal unsafe static Bridge* GetLogger()
 	{
 		return theBridge;
 	}
 
 	/// <summary>
-	/// setLogPath: each server request is then logged to the file at path.
+	/// Each server request is then logged to the file at path.
 	/// </summary>
-	internal unsafe static void fea(Bridge* b, sbyte* path)
+	internal unsafe static void SetLogPath(Bridge* b, sbyte* path)
 	{
 		LogPath = DecodeUtf8(path);
 	}
 
 	// ---- Machine, volume, servers, update ----
 
-	internal unsafe static sbyte* gwu(Bridge* b)
+	internal unsafe static sbyte* GetMacAddress(Bridge* b)
 	{
 		PhysicalAddress mac = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).Select(n => n.GetPhysicalAddress()).FirstOrDefault(a => a.GetAddressBytes().Length == 6);
-		return mac == null ? null : fei(string.Join("-", mac.GetAddressBytes().Select(x => x.ToString("X2"))));
+		return mac == null ? null : EncodeUtf8(string.Join("-", mac.GetAddressBytes().Select(x => x.ToString("X2"))));
 	}
 
 	static long Volume(sbyte driveLetter, string key)
@@ -571,21 +574,21 @@ internal partial class Module1
 		return Ok(reply) ? (long)reply["result"][key] : 0;
 	}
 
-	internal unsafe static long gwp(Bridge* b, sbyte driveLetter)
+	internal unsafe static long GetVolumeSize(Bridge* b, sbyte driveLetter)
 	{
 		return Volume(driveLetter, "size");
 	}
 
-	internal unsafe static long gwq(Bridge* b, sbyte driveLetter)
+	internal unsafe static long GetVolumeFreeSize(Bridge* b, sbyte driveLetter)
 	{
 		return Volume(driveLetter, "free");
 	}
 
 	/// <summary>
-	/// FindLugServers: asks for servers over UDP at the address in the LUG_DISCOVERY environment variable
+	/// Asks for servers over UDP at the address in the LUG_DISCOVERY environment variable
 	/// ("address[:port]", default the broadcast address, port 10080); {"servers":[{"name","address"}]}.
 	/// </summary>
-	internal unsafe static sbyte* gxk(Bridge* b)
+	internal unsafe static sbyte* FindLugServers(Bridge* b)
 	{
 		string[] setting = (Environment.GetEnvironmentVariable("LUG_DISCOVERY") ?? "255.255.255.255").Split(':');
 		JArray servers = new JArray();
@@ -612,18 +615,18 @@ internal partial class Module1
 			{
 			}
 		}
-		return fei(new JObject { ["servers"] = servers }.ToString(Formatting.None));
+		return EncodeUtf8(new JObject { ["servers"] = servers }.ToString(Formatting.None));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxa(Bridge* b)
+	internal unsafe static bool IsUpdatable(Bridge* b)
 	{
 		JObject reply = Call("IsUpdatable", new { client_version = clientVersion });
 		return Ok(reply) && (bool)reply["result"];
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxb(Bridge* b, sbyte* destPath)
+	internal unsafe static bool DownloadUpdateImage(Bridge* b, sbyte* destPath)
 	{
 		JObject reply = Call("DownloadUpdateImage", new { client_version = clientVersion });
 		if (!Ok(reply))
@@ -637,7 +640,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxc(Bridge* b)
+	internal unsafe static bool UpdateUpdatedTime(Bridge* b)
 	{
 		return Ok(Call("UpdateUpdatedTime", new { id = loginID, password = loginPassword }));
 	}
@@ -653,10 +656,10 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// RegisterSecureProgram: -1 no server, 0 registered, 1 registered already (its seq written), 2 wrong admin,
+	/// The result: -1 no server, 0 registered, 1 registered already (its seq written), 2 wrong admin,
 	/// 3 invalid parameter, 4 security enforcement failed.
 	/// </summary>
-	internal unsafe static int gxd(Bridge* b, sbyte* imagePath, sbyte* name, sbyte* description, sbyte* adminID, sbyte* adminPassword, long* secureProgramID)
+	internal unsafe static int RegisterSecureProgram(Bridge* b, sbyte* imagePath, sbyte* name, sbyte* description, sbyte* adminID, sbyte* adminPassword, long* secureProgramID)
 	{
 		if (!SecurityDriverRunning)
 		{
@@ -672,7 +675,7 @@ internal partial class Module1
 		return (int)reply["result"]["code"];
 	}
 
-	internal unsafe static int gxe(Bridge* b, long secureProgramID, sbyte* imagePath, sbyte* description, sbyte* adminID, sbyte* adminPassword)
+	internal unsafe static int AddSecureProgramHash(Bridge* b, long secureProgramID, sbyte* imagePath, sbyte* description, sbyte* adminID, sbyte* adminPassword)
 	{
 		if (!SecurityDriverRunning)
 		{
@@ -682,11 +685,11 @@ internal partial class Module1
 		return Ok(reply) ? (int)reply["result"]["code"] : -1;
 	}
 
-	internal unsafe static sbyte* gxf(Bridge* b, int pid)
+	internal unsafe static sbyte* GetProcessImagePath(Bridge* b, int pid)
 	{
 		try
 		{
-			return fei(Process.GetProcessById(pid).MainModule.FileName);
+			return EncodeUtf8(Process.GetProcessById(pid).MainModule.FileName);
 		}
 		catch (Exception)
 		{
@@ -695,19 +698,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxg(Bridge* b, int pid)
+	internal unsafe static bool StartTestingSecureProgram(Bridge* b, int pid)
 	{
 		return CheckProcess1(b, pid);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxh(Bridge* b, int pid)
+	internal unsafe static bool IsPassedTestingSecureProgram(Bridge* b, int pid)
 	{
 		return CheckProcess2(b, pid);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gxi(Bridge* b, int pid)
+	internal unsafe static bool FinishTestingSecureProgram(Bridge* b, int pid)
 	{
 		return CheckProcess3(b, pid);
 	}

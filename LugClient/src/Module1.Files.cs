@@ -12,7 +12,7 @@ internal partial class Module1
 		return i <= 0 ? "\\" : serverPath.Substring(0, i);
 	}
 
-	internal unsafe static sbyte* gxq(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* Lock(Bridge* b, sbyte* file)
 	{
 		return Result(Call("Lock", new { path = ToServer(file) }));
 	}
@@ -30,12 +30,12 @@ internal partial class Module1
 		return Result(reply);
 	}
 
-	internal unsafe static sbyte* gxm(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* OpenWithLock(Bridge* b, sbyte* file)
 	{
 		return OpenWith("OpenWithLock", file);
 	}
 
-	internal unsafe static bool gxn(Bridge* b, sbyte* file)
+	internal unsafe static bool OpenWithAccessMode(Bridge* b, sbyte* file)
 	{
 		if (!Ok(Call("OpenWithAccessMode", new { path = ToServer(file) })))
 		{
@@ -45,18 +45,18 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static void gxo(Bridge* b, sbyte* file)
+	internal unsafe static void AbortOpenWithAccessMode(Bridge* b, sbyte* file)
 	{
 		Call("AbortOpenWithAccessMode", new { path = ToServer(file) });
 		DocumentClosed(ToServer(file));
 	}
 
-	internal unsafe static sbyte* gxp(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* OpenWithRentalLock(Bridge* b, sbyte* file)
 	{
 		return OpenWith("OpenWithRentalLock", file);
 	}
 
-	internal unsafe static bool gxr(Bridge* b, sbyte* file, bool forcedUnlock)
+	internal unsafe static bool Unlock(Bridge* b, sbyte* file, bool forcedUnlock)
 	{
 		if (!Ok(Call("Unlock", new { path = ToServer(file), forced = forcedUnlock })))
 		{
@@ -66,49 +66,49 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static bool gxs(Bridge* b)
+	internal unsafe static bool UnlockAllFiles(Bridge* b)
 	{
 		return Ok(Call("UnlockAllFiles", null));
 	}
 
-	internal unsafe static sbyte* gxt(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* IsLocked(Bridge* b, sbyte* file)
 	{
 		return Result(Call("IsLocked", new { path = ToServer(file) }));
 	}
 
-	internal unsafe static sbyte* gwb(Bridge* b, sbyte* basePath)
+	internal unsafe static sbyte* GetLockedFiles(Bridge* b, sbyte* basePath)
 	{
 		return Result(Call("GetLockedFiles", new { path = ToServer(basePath) }));
 	}
 
-	internal unsafe static sbyte* gzf(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* GetFileActionAttribute(Bridge* b, sbyte* file)
 	{
 		return Result(Call("GetFileActionAttribute", new { path = ToServer(file) }));
 	}
 
-	internal unsafe static sbyte* gwm(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* GetTags(Bridge* b, sbyte* file)
 	{
 		return Result(Call("GetTags", new { path = ToServer(file) }));
 	}
 
-	internal unsafe static bool gwn(Bridge* b, sbyte* file, sbyte* tags)
+	internal unsafe static bool SetTags(Bridge* b, sbyte* file, sbyte* tags)
 	{
 		return Ok(Call("SetTags", new { path = ToServer(file), tags = DecodeUtf8(tags) }));
 	}
 
-	internal unsafe static void gwo(Bridge* b, sbyte* path)
+	internal unsafe static void FolderChangeNotify(Bridge* b, sbyte* path)
 	{
 		SyncDrive(ToServer(path));
 		NotifyPathChanged(b, path);
 	}
 
-	internal unsafe static int gvy(Bridge* b, sbyte* file, sbyte* comment)
+	internal unsafe static int CreateRevision(Bridge* b, sbyte* file, sbyte* comment)
 	{
 		JObject reply = Call("CreateRevision", new { path = ToServer(file), comment = DecodeUtf8(comment) });
 		return Ok(reply) ? (int)reply["result"] : -1;
 	}
 
-	internal unsafe static sbyte* gvz(Bridge* b, sbyte* path)
+	internal unsafe static sbyte* GetRevisionList(Bridge* b, sbyte* path)
 	{
 		return Result(Call("GetRevisionList", new { path = ToServer(path) }));
 	}
@@ -116,7 +116,7 @@ internal partial class Module1
 	/// <summary>
 	/// A copy of the revision on the drive, to open.
 	/// </summary>
-	internal unsafe static sbyte* gwh(Bridge* b, sbyte* file, int seq)
+	internal unsafe static sbyte* GetRevision(Bridge* b, sbyte* file, int seq)
 	{
 		JObject reply = Call("GetRevision", new { path = ToServer(file), seq });
 		if (Ok(reply))
@@ -126,7 +126,7 @@ internal partial class Module1
 		return Result(reply);
 	}
 
-	internal unsafe static bool gwi(Bridge* b, sbyte* file)
+	internal unsafe static bool ReleaseRevisionCopy(Bridge* b, sbyte* file)
 	{
 		if (!Ok(Call("ReleaseRevisionCopy", new { path = ToServer(file) })))
 		{
@@ -136,7 +136,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static bool gwg(Bridge* b, sbyte* file, int seq)
+	internal unsafe static bool BackToRevision(Bridge* b, sbyte* file, int seq)
 	{
 		if (!Ok(Call("BackToRevision", new { path = ToServer(file), seq })))
 		{
@@ -146,47 +146,47 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static bool gwj(Bridge* b, sbyte* file, int seq)
+	internal unsafe static bool CleansingRevision(Bridge* b, sbyte* file, int seq)
 	{
 		return Ok(Call("CleansingRevision", new { path = ToServer(file), seq }));
 	}
 
-	internal unsafe static bool gwf(Bridge* b, sbyte* file, int seq, sbyte* comment)
+	internal unsafe static bool SetRevisionComment(Bridge* b, sbyte* file, int seq, sbyte* comment)
 	{
 		return Ok(Call("SetRevisionComment", new { path = ToServer(file), seq, comment = DecodeUtf8(comment) }));
 	}
 
-	internal unsafe static bool gxx(Bridge* b, sbyte* file, int secureLevel, sbyte* extra)
+	internal unsafe static bool SetSecureDoc(Bridge* b, sbyte* file, int secureLevel, sbyte* extra)
 	{
 		return Ok(Call("SetSecureDoc", new { path = ToServer(file), level = secureLevel, extra = DecodeUtf8(extra) }));
 	}
 
-	internal unsafe static bool gxy(Bridge* b, sbyte* file, int secureLevel, sbyte* extra)
+	internal unsafe static bool UpdateSecureDoc(Bridge* b, sbyte* file, int secureLevel, sbyte* extra)
 	{
 		return Ok(Call("UpdateSecureDoc", new { path = ToServer(file), level = secureLevel, extra = DecodeUtf8(extra) }));
 	}
 
-	internal unsafe static bool gxz(Bridge* b, sbyte* file)
+	internal unsafe static bool ReleaseSecureDoc(Bridge* b, sbyte* file)
 	{
 		return Ok(Call("ReleaseSecureDoc", new { path = ToServer(file) }));
 	}
 
-	internal unsafe static sbyte* gya(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* GetSecureDocInfo(Bridge* b, sbyte* file)
 	{
 		return Result(Call("GetSecureDocInfo", new { path = ToServer(file) }));
 	}
 
-	internal unsafe static sbyte* gyb(Bridge* b, sbyte* file)
+	internal unsafe static sbyte* GetSecureDocAccessHistory(Bridge* b, sbyte* file)
 	{
 		return Result(Call("GetSecureDocAccessHistory", new { path = ToServer(file) }));
 	}
 
-	internal unsafe static bool gxu(Bridge* b, sbyte* file, sbyte* password, int accessType)
+	internal unsafe static bool StartSecureDocAccessMode(Bridge* b, sbyte* file, sbyte* password, int accessType)
 	{
 		return Ok(Call("StartSecureDocAccessMode", new { path = ToServer(file), password = DecodeUtf8(password), access_type = accessType }));
 	}
 
-	internal unsafe static bool gxv(Bridge* b, sbyte* file)
+	internal unsafe static bool FinishSecureDocAccessMode(Bridge* b, sbyte* file)
 	{
 		if (!Ok(Call("FinishSecureDocAccessMode", new { path = ToServer(file) })))
 		{
@@ -196,17 +196,17 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static sbyte* gyo(Bridge* b, sbyte* searchString, sbyte* excludeString, sbyte* findOption, bool excludeFolderName, bool andSearching, bool tagOnly, sbyte* exts, sbyte* basePath)
+	internal unsafe static sbyte* SearchFile(Bridge* b, sbyte* searchString, sbyte* excludeString, sbyte* findOption, bool excludeFolderName, bool andSearching, bool tagOnly, sbyte* exts, sbyte* basePath)
 	{
 		return Result(Call("SearchFile", new { text = DecodeUtf8(searchString), exclude = DecodeUtf8(excludeString), find_option = DecodeUtf8(findOption), exclude_folder_name = excludeFolderName, and_searching = andSearching, tag_only = tagOnly, exts = DecodeUtf8(exts), base_path = ToServer(basePath) }));
 	}
 
-	internal unsafe static sbyte* gwa(Bridge* b, sbyte* name, sbyte* basePath, sbyte* startDate, sbyte* endDate, sbyte* targetUserID, sbyte* targetUserName)
+	internal unsafe static sbyte* SearchDeletedFiles(Bridge* b, sbyte* name, sbyte* basePath, sbyte* startDate, sbyte* endDate, sbyte* targetUserID, sbyte* targetUserName)
 	{
 		return Result(Call("SearchDeletedFiles", new { text = DecodeUtf8(name), base_path = ToServer(basePath), start = DecodeUtf8(startDate), end = DecodeUtf8(endDate), user_id = DecodeUtf8(targetUserID), user_name = DecodeUtf8(targetUserName) }));
 	}
 
-	internal unsafe static bool gww(Bridge* b, sbyte* path)
+	internal unsafe static bool RecoverDeletedFile(Bridge* b, sbyte* path)
 	{
 		if (!Ok(Call("RecoverDeletedFile", new { path = ToServer(path) })))
 		{
@@ -216,7 +216,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static bool gwx(Bridge* b, sbyte* path)
+	internal unsafe static bool PurgeDeletedFile(Bridge* b, sbyte* path)
 	{
 		if (!Ok(Call("PurgeDeletedFile", new { path = ToServer(path) })))
 		{
@@ -229,7 +229,7 @@ internal partial class Module1
 	/// <summary>
 	/// The request ({"files":[{"path":"Z:\..."}]}) goes to the server with its paths on the server.
 	/// </summary>
-	internal unsafe static sbyte* gwd(Bridge* b, sbyte* jsonReq)
+	internal unsafe static sbyte* CreateWebLinkPrepare(Bridge* b, sbyte* jsonReq)
 	{
 		JObject req = JObject.Parse(DecodeUtf8(jsonReq));
 		foreach (JToken f in (JArray)req["files"] ?? new JArray())
@@ -239,7 +239,7 @@ internal partial class Module1
 		return Result(Call("CreateWebLinkPrepare", req));
 	}
 
-	internal unsafe static sbyte* gwe(Bridge* b, sbyte* jsonReq)
+	internal unsafe static sbyte* CreateWebLink(Bridge* b, sbyte* jsonReq)
 	{
 		return Result(Call("CreateWebLink", JObject.Parse(DecodeUtf8(jsonReq))));
 	}

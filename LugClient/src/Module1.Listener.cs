@@ -79,53 +79,53 @@ internal partial class Module1
 	/// </summary>
 	unsafe static JToken Answer(string cmd, JArray a)
 	{
-		Bridge* b = gvi();
+		Bridge* b = GetBridge();
 		string s0 = a.Count > 0 ? (string)a[0] : null;
-		sbyte* p = fei(s0);
+		sbyte* p = EncodeUtf8(s0);
 		switch (cmd)
 		{
 			case "LockLugFile":
-				return DecodeUtf8(gxq(b, p));
+				return DecodeUtf8(Lock(b, p));
 			case "OpenLugFileWithLock":
-				return DecodeUtf8(gxm(b, p));
+				return DecodeUtf8(OpenWithLock(b, p));
 			case "OpenLugFileWithAccessMode":
-				return gxn(b, p);
+				return OpenWithAccessMode(b, p);
 			case "OpenLugFileWithRentalLock":
-				return DecodeUtf8(gxp(b, p));
+				return DecodeUtf8(OpenWithRentalLock(b, p));
 			case "GetLockedState":
-				return DecodeUtf8(gxt(b, p));
+				return DecodeUtf8(IsLocked(b, p));
 			case "UnlockLugFile":
-				return gxr(b, p, (bool)a[1]);
+				return Unlock(b, p, (bool)a[1]);
 			case "CreateLugRevision":
-				return gvy(b, p, fei((string)a[1]));
+				return CreateRevision(b, p, EncodeUtf8((string)a[1]));
 			case "SetLugRevisionComment":
-				return gwf(b, p, (int)a[1], fei((string)a[2]));
+				return SetRevisionComment(b, p, (int)a[1], EncodeUtf8((string)a[2]));
 			case "GetLugRevision":
-				return DecodeUtf8(gwh(b, p, (int)a[1]));
+				return DecodeUtf8(GetRevision(b, p, (int)a[1]));
 			case "BackToLugRevision":
-				return gwg(b, p, (int)a[1]);
+				return BackToRevision(b, p, (int)a[1]);
 			case "GetLugTags":
-				return DecodeUtf8(gwm(b, p));
+				return DecodeUtf8(GetTags(b, p));
 			case "SetLugTags":
-				return gwn(b, p, fei((string)a[1]));
+				return SetTags(b, p, EncodeUtf8((string)a[1]));
 			case "GetLugPermissionListByFolder":
-				return DecodeUtf8(gyi(b, p));
+				return DecodeUtf8(PermissionListByFolder(b, p));
 			case "GetLugPermissionListByUser":
 				return DecodeUtf8(Result(Call("PermissionListByUser", new { user_id = s0 })));
 			case "GetLugFileActionAttribute":
-				return DecodeUtf8(gzf(b, p));
+				return DecodeUtf8(GetFileActionAttribute(b, p));
 			case "GetServerConfiguration":
-				return DecodeUtf8(gwk(b));
+				return DecodeUtf8(GetServerConfiguration(b));
 			case "CreateSharedFolder":
 				return Ok(Call("CreateSharedFolder", new { path = ToServer(p) }));
 			case "RemoveSharedFolder":
-				return gyn(b, p);
+				return RemoveSharedFolder(b, p);
 			case "RecoverDeletedFile":
-				return gww(b, p);
+				return RecoverDeletedFile(b, p);
 			case "PurgeDeletedFile":
-				return gwx(b, p);
+				return PurgeDeletedFile(b, p);
 			case "CheckConnection":
-				return (bool?)JObject.Parse(DecodeUtf8(gxl(b)) ?? "{}")["connectable"] ?? false;
+				return (bool?)JObject.Parse(DecodeUtf8(CheckConnection(b)) ?? "{}")["connectable"] ?? false;
 			case "DirectOperation":
 				JObject op = JObject.Parse(s0);
 				op["source_path"] = ToServer((string)op["source_path"]);

@@ -50,7 +50,7 @@ internal partial class Module1
 
 	unsafe static sbyte* Text(JToken reply)
 	{
-		return fei((string)reply);
+		return EncodeUtf8((string)reply);
 	}
 
 	internal unsafe static sbyte* LockLugFile(HINSTANCE__* h, sbyte* file) => Text(Send("LockLugFile", DecodeUtf8(file)));

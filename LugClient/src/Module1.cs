@@ -1436,13 +1436,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Posts code 1003 to the object returned by gvi with zero arguments, and always reports
+	/// Posts code 1003 to the object returned by GetBridge with zero arguments, and always reports
 	/// success.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTRDisconnect* b)
 	{
-		gvw(gvi(), 1003u, 0L, 0L, 0L);
+		gvw(GetBridge(), 1003u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1551,7 +1551,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTRHideProgress* b)
 	{
-		gvw(gvi(), 1009u, 0L, 0L, 0L);
+		gvw(GetBridge(), 1009u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1594,7 +1594,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTROptions* b)
 	{
-		gvw(gvi(), 1011u, 0L, 0L, 0L);
+		gvw(GetBridge(), 1011u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1626,7 +1626,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTRRegisterSecureProgram* b)
 	{
-		gvw(gvi(), 1019u, 0L, 0L, 0L);
+		gvw(GetBridge(), 1019u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1858,7 +1858,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool CheckServer(DriveHandler* b)
 	{
-		LockHandler.ServerInfo* si = ier(ieb());
+		LockHandler.ServerInfo* si = ier(GetLockHandler());
 		if (si != null)
 		{
 			return idl(si);
@@ -1871,7 +1871,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void RefreshServer(DriveHandler* b)
 	{
-		LockHandler.ServerInfo* si = ier(ieb());
+		LockHandler.ServerInfo* si = ier(GetLockHandler());
 		if (si != null)
 		{
 			idm(si);

@@ -33,7 +33,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static LockHandler* ieb()
+	internal unsafe static LockHandler* GetLockHandler()
 	{
 		return (LockHandler*)theBridge;
 	}
@@ -41,15 +41,15 @@ internal partial class Module1
 	/// <summary>
 	/// The title of the opened document at index: its file name.
 	/// </summary>
-	internal unsafe static sbyte* iep(LockHandler* b, uint index)
+	internal unsafe static sbyte* GetOpenedDocumentTitle(LockHandler* b, uint index)
 	{
 		lock (OpenedDocuments)
 		{
-			return index < OpenedDocuments.Count ? fei(OpenedDocuments[(int)index].Key.Substring(OpenedDocuments[(int)index].Key.LastIndexOf('\\') + 1)) : null;
+			return index < OpenedDocuments.Count ? EncodeUtf8(OpenedDocuments[(int)index].Key.Substring(OpenedDocuments[(int)index].Key.LastIndexOf('\\') + 1)) : null;
 		}
 	}
 
-	internal unsafe static HWND__* ieo(LockHandler* b, uint index)
+	internal unsafe static HWND__* GetOpenedDocumentHwnd(LockHandler* b, uint index)
 	{
 		lock (OpenedDocuments)
 		{

@@ -17,21 +17,21 @@ namespace LugClient
 
         public static unsafe void setLogPath(string path)
         {
-             // The log path call uses Module1.fdy() as its first argument, not the Module1.gvi()
-             // that the other members pass.
-             Module1.fea(Module1.fdy(), Module1.fei(path));      
+             // The log path call uses Module1.GetLogger() as its first argument, not the
+             // Module1.GetBridge() that the other members pass.
+             Module1.SetLogPath(Module1.GetLogger(), Module1.EncodeUtf8(path));      
         }
 
         public static unsafe string GetLastError()
         {
             // Every string-returning member decodes its native result through Module1.DecodeUtf8.
             // This keeps text outside ASCII intact on the way back.
-            return Module1.DecodeUtf8(Module1.gwr(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.GetLastError(Module1.GetBridge()));
         }
 
         public static unsafe void SetLastError(string error)
         {
-            Module1.gws(Module1.gvi(), Module1.fei(error));
+            Module1.SetLastError(Module1.GetBridge(), Module1.EncodeUtf8(error));
         }
 
         /// <summary>
@@ -41,99 +41,99 @@ namespace LugClient
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool RegisterSession()
         {
-            return Module1.gyc(Module1.gvi());
+            return Module1.RegisterSession(Module1.GetBridge());
         }
 
         public static unsafe void UnregisterSession()
         {
-            Module1.gyd(Module1.gvi());
+            Module1.UnregisterSession(Module1.GetBridge());
         }
 
         public static unsafe string Lock(string file)
         {
-            return Module1.DecodeUtf8(Module1.gxq(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.Lock(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
 
         public static unsafe string OpenWithLock(string file)
         {
-            return Module1.DecodeUtf8(Module1.gxm(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.OpenWithLock(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool OpenWithAccessMode(string file)
         {
-            return Module1.gxn(Module1.gvi(), Module1.fei(file));
+            return Module1.OpenWithAccessMode(Module1.GetBridge(), Module1.EncodeUtf8(file));
         }
         /// <summary>
         /// Takes the same file argument as OpenWithAccessMode, matching it by name.
         /// </summary>
         public static unsafe void AbortOpenWithAccessMode(string file)
         {
-            Module1.gxo(Module1.gvi(), Module1.fei(file));
+            Module1.AbortOpenWithAccessMode(Module1.GetBridge(), Module1.EncodeUtf8(file));
         }
         public static unsafe string OpenWithRentalLock(string file)
         {
-            return Module1.DecodeUtf8(Module1.gxp(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.OpenWithRentalLock(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool Unlock(string file, [MarshalAs(UnmanagedType.U1)] bool forcedUnlock)
         {
-            return Module1.gxr(Module1.gvi(), Module1.fei(file), forcedUnlock);
+            return Module1.Unlock(Module1.GetBridge(), Module1.EncodeUtf8(file), forcedUnlock);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool UnlockAllFiles()
         {
-            return Module1.gxs(Module1.gvi());
+            return Module1.UnlockAllFiles(Module1.GetBridge());
         }
 
         public static unsafe string IsLocked(string file)
         {
-            return Module1.DecodeUtf8(Module1.gxt(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.IsLocked(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool StartSecureDocAccessMode(string file, string password, int accessType)
         {
-            return Module1.gxu(Module1.gvi(), Module1.fei(file), Module1.fei(password), accessType);
+            return Module1.StartSecureDocAccessMode(Module1.GetBridge(), Module1.EncodeUtf8(file), Module1.EncodeUtf8(password), accessType);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool FinishSecureDocAccessMode(string file)
         {
-            return Module1.gxv(Module1.gvi(), Module1.fei(file));
+            return Module1.FinishSecureDocAccessMode(Module1.GetBridge(), Module1.EncodeUtf8(file));
         }
 
         public static unsafe string GetSessionInfo()
         {
-            return Module1.DecodeUtf8(Module1.gxw(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.GetSessionInfo(Module1.GetBridge()));
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SetSecureDoc(string file, int secureLevel, string extra)
         {
-            return Module1.gxx(Module1.gvi(), Module1.fei(file), secureLevel, Module1.fei(extra));
+            return Module1.SetSecureDoc(Module1.GetBridge(), Module1.EncodeUtf8(file), secureLevel, Module1.EncodeUtf8(extra));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool UpdateSecureDoc(string file, int secureLevel, string extra)
         {
-            return Module1.gxy(Module1.gvi(), Module1.fei(file), secureLevel, Module1.fei(extra));
+            return Module1.UpdateSecureDoc(Module1.GetBridge(), Module1.EncodeUtf8(file), secureLevel, Module1.EncodeUtf8(extra));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool ReleaseSecureDoc(string file)
         {
-            return Module1.gxz(Module1.gvi(), Module1.fei(file));
+            return Module1.ReleaseSecureDoc(Module1.GetBridge(), Module1.EncodeUtf8(file));
         }
 
         public static unsafe string GetSecureDocInfo(string file)
         {
-            return Module1.DecodeUtf8(Module1.gya(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetSecureDocInfo(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
 
         public static unsafe string GetSecureDocAccessHistory(string file)
         {
-            return Module1.DecodeUtf8(Module1.gyb(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetSecureDocAccessHistory(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
 
         /// <summary>
@@ -142,43 +142,43 @@ namespace LugClient
         /// </summary>
         public static unsafe int CreateRevision(string file, string comment)
         {
-            return Module1.gvy(Module1.gvi(), Module1.fei(file), Module1.fei(comment));
+            return Module1.CreateRevision(Module1.GetBridge(), Module1.EncodeUtf8(file), Module1.EncodeUtf8(comment));
         }
 
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SetRevisionComment(string file, int seq, string comment)
         {
-            return Module1.gwf(Module1.gvi(), Module1.fei(file), seq, Module1.fei(comment));
+            return Module1.SetRevisionComment(Module1.GetBridge(), Module1.EncodeUtf8(file), seq, Module1.EncodeUtf8(comment));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool BackToRevision(string file, int seq)
         {
-            return Module1.gwg(Module1.gvi(), Module1.fei(file), seq);
+            return Module1.BackToRevision(Module1.GetBridge(), Module1.EncodeUtf8(file), seq);
         }
 
         public static unsafe string GetRevision(string file, int seq)
         {
-            return Module1.DecodeUtf8(Module1.gwh(Module1.gvi(), Module1.fei(file), seq));
+            return Module1.DecodeUtf8(Module1.GetRevision(Module1.GetBridge(), Module1.EncodeUtf8(file), seq));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool ReleaseRevisionCopy(string file)
         {
-            return Module1.gwi(Module1.gvi(), Module1.fei(file));
+            return Module1.ReleaseRevisionCopy(Module1.GetBridge(), Module1.EncodeUtf8(file));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool CleansingRevision(string file, int seq)
         {
-            return Module1.gwj(Module1.gvi(), Module1.fei(file), seq);
+            return Module1.CleansingRevision(Module1.GetBridge(), Module1.EncodeUtf8(file), seq);
         }
 
 
         public static unsafe string GetServerConfiguration()
         {
-            return Module1.DecodeUtf8(Module1.gwk(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.GetServerConfiguration(Module1.GetBridge()));
         }
         /// <summary>
         /// servicePort is an unsigned 32-bit value passed through unchanged. No check limits it to
@@ -186,116 +186,116 @@ namespace LugClient
         /// </summary>
         public static unsafe string GetServerConfiguratonEx(string serverAddress, uint servicePort)
         {
-            return Module1.DecodeUtf8(Module1.gwl(Module1.gvi(), Module1.fei(serverAddress), servicePort)); 
+            return Module1.DecodeUtf8(Module1.GetServerConfigurationEx(Module1.GetBridge(), Module1.EncodeUtf8(serverAddress), servicePort)); 
         }
 
         public static unsafe string GetTags(string file)
         {
-            return Module1.DecodeUtf8(Module1.gwm(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetTags(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SetTags(string file, string tags)
         {
-            return Module1.gwn(Module1.gvi(), Module1.fei(file), Module1.fei(tags));
+            return Module1.SetTags(Module1.GetBridge(), Module1.EncodeUtf8(file), Module1.EncodeUtf8(tags));
         }
 
         public static unsafe void FolderChangeNotify(string path)
         {
-            Module1.gwo(Module1.gvi(), Module1.fei(path));
+            Module1.FolderChangeNotify(Module1.GetBridge(), Module1.EncodeUtf8(path));
         }
         /// <summary>
-        /// All three mount entry points share the same gyp call and differ only in arguments six
+        /// All three mount entry points share the same Module1.Mount call and differ only in arguments six
         /// and seven. Here the sixth is null and the flag is false, meaning password only.
         /// MountTOTP passes the code with false, and MountPaperPassword passes the answer with
         /// true.
         /// </summary>
         public static unsafe sbyte Mount(string serverIP, uint serverPort, string userID, string password, sbyte driveLetter, string driveLabel, string clientVersion)
         {
-            return Module1.gyp(Module1.gvi(), Module1.fei(serverIP), serverPort, Module1.fei(userID), Module1.fei(password), null, false, driveLetter, Module1.fei(driveLabel), Module1.fei(clientVersion));
+            return Module1.Mount(Module1.GetBridge(), Module1.EncodeUtf8(serverIP), serverPort, Module1.EncodeUtf8(userID), Module1.EncodeUtf8(password), null, false, driveLetter, Module1.EncodeUtf8(driveLabel), Module1.EncodeUtf8(clientVersion));
         }
         public static unsafe sbyte RetryMount()
         {
-            return Module1.gyq(Module1.gvi());
+            return Module1.RetryMount(Module1.GetBridge());
         }
 
         public static unsafe sbyte MountTOTP(string serverIP, uint serverPort, string userID, string password, string totpValue, sbyte driveLetter, string driveLabel, string clientVersion)
         {
             // Same call as Mount, but the one-time code goes in the sixth slot and the flag stays
             // false.
-            return Module1.gyp(Module1.gvi(), Module1.fei(serverIP), serverPort, Module1.fei(userID), Module1.fei(password), Module1.fei(totpValue), false, driveLetter, Module1.fei(driveLabel), Module1.fei(clientVersion));
+            return Module1.Mount(Module1.GetBridge(), Module1.EncodeUtf8(serverIP), serverPort, Module1.EncodeUtf8(userID), Module1.EncodeUtf8(password), Module1.EncodeUtf8(totpValue), false, driveLetter, Module1.EncodeUtf8(driveLabel), Module1.EncodeUtf8(clientVersion));
         }
 
         public static unsafe sbyte MountPaperPassword(string serverIP, uint serverPort, string userID, string password, string answer, sbyte driveLetter, string driveLabel, string clientVersion)
         {
             // Same call as MountTOTP, but the flag is true, so the sixth slot carries the answer
             // rather than a one-time code.
-            return Module1.gyp(Module1.gvi(), Module1.fei(serverIP), serverPort, Module1.fei(userID), Module1.fei(password), Module1.fei(answer), true, driveLetter, Module1.fei(driveLabel), Module1.fei(clientVersion));
+            return Module1.Mount(Module1.GetBridge(), Module1.EncodeUtf8(serverIP), serverPort, Module1.EncodeUtf8(userID), Module1.EncodeUtf8(password), Module1.EncodeUtf8(answer), true, driveLetter, Module1.EncodeUtf8(driveLabel), Module1.EncodeUtf8(clientVersion));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool RegisterTOTP(string serverIP, uint serverPort, string key, string value)
         {
-            return Module1.gzb(Module1.gvi(), Module1.fei(serverIP), serverPort, Module1.fei(key), Module1.fei(value));
+            return Module1.RegisterTOTP(Module1.GetBridge(), Module1.EncodeUtf8(serverIP), serverPort, Module1.EncodeUtf8(key), Module1.EncodeUtf8(value));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool ReleaseTOTP()
         {
-            return Module1.gzc(Module1.gvi());
+            return Module1.ReleaseTOTP(Module1.GetBridge());
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SaveDomain(string id)
         {
-            return Module1.gyr(Module1.gvi(), Module1.fei(id));
+            return Module1.SaveDomain(Module1.GetBridge(), Module1.EncodeUtf8(id));
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SaveID(string id)
         {
-            return Module1.gys(Module1.gvi(), Module1.fei(id));
+            return Module1.SaveID(Module1.GetBridge(), Module1.EncodeUtf8(id));
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SavePassword(string password)
         {
-            return Module1.gyt(Module1.gvi(), Module1.fei(password));
+            return Module1.SavePassword(Module1.GetBridge(), Module1.EncodeUtf8(password));
         }
 
         public static unsafe string ReadSavedDomain()
         {
-            return Module1.DecodeUtf8(Module1.gyu(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.ReadSavedDomain(Module1.GetBridge()));
         }
         public static unsafe string ReadSavedID()
         {
-            return Module1.DecodeUtf8(Module1.gyv(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.ReadSavedID(Module1.GetBridge()));
         }
 
         public static unsafe string ReadSavedPassword()
         {
-            return Module1.DecodeUtf8(Module1.gyw(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.ReadSavedPassword(Module1.GetBridge()));
         }
 
         public static unsafe void ResetID()
         {
-            Module1.gyx(Module1.gvi());
+            Module1.ResetID(Module1.GetBridge());
         }
 
         public static unsafe void ResetPassword()
         {
-            Module1.gyy(Module1.gvi());
+            Module1.ResetPassword(Module1.GetBridge());
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool ChangePassword(string currentPassword, string newPassword)
         {
-            return Module1.gyz(Module1.gvi(), Module1.fei(currentPassword), Module1.fei(newPassword));
+            return Module1.ChangePassword(Module1.GetBridge(), Module1.EncodeUtf8(currentPassword), Module1.EncodeUtf8(newPassword));
         }
 
         /// <summary>
-        /// Unlike the other members, this call and GetOpenedDocumentHwnd use Module1.ieb() as their
-        /// first argument instead of Module1.gvi().
+        /// Unlike the other members, this call and GetOpenedDocumentHwnd use Module1.GetLockHandler()
+        /// as their first argument instead of Module1.GetBridge().
         /// </summary>
         public static unsafe string GetOpenedDocumentTitle(uint index)
         {
-            return Module1.DecodeUtf8(Module1.iep(Module1.ieb(), index));
+            return Module1.DecodeUtf8(Module1.GetOpenedDocumentTitle(Module1.GetLockHandler(), index));
         }
         /// <summary>
         /// The window handle is returned as a raw unmanaged pointer, so callers must be in an
@@ -303,57 +303,57 @@ namespace LugClient
         /// </summary>
         public static unsafe HWND__* GetOpenedDocumentHwnd(uint index)
         {
-            return Module1.ieo(Module1.ieb(), index);
+            return Module1.GetOpenedDocumentHwnd(Module1.GetLockHandler(), index);
         }
         public static unsafe long GetVolumeSize(string driverLetter)
         {
-            sbyte* driver= Module1.fei(driverLetter);
+            sbyte* driver= Module1.EncodeUtf8(driverLetter);
             // Only the first byte of the converted string is passed on, so "D:\" and "D" both
             // select drive D. Any characters after the first are ignored.
-            return Module1.gwp(Module1.gvi(), *driver);
+            return Module1.GetVolumeSize(Module1.GetBridge(), *driver);
         }
         public static unsafe long GetVolumeFreeSize(string driverLetter)
         {
-            sbyte* driver = Module1.fei(driverLetter);
+            sbyte* driver = Module1.EncodeUtf8(driverLetter);
             // As in GetVolumeSize, only the first byte of the converted drive string is used.
-            return Module1.gwq(Module1.gvi(), *driver);
+            return Module1.GetVolumeFreeSize(Module1.GetBridge(), *driver);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool CheckConnectable(string serverAddress, uint port)
         {
-            return Module1.gwt(Module1.gvi(), Module1.fei(serverAddress),port);
+            return Module1.CheckConnectable(Module1.GetBridge(), Module1.EncodeUtf8(serverAddress),port);
         }
         public static unsafe string GetMacAddress()
         {
-            return Module1.DecodeUtf8(Module1.gwu(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.GetMacAddress(Module1.GetBridge()));
         }
         public static unsafe string PermissionListByFolder(string folder)
         {
-            return Module1.DecodeUtf8(Module1.gyi(Module1.gvi(), Module1.fei(folder)));
+            return Module1.DecodeUtf8(Module1.PermissionListByFolder(Module1.GetBridge(), Module1.EncodeUtf8(folder)));
         }
         public static unsafe string GetUsers()
         {
-            return Module1.DecodeUtf8(Module1.gye(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.GetUsers(Module1.GetBridge()));
         }
         public static unsafe string GetLoginInfo()
         {
-            return Module1.DecodeUtf8(Module1.gwc(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.GetLoginInfo(Module1.GetBridge()));
         }
         public static unsafe void ResetFolderPermission()
         {
-            Module1.gyf(Module1.gvi());
+            Module1.ResetFolderPermission(Module1.GetBridge());
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool SetSharedFolderName(string path, string name)
         {
-            return Module1.gym(Module1.gvi(), Module1.fei(path), Module1.fei(name));
+            return Module1.SetSharedFolderName(Module1.GetBridge(), Module1.EncodeUtf8(path), Module1.EncodeUtf8(name));
         }
 
         public static unsafe string GetSharedFolderName(string path)
         {
-            return Module1.DecodeUtf8(Module1.gyl(Module1.gvi(), Module1.fei(path)));
+            return Module1.DecodeUtf8(Module1.GetSharedFolderName(Module1.GetBridge(), Module1.EncodeUtf8(path)));
         }
         /// <summary>
         /// No path is given here. The folder is named only when ApplyFolderPermission is called,
@@ -361,13 +361,13 @@ namespace LugClient
         /// </summary>
         public static unsafe void AddFolderPermission(string userID, int folderPermission, int filePermission, int sharePermission, int trashPermission)
         {
-            Module1.gyg(Module1.gvi(), Module1.fei(userID), folderPermission, filePermission, sharePermission, trashPermission);
+            Module1.AddFolderPermission(Module1.GetBridge(), Module1.EncodeUtf8(userID), folderPermission, filePermission, sharePermission, trashPermission);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool ApplyFolderPermission(string path)
         {
-            return Module1.gyh(Module1.gvi(), Module1.fei(path));
+            return Module1.ApplyFolderPermission(Module1.GetBridge(), Module1.EncodeUtf8(path));
         }
 
         /// <summary>
@@ -376,74 +376,74 @@ namespace LugClient
         /// </summary>
         public static unsafe string SearchFile(string searchString, string excludeString, string findOption, [MarshalAs(UnmanagedType.U1)] bool excludeFolderName, [MarshalAs(UnmanagedType.U1)] bool andSearching, [MarshalAs(UnmanagedType.U1)] bool tagOnly, string exts, string basePath)
         {
-            return Module1.DecodeUtf8(Module1.gyo(Module1.gvi(), Module1.fei(searchString), Module1.fei(excludeString), Module1.fei(findOption), excludeFolderName, andSearching, tagOnly, Module1.fei(exts), Module1.fei(basePath)));
+            return Module1.DecodeUtf8(Module1.SearchFile(Module1.GetBridge(), Module1.EncodeUtf8(searchString), Module1.EncodeUtf8(excludeString), Module1.EncodeUtf8(findOption), excludeFolderName, andSearching, tagOnly, Module1.EncodeUtf8(exts), Module1.EncodeUtf8(basePath)));
         }
 
         public static unsafe string SearchDeletedFiles(string name, string basePath, string startDate, string endDate, string targetUserID, string targetUserName)
         {
-            return Module1.DecodeUtf8(Module1.gwa(Module1.gvi(), Module1.fei(name), Module1.fei(basePath), Module1.fei(startDate), Module1.fei(endDate), Module1.fei(targetUserID), Module1.fei(targetUserName)));
+            return Module1.DecodeUtf8(Module1.SearchDeletedFiles(Module1.GetBridge(), Module1.EncodeUtf8(name), Module1.EncodeUtf8(basePath), Module1.EncodeUtf8(startDate), Module1.EncodeUtf8(endDate), Module1.EncodeUtf8(targetUserID), Module1.EncodeUtf8(targetUserName)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool RecoverDeletedFile(string path)
         {
-            return Module1.gww(Module1.gvi(), Module1.fei(path));
+            return Module1.RecoverDeletedFile(Module1.GetBridge(), Module1.EncodeUtf8(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool PurgeDeletedFile(string path)
         {
-            return Module1.gwx(Module1.gvi(), Module1.fei(path));
+            return Module1.PurgeDeletedFile(Module1.GetBridge(), Module1.EncodeUtf8(path));
         }
 
         public static unsafe string CheckConnection()
         {
-            return Module1.DecodeUtf8(Module1.gxl(Module1.gvi()));
+            return Module1.DecodeUtf8(Module1.CheckConnection(Module1.GetBridge()));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool IsValidClientVersion()
         {
-            return Module1.gxj(Module1.gvi());
+            return Module1.IsValidClientVersion(Module1.GetBridge());
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool RemoveSharedFolder(string path)
         {
-            return Module1.gyn(Module1.gvi(), Module1.fei(path));
+            return Module1.RemoveSharedFolder(Module1.GetBridge(), Module1.EncodeUtf8(path));
         }
 
         public static unsafe string GetRevisionList(string path)
         {
-            return Module1.DecodeUtf8(Module1.gvz(Module1.gvi(), Module1.fei(path)));
+            return Module1.DecodeUtf8(Module1.GetRevisionList(Module1.GetBridge(), Module1.EncodeUtf8(path)));
         }
 
         public static unsafe string GetLockedFiles(string basePath)
         {
-            return Module1.DecodeUtf8(Module1.gwb(Module1.gvi(), Module1.fei(basePath)));
+            return Module1.DecodeUtf8(Module1.GetLockedFiles(Module1.GetBridge(), Module1.EncodeUtf8(basePath)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool IsUpdatable()
         {
-            return Module1.gxa(Module1.gvi());
+            return Module1.IsUpdatable(Module1.GetBridge());
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool DownloadUpdateImage(string destPath)
         {
-            return Module1.gxb(Module1.gvi(), Module1.fei(destPath));
+            return Module1.DownloadUpdateImage(Module1.GetBridge(), Module1.EncodeUtf8(destPath));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool UpdateUpdatedTime()
         {
-            return Module1.gxc(Module1.gvi());
+            return Module1.UpdateUpdatedTime(Module1.GetBridge());
         }
 
         public static unsafe string FindLugServers()
         {
-            return Module1.DecodeUtf8(Module1.gxk(Module1.gvi())); ;
+            return Module1.DecodeUtf8(Module1.FindLugServers(Module1.GetBridge())); ;
         }
 
         /// <summary>
@@ -452,7 +452,7 @@ namespace LugClient
         /// </summary>
         public static unsafe int RegisterSecureProgram(string imagePath, string name, string description, string adminID, string adminPassword, long* secureProgramID)
         {
-            return Module1.gxd(Module1.gvi(), Module1.fei(imagePath), Module1.fei(name), Module1.fei(description), Module1.fei(adminID), Module1.fei(adminPassword), secureProgramID);
+            return Module1.RegisterSecureProgram(Module1.GetBridge(), Module1.EncodeUtf8(imagePath), Module1.EncodeUtf8(name), Module1.EncodeUtf8(description), Module1.EncodeUtf8(adminID), Module1.EncodeUtf8(adminPassword), secureProgramID);
         }
 
         /// <summary>
@@ -461,12 +461,12 @@ namespace LugClient
         /// </summary>
         public static unsafe int AddSecureProgramHash(long secureProgramID, string imagePath, string description, string adminID, string adminPassword)
         {
-            return Module1.gxe(Module1.gvi(), secureProgramID, Module1.fei(imagePath), Module1.fei(description), Module1.fei(adminID), Module1.fei(adminPassword));
+            return Module1.AddSecureProgramHash(Module1.GetBridge(), secureProgramID, Module1.EncodeUtf8(imagePath), Module1.EncodeUtf8(description), Module1.EncodeUtf8(adminID), Module1.EncodeUtf8(adminPassword));
         }
 
         public static unsafe string GetProcessImagePath(int pid)
         {
-            return Module1.DecodeUtf8(Module1.gxf(Module1.gvi(),pid));
+            return Module1.DecodeUtf8(Module1.GetProcessImagePath(Module1.GetBridge(),pid));
         }
 
         /// <summary>
@@ -476,19 +476,19 @@ namespace LugClient
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool StartTestingSecureProgram(int pid)
         {
-            return Module1.gxg(Module1.gvi(),pid);
+            return Module1.StartTestingSecureProgram(Module1.GetBridge(),pid);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool IsPassedTestingSecureProgram(int pid)
         {
-            return Module1.gxh(Module1.gvi(), pid);
+            return Module1.IsPassedTestingSecureProgram(Module1.GetBridge(), pid);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool FinishTestingSecureProgram(int pid)
         {
-            return Module1.gxi(Module1.gvi(), pid);
+            return Module1.FinishTestingSecureProgram(Module1.GetBridge(), pid);
         }
 
         /// <summary>
@@ -497,17 +497,17 @@ namespace LugClient
         /// </summary>
         public static unsafe string CreateWebLinkPrepare(string jsonReq)
         {
-            return Module1.DecodeUtf8(Module1.gwd(Module1.gvi(), Module1.fei(jsonReq)));
+            return Module1.DecodeUtf8(Module1.CreateWebLinkPrepare(Module1.GetBridge(), Module1.EncodeUtf8(jsonReq)));
         }
 
         public static unsafe string CreateWebLink(string jsonReq)
         {
-            return Module1.DecodeUtf8(Module1.gwe(Module1.gvi(), Module1.fei(jsonReq)));
+            return Module1.DecodeUtf8(Module1.CreateWebLink(Module1.GetBridge(), Module1.EncodeUtf8(jsonReq)));
         }
 
         public static unsafe string GetFileActionAttribute(string file)
         {
-            return Module1.DecodeUtf8(Module1.gzf(Module1.gvi(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetFileActionAttribute(Module1.GetBridge(), Module1.EncodeUtf8(file)));
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace LugClient
         {
             fixed (byte* key = secretKey, qr = qrCode)
             {
-                return Module1.gzd(Module1.gvi(), Module1.fei(serverAddress), servicePort, Module1.fei(accountName), key, secretKeyLen, qr, qrCodeLen);
+                return Module1.GetTOTPSecretKey(Module1.GetBridge(), Module1.EncodeUtf8(serverAddress), servicePort, Module1.EncodeUtf8(accountName), key, secretKeyLen, qr, qrCodeLen);
             }
         }
 
@@ -532,23 +532,23 @@ namespace LugClient
         {
             fixed (byte* pos = charPos)
             {
-                return Module1.gze(Module1.gvi(), Module1.fei(serverAddress), servicePort, pos, charPosLen);
+                return Module1.RequestPaperPasswordAuth(Module1.GetBridge(), Module1.EncodeUtf8(serverAddress), servicePort, pos, charPosLen);
             }
         }
 
         public static unsafe void Shutdown()
         {
-            Module1.gzg(Module1.gvi());
+            Module1.Shutdown(Module1.GetBridge());
         }
 
         public static unsafe void UnmountAll()
         {
-            Module1.gzh(Module1.gvi());
+            Module1.UnmountAll(Module1.GetBridge());
         }
 
         public static unsafe void Release()
         {
-            Module1.gzi(Module1.gvi());
+            Module1.Release(Module1.GetBridge());
         }
 
         /// <summary>

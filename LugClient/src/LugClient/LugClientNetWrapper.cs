@@ -8,14 +8,14 @@ namespace LugClient {
     /// </summary>
     public unsafe class LugClientNetWrapper {
         public static string Lock(string file) {
-            // Managed strings are converted with fei (UTF-8) before the call and results come back
+            // Managed strings are converted with EncodeUtf8 before the call and results come back
             // through DecodeUtf8, so any text this wrapper exchanges is limited to what that
             // conversion can carry.
-            return Module1.DecodeUtf8(Module1.LockLugFile(Module1.GetHInstance(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.LockLugFile(Module1.GetHInstance(), Module1.EncodeUtf8(file)));
         }
 
         public static string OpenWithLock(string file) {
-            return Module1.DecodeUtf8(Module1.OpenLugFileWithLock(Module1.GetHInstance(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.OpenLugFileWithLock(Module1.GetHInstance(), Module1.EncodeUtf8(file)));
         }
 
         /// <summary>
@@ -24,20 +24,20 @@ namespace LugClient {
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool OpenWithAccessMode(string file) {
-            return Module1.OpenLugFileWithAccessMode(Module1.GetHInstance(), Module1.fei(file));
+            return Module1.OpenLugFileWithAccessMode(Module1.GetHInstance(), Module1.EncodeUtf8(file));
         }
 
         public static string OpenWithRentalLock(string file) {
-            return Module1.DecodeUtf8(Module1.OpenLugFileWithRentalLock(Module1.GetHInstance(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.OpenLugFileWithRentalLock(Module1.GetHInstance(), Module1.EncodeUtf8(file)));
         }
 
         public static string IsLocked(string file) {
-            return Module1.DecodeUtf8(Module1.GetLockedState(Module1.GetHInstance(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetLockedState(Module1.GetHInstance(), Module1.EncodeUtf8(file)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool Unlock(string file, [MarshalAs(UnmanagedType.U1)] bool forceUnlock) {
-            return Module1.UnlockLugFile(Module1.GetHInstance(), Module1.fei(file), forceUnlock);
+            return Module1.UnlockLugFile(Module1.GetHInstance(), Module1.EncodeUtf8(file), forceUnlock);
         }
 
         /// <summary>
@@ -45,49 +45,49 @@ namespace LugClient {
         /// by CreateLugRevision.
         /// </summary>
         public static int CreateRevision(string file, string comment) {
-            return Module1.CreateLugRevision(Module1.GetHInstance(), Module1.fei(file), Module1.fei(comment));
+            return Module1.CreateLugRevision(Module1.GetHInstance(), Module1.EncodeUtf8(file), Module1.EncodeUtf8(comment));
         }
 
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool SetRevisionComment(string file, int seq, string comment) {
-            return Module1.SetLugRevisionComment(Module1.GetHInstance(), Module1.fei(file), seq, Module1.fei(comment));
+            return Module1.SetLugRevisionComment(Module1.GetHInstance(), Module1.EncodeUtf8(file), seq, Module1.EncodeUtf8(comment));
         }
 
         public static string GetRevision(string file, int seq) {
-            return Module1.DecodeUtf8(Module1.GetLugRevision(Module1.GetHInstance(), Module1.fei(file), seq));
+            return Module1.DecodeUtf8(Module1.GetLugRevision(Module1.GetHInstance(), Module1.EncodeUtf8(file), seq));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool BackToRevision(string file, int seq) {
-            return Module1.BackToLugRevision(Module1.GetHInstance(), Module1.fei(file), seq);
+            return Module1.BackToLugRevision(Module1.GetHInstance(), Module1.EncodeUtf8(file), seq);
         }
 
         public static string GetTags(string file) {
-            return Module1.DecodeUtf8(Module1.GetLugTags(Module1.GetHInstance(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetLugTags(Module1.GetHInstance(), Module1.EncodeUtf8(file)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool SetTags(string file, string tags) {
-            return Module1.SetLugTags(Module1.GetHInstance(), Module1.fei(file), Module1.fei(tags));
+            return Module1.SetLugTags(Module1.GetHInstance(), Module1.EncodeUtf8(file), Module1.EncodeUtf8(tags));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool SetFolderPermission(string path, [MarshalAs(UnmanagedType.U1)] bool creation) {
-            return Module1.SetLugFolderPermission(Module1.GetHInstance(), Module1.fei(path), creation);
+            return Module1.SetLugFolderPermission(Module1.GetHInstance(), Module1.EncodeUtf8(path), creation);
         }
 
         public static string PermissionListByFolder(string path) {
-            return Module1.DecodeUtf8(Module1.GetLugPermissionListByFolder(Module1.GetHInstance(), Module1.fei(path)));
+            return Module1.DecodeUtf8(Module1.GetLugPermissionListByFolder(Module1.GetHInstance(), Module1.EncodeUtf8(path)));
         }
 
         public static string PermissionListByUser(string userID) {
-            return Module1.DecodeUtf8(Module1.GetLugPermissionListByUser(Module1.GetHInstance(), Module1.fei(userID)));
+            return Module1.DecodeUtf8(Module1.GetLugPermissionListByUser(Module1.GetHInstance(), Module1.EncodeUtf8(userID)));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool Search(string basePath) {
-            return Module1.SearchLugFiles(Module1.GetHInstance(), Module1.fei(basePath));
+            return Module1.SearchLugFiles(Module1.GetHInstance(), Module1.EncodeUtf8(basePath));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -100,11 +100,11 @@ namespace LugClient {
         /// every void method below.
         /// </summary>
         public static void OpenRevisions(string path) {
-            Module1.OpenLugFileRevision(Module1.GetHInstance(), Module1.fei(path));
+            Module1.OpenLugFileRevision(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         public static string GetFileActionAttribute(string file) {
-            return Module1.DecodeUtf8(Module1.GetLugFileActionAttribute(Module1.GetHInstance(), Module1.fei(file)));
+            return Module1.DecodeUtf8(Module1.GetLugFileActionAttribute(Module1.GetHInstance(), Module1.EncodeUtf8(file)));
         }
 
         public static string GetServerConfiguration() {
@@ -113,22 +113,22 @@ namespace LugClient {
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool CreateSharedFolder(string path) {
-            return Module1.CreateSharedFolder(Module1.GetHInstance(), Module1.fei(path));
+            return Module1.CreateSharedFolder(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool RemoveSharedFolder(string path) {
-            return Module1.RemoveSharedFolder(Module1.GetHInstance(), Module1.fei(path));
+            return Module1.RemoveSharedFolder(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool RecoverDeletedFile(string path) {
-            return Module1.RecoverDeletedFile(Module1.GetHInstance(), Module1.fei(path));
+            return Module1.RecoverDeletedFile(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool PurgeDeletedFile(string path) {
-            return Module1.PurgeDeletedFile(Module1.GetHInstance(), Module1.fei(path));
+            return Module1.PurgeDeletedFile(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -141,11 +141,11 @@ namespace LugClient {
         /// side rather than returned here.
         /// </summary>
         public static void GetLockedFiles(string basePath) {
-            Module1.GetLockedFiles(Module1.GetHInstance(), Module1.fei(basePath));
+            Module1.GetLockedFiles(Module1.GetHInstance(), Module1.EncodeUtf8(basePath));
         }
 
         public static void SearchDeletedFiles(string basePath) {
-            Module1.SearchDeletedFiles(Module1.GetHInstance(), Module1.fei(basePath));
+            Module1.SearchDeletedFiles(Module1.GetHInstance(), Module1.EncodeUtf8(basePath));
         }
 
         /// <summary>
@@ -153,11 +153,11 @@ namespace LugClient {
         /// call and keep no state here, so the caller decides the order of show, update and hide.
         /// </summary>
         public static void ShowProgress(string title) {
-            Module1.ShowProgress(Module1.GetHInstance(), Module1.fei(title));
+            Module1.ShowProgress(Module1.GetHInstance(), Module1.EncodeUtf8(title));
         }
 
         public static void ShowIntermediateProgress(string title, string message) {
-            Module1.ShowIntermediateProgress(Module1.GetHInstance(), Module1.fei(title), Module1.fei(message));
+            Module1.ShowIntermediateProgress(Module1.GetHInstance(), Module1.EncodeUtf8(title), Module1.EncodeUtf8(message));
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace LugClient {
         /// native SetProgress.
         /// </summary>
         public static void SetProgress(string message, double percentage) {
-            Module1.SetProgress(Module1.GetHInstance(), Module1.fei(message), percentage);
+            Module1.SetProgress(Module1.GetHInstance(), Module1.EncodeUtf8(message), percentage);
         }
 
         public static void HideProgress() {
@@ -173,7 +173,7 @@ namespace LugClient {
         }
 
         public static string DirectOperation(string param) {
-            return Module1.DecodeUtf8(Module1.DirectOperation(Module1.GetHInstance(), Module1.fei(param)));
+            return Module1.DecodeUtf8(Module1.DirectOperation(Module1.GetHInstance(), Module1.EncodeUtf8(param)));
         }
 
         public static string CheckDirectOperationRunning() {
@@ -189,22 +189,22 @@ namespace LugClient {
         }
 
         public static void SetSecureDocument(string path) {
-            Module1.SetSecureDocument(Module1.GetHInstance(), Module1.fei(path));
+            Module1.SetSecureDocument(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         /// <summary>
         /// accessType is an unchecked int passed straight through to the native call.
         /// </summary>
         public static string StartSecureDocAccessMode(string path, int accessType) {
-            return Module1.DecodeUtf8(Module1.StartSecureDocAccessMode(Module1.GetHInstance(), Module1.fei(path), accessType));
+            return Module1.DecodeUtf8(Module1.StartSecureDocAccessMode(Module1.GetHInstance(), Module1.EncodeUtf8(path), accessType));
         }
 
         /// <summary>
-        /// files travels as one string through a single fei conversion; how it separates
+        /// files travels as one string through a single EncodeUtf8 conversion; how it separates
         /// entries is decided natively.
         /// </summary>
         public static string StartMultiSecureDocAccessMode(string files) {
-            return Module1.DecodeUtf8(Module1.StartMultiSecureDocAccessMode(Module1.GetHInstance(), Module1.fei(files)));
+            return Module1.DecodeUtf8(Module1.StartMultiSecureDocAccessMode(Module1.GetHInstance(), Module1.EncodeUtf8(files)));
         }
 
         /// <summary>
@@ -212,11 +212,11 @@ namespace LugClient {
         /// is left to the caller.
         /// </summary>
         public static void FinishSecureDocAccessMode(string path) {
-            Module1.FinishSecureDocAccessMode(Module1.GetHInstance(), Module1.fei(path));
+            Module1.FinishSecureDocAccessMode(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         public static void FileProperty(string path) {
-            Module1.FileProperty(Module1.GetHInstance(), Module1.fei(path));
+            Module1.FileProperty(Module1.GetHInstance(), Module1.EncodeUtf8(path));
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace LugClient {
         /// layer.
         /// </summary>
         public static string CreateWebLink(string jsonDocs, string jsonSecureDocs) {
-            return Module1.DecodeUtf8(Module1.CreateWebLink(Module1.GetHInstance(), Module1.fei(jsonDocs), Module1.fei(jsonSecureDocs)));
+            return Module1.DecodeUtf8(Module1.CreateWebLink(Module1.GetHInstance(), Module1.EncodeUtf8(jsonDocs), Module1.EncodeUtf8(jsonSecureDocs)));
         }
     }
 }
