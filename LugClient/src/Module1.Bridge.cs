@@ -222,7 +222,7 @@ internal partial class Module1
 	/// <summary>
 	/// Posts report code; p1 and p2 are UTF-8 strings (sbyte*) as longs, 0 for none. p3 is not used.
 	/// </summary>
-	internal unsafe static void gvw(Bridge* b, uint code, long p1, long p2, long p3)
+	internal unsafe static void PostReport(Bridge* b, uint code, long p1, long p2, long p3)
 	{
 		Report(code, DecodeUtf8((sbyte*)p1), DecodeUtf8((sbyte*)p2));
 	}
@@ -700,18 +700,18 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool StartTestingSecureProgram(Bridge* b, int pid)
 	{
-		return CheckProcess1(b, pid);
+		return StartTestingProcess(b, pid);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsPassedTestingSecureProgram(Bridge* b, int pid)
 	{
-		return CheckProcess2(b, pid);
+		return IsPassedTestingProcess(b, pid);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool FinishTestingSecureProgram(Bridge* b, int pid)
 	{
-		return CheckProcess3(b, pid);
+		return FinishTestingProcess(b, pid);
 	}
 }

@@ -10,8 +10,9 @@ using grpcrypto;
 using grpTransfer;
 
 // Native types and functions of the C++/CLI engine that Module1.cs names and no job reaches:
-// declared only so that it compiles (empty types, externs in the file's own style). foj and fol
-// are reached (FolderChangeNotify: NotifyPathChanged -> ConvertPath) and so have managed bodies.
+// declared only so that it compiles (empty types, externs in the file's own style). Utf8ToWide
+// and WideToAnsi are reached (FolderChangeNotify: NotifyPathChanged -> ConvertPath) and so have
+// managed bodies.
 
 internal partial class Module1
 {
@@ -40,7 +41,7 @@ internal partial class Module1
 	/// <summary>
 	/// A UTF-8 string as a wide (UTF-16) string. It is never freed.
 	/// </summary>
-	internal unsafe static char* foj(sbyte* p0)
+	internal unsafe static char* Utf8ToWide(sbyte* p0)
 	{
 		return (char*)Marshal.StringToHGlobalUni(DecodeUtf8(p0));
 	}
@@ -49,7 +50,7 @@ internal partial class Module1
 	/// A wide string as a narrow string in the system code page (SHChangeNotify's SHCNF_PATHA). It
 	/// is never freed.
 	/// </summary>
-	internal unsafe static sbyte* fol(char* p0)
+	internal unsafe static sbyte* WideToAnsi(char* p0)
 	{
 		return (sbyte*)Marshal.StringToHGlobalAnsi(new string(p0));
 	}
@@ -207,7 +208,7 @@ internal partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern LockHandler.ServerInfo* ier(LockHandler* p0);
+	internal unsafe static extern LockHandler.ServerInfo* GetServerInfo(LockHandler* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]

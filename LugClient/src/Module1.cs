@@ -1183,7 +1183,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* ConvertPath(sbyte* str)
 	{
-		return fol(foj(str));
+		return WideToAnsi(Utf8ToWide(str));
 	}
 
 	internal unsafe static jsonObject.joType GetObjectType(json.array* b)
@@ -1442,7 +1442,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTRDisconnect* b)
 	{
-		gvw(GetBridge(), 1003u, 0L, 0L, 0L);
+		PostReport(GetBridge(), 1003u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1546,12 +1546,12 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Posts code 1009 with zero arguments. Success is reported whatever gvw does.
+	/// Posts code 1009 with zero arguments. Success is reported whatever PostReport does.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTRHideProgress* b)
 	{
-		gvw(GetBridge(), 1009u, 0L, 0L, 0L);
+		PostReport(GetBridge(), 1009u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1594,7 +1594,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTROptions* b)
 	{
-		gvw(GetBridge(), 1011u, 0L, 0L, 0L);
+		PostReport(GetBridge(), 1011u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1626,7 +1626,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ProcessRequest(GSTRRegisterSecureProgram* b)
 	{
-		gvw(GetBridge(), 1019u, 0L, 0L, 0L);
+		PostReport(GetBridge(), 1019u, 0L, 0L, 0L);
 		return true;
 	}
 
@@ -1775,24 +1775,24 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The Bridge pointer is ignored. The check runs against the object returned by fig.
+	/// The Bridge pointer is ignored. The check runs against the object returned by GetSecurityDriver.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CheckProcess1(Bridge* b, int pid)
+	internal unsafe static bool StartTestingProcess(Bridge* b, int pid)
 	{
-		return gvc(fig(), pid);
+		return StartTesting(GetSecurityDriver(), pid);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CheckProcess2(Bridge* b, int pid)
+	internal unsafe static bool IsPassedTestingProcess(Bridge* b, int pid)
 	{
-		return gvd(fig(), pid);
+		return IsPassedTesting(GetSecurityDriver(), pid);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CheckProcess3(Bridge* b, int pid)
+	internal unsafe static bool FinishTestingProcess(Bridge* b, int pid)
 	{
-		return gve(fig(), pid);
+		return FinishTesting(GetSecurityDriver(), pid);
 	}
 
 	internal unsafe static Var._tagVarType GetVarType(bo* b)
@@ -1832,7 +1832,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* ConvertText(sbyte* value)
 	{
-		return fol(foj(value));
+		return WideToAnsi(Utf8ToWide(value));
 	}
 
 	internal unsafe static void LoadRequest(IOTRBoxDriveMounted* b, sbyte* buf)
@@ -1853,12 +1853,12 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Returns false when ier yields no server info. Otherwise it returns the result of idl.
+	/// Returns false when GetServerInfo yields none. Otherwise it returns the result of idl.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool CheckServer(DriveHandler* b)
 	{
-		LockHandler.ServerInfo* si = ier(GetLockHandler());
+		LockHandler.ServerInfo* si = GetServerInfo(GetLockHandler());
 		if (si != null)
 		{
 			return idl(si);
@@ -1867,11 +1867,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// When ier yields no server info, nothing is refreshed and no error is raised.
+	/// When GetServerInfo yields none, nothing is refreshed and no error is raised.
 	/// </summary>
 	internal unsafe static void RefreshServer(DriveHandler* b)
 	{
-		LockHandler.ServerInfo* si = ier(GetLockHandler());
+		LockHandler.ServerInfo* si = GetServerInfo(GetLockHandler());
 		if (si != null)
 		{
 			idm(si);

@@ -19,7 +19,7 @@ internal partial class Module1
 	/// <summary>
 	/// Security driver stand-in: its handle.
 	/// </summary>
-	internal unsafe static Bridge* fig()
+	internal unsafe static Bridge* GetSecurityDriver()
 	{
 		return theBridge;
 	}
@@ -40,7 +40,7 @@ internal partial class Module1
 	/// Security driver stand-in: starts testing a running process.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gvc(Bridge* driver, int pid)
+	internal unsafe static bool StartTesting(Bridge* driver, int pid)
 	{
 		if (!Alive(pid))
 		{
@@ -54,7 +54,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gvd(Bridge* driver, int pid)
+	internal unsafe static bool IsPassedTesting(Bridge* driver, int pid)
 	{
 		lock (testedProcesses)
 		{
@@ -63,7 +63,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool gve(Bridge* driver, int pid)
+	internal unsafe static bool FinishTesting(Bridge* driver, int pid)
 	{
 		lock (testedProcesses)
 		{
