@@ -16,23 +16,23 @@ using grpTransfer;
 
 internal partial class Module1
 {
-	internal unsafe static delegate*<void>* fcl;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
 
-	internal unsafe static delegate*<void>* fcp;
+	internal unsafe static delegate*<void>* __onexitend_m;
 
-	internal static ulong fcm;
+	internal static ulong __exit_list_size;
 
 	internal static bool fcv;
 
 	internal static bool fcx;
 
-	internal static int fcy;
+	internal static int InstanceCount;
 
 	internal static bool fda;
 
 	internal static bool fdd;
 
-	internal static bool erb;
+	internal static bool LockFlag;
 
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
@@ -103,11 +103,11 @@ internal partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void iky(object p0);
+	internal unsafe static extern void SetSyncRoot(object p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern object ikz();
+	internal unsafe static extern object GetSyncRoot();
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]

@@ -1955,11 +1955,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// erb is static, so this clears the flag for every LockHandler, not just b.
+	/// LockFlag is static, so this clears the flag for every LockHandler, not just b.
 	/// </summary>
 	internal unsafe static void ClearLockFlag(LockHandler* b)
 	{
-		erb = false;
+		LockFlag = false;
 	}
 
 	/// <summary>
@@ -1967,7 +1967,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void SetLockFlag(LockHandler* b)
 	{
-		erb = true;
+		LockFlag = true;
 	}
 
 	internal unsafe static void DisposeNamedMutex(__named_mutex* b)
@@ -1996,10 +1996,10 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void SetSyncRootHandle(object value)
 	{
-		// The raw slot is cleared before iky stores the new object. A reader racing this call sees
-		// "no handle", never a stale one.
+		// The raw slot is cleared before SetSyncRoot stores the new object. A reader racing this
+		// call sees "no handle", never a stale one.
 		SyncRootHandle = null;
-		iky(value);
+		SetSyncRoot(value);
 	}
 
 	[DebuggerStepThrough]
@@ -2008,7 +2008,7 @@ internal partial class Module1
 	internal static bool HasSyncRoot()
 	{
 		int result;
-		if (ikz() == null)
+		if (GetSyncRoot() == null)
 		{
 			result = 0;
 		}
@@ -2054,21 +2054,21 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Monitor.Enter on the object returned by ikz. Call this only after a sync root exists.
-	/// Otherwise Monitor.Enter receives whatever ikz returns when none exists.
+	/// Monitor.Enter on the object returned by GetSyncRoot. Call this only after a sync root exists.
+	/// Otherwise Monitor.Enter receives whatever GetSyncRoot returns when none exists.
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static void EnterSyncLock()
 	{
-		Monitor.Enter(ikz());
+		Monitor.Enter(GetSyncRoot());
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static void ExitSyncLock()
 	{
-		Monitor.Exit(ikz());
+		Monitor.Exit(GetSyncRoot());
 	}
 
 	/// <summary>
@@ -2137,14 +2137,14 @@ internal partial class Module1
 		if (EnsureSyncRoot() == flag)
 		{
 			source = Marshal.AllocHGlobal(256);
-			// The table start is kept encoded with EncodePointer. Any code reading fcl or fcp must
-			// DecodePointer first.
-			fcl = (delegate*<void>*)EncodePointer(source.ToPointer());
+			// The table start is kept encoded with EncodePointer. Any code reading __onexitbegin_m or
+			// __onexitend_m must DecodePointer first.
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(source.ToPointer());
 			// Begin equal to end marks the table as empty. Entries are appended by moving the end
 			// pointer.
-			fcp = fcl;
+			__onexitend_m = __onexitbegin_m;
 			// Capacity is counted in entries, not bytes. 32 matches the 256-byte block.
-			fcm = 32uL;
+			__exit_list_size = 32uL;
 			result = 1;
 		}
 		return result;
@@ -2334,9 +2334,9 @@ internal partial class Module1
 	{
 		if (ActiveCallbackCount != 0 && Interlocked.Exchange(ref ExitGuard, 1) == 0)
 		{
-			// fcy counts loaded instances sharing the shutdown work. Only the caller that takes it
-			// to zero runs imm, and it does so after the app exit callbacks.
-			bool flag = Interlocked.Decrement(ref fcy) == 0;
+			// InstanceCount counts loaded instances sharing the shutdown work. Only the caller that
+			// takes it to zero runs imm, and it does so after the app exit callbacks.
+			bool flag = Interlocked.Decrement(ref InstanceCount) == 0;
 			RunAppExitCallback();
 			if (flag)
 			{
@@ -2346,8 +2346,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Undoes the fcy increment from LoadModuleSafely after a failed load. If the cleanup itself
-	/// throws, both exceptions are thrown together so the first cause is kept.
+	/// Undoes the InstanceCount increment from LoadModuleSafely after a failed load. If the cleanup
+	/// itself throws, both exceptions are thrown together so the first cause is kept.
 	/// </summary>
 	[DebuggerStepThrough]
 	[SecurityCritical]
@@ -2356,7 +2356,7 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref fcy) == 0;
+			bool flag = Interlocked.Decrement(ref InstanceCount) == 0;
 			RunAppExitCallback();
 			if (flag)
 			{
@@ -2403,22 +2403,22 @@ internal partial class Module1
 			SetHandleTarget((lm*)b, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment sits in a finally block of an empty try. It therefore runs to
-			// completion even if a thread abort arrives, and flag stays true exactly when fcy was
-			// raised.
+			// completion even if a thread abort arrives, and flag stays true exactly when InstanceCount
+			// was raised.
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref fcy);
+				Interlocked.Increment(ref InstanceCount);
 				flag = true;
 			}
 			imj(b);
 		}
 		catch (Exception innerException)
 		{
-			// Only undo the count if it was actually raised. Otherwise fcy would drop below its
-			// real value.
+			// Only undo the count if it was actually raised. Otherwise InstanceCount would drop below
+			// its real value.
 			if (flag)
 			{
 				FinalizeLoadFailure(b, innerException);
