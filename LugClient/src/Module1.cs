@@ -1300,49 +1300,49 @@ internal partial class Module1
 
 	/// <summary>
 	/// The block uses round key 0 first, then nine full rounds with keys 1 to 9. The last round,
-	/// with key 10, leaves out the fwe step.
+	/// with key 10, leaves out the MixColumns step.
 	/// </summary>
 	internal unsafe static void RealAesEncryptBlock(REALAES* b)
 	{
-		fwb(b, 0);
-		byte b2 = 1;
+		AddRoundKey(b, 0);
+		byte round = 1;
 		do
 		{
-			fwc(b);
-			fwd(b);
-			fwe(b);
-			fwb(b, b2);
-			// The loop runs while b2 < 10, so b2 takes the values 1 through 9.
-			b2 = (byte)(b2 + 1);
+			SubBytes(b);
+			ShiftRows(b);
+			MixColumns(b);
+			AddRoundKey(b, round);
+			// The loop runs while round < 10, so round takes the values 1 through 9.
+			round = (byte)(round + 1);
 		}
-		while (b2 < 10);
-		fwc(b);
-		fwd(b);
-		fwb(b, 10);
+		while (round < 10);
+		SubBytes(b);
+		ShiftRows(b);
+		AddRoundKey(b, 10);
 	}
 
 	/// <summary>
 	/// This reverses RealAesEncryptBlock. It starts from key 10 and runs rounds 9 down to 1 with
-	/// fwf after each key. It ends with key 0 and no fwf step.
+	/// InvMixColumns after each key. It ends with key 0 and no InvMixColumns step.
 	/// </summary>
 	internal unsafe static void RealAesDecryptBlock(REALAES* b)
 	{
-		fwb(b, 10);
-		byte b2 = 9;
+		AddRoundKey(b, 10);
+		byte round = 9;
 		do
 		{
-			fwh(b);
-			fwg(b);
-			fwb(b, b2);
-			fwf(b);
-			// Adding 255 to a byte wraps around, so this is b2 - 1. The loop ends once b2 reaches
-			// 0.
-			b2 = (byte)(b2 + 255);
+			InvShiftRows(b);
+			InvSubBytes(b);
+			AddRoundKey(b, round);
+			InvMixColumns(b);
+			// Adding 255 to a byte wraps around, so this is round - 1. The loop ends once round
+			// reaches 0.
+			round = (byte)(round + 255);
 		}
-		while (b2 > 0);
-		fwh(b);
-		fwg(b);
-		fwb(b, 0);
+		while (round > 0);
+		InvShiftRows(b);
+		InvSubBytes(b);
+		AddRoundKey(b, 0);
 	}
 
 	/// <summary>
