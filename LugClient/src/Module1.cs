@@ -1075,27 +1075,27 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Despite the loop, a failed connect is never retried. num reaches 1 after the first failure
+	/// Despite the loop, a failed connect is never retried. failures reaches 1 after the first failure
 	/// and the method returns false.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool TryConnectWithRetry(TR* tr, Network* net)
 	{
-		int num = 0;
+		int failures = 0;
 		while (true)
 		{
-			if (fip(net, tr, false, true))
+			if (Connect(net, tr, false, true))
 			{
 				break;
 			}
-			num++;
+			failures++;
 			// Waits 200 ms in an alertable state, so queued APCs may run on this thread during the
 			// pause.
 			SleepEx(200u, 1);
 			// fin runs on the network object after every failed attempt, before the method gives
 			// up.
 			fin(net);
-			if (num >= 1)
+			if (failures >= 1)
 			{
 				return false;
 			}
@@ -1198,11 +1198,11 @@ internal partial class Module1
 
 	/// <summary>
 	/// A key that is present but not numeric gives 0 from atoi, not defaultValue. The default
-	/// applies only when fqz finds nothing.
+	/// applies only when GetStringValue finds nothing.
 	/// </summary>
 	internal unsafe static int GetIntValue(json* b, sbyte* key, int defaultValue)
 	{
-		sbyte* text = fqz(b, key, null);
+		sbyte* text = GetStringValue(b, key, null);
 		if (text != null)
 		{
 			return atoi(text);
@@ -1215,12 +1215,12 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int CreateDirectoryNarrow(sbyte* path)
 	{
-		int num = 0;
+		int result = 0;
 		if (CreateDirectoryA(path, null) == 0)
 		{
-			num = ~num;
+			result = ~result;
 		}
-		return num;
+		return result;
 	}
 
 	/// <summary>
@@ -1228,30 +1228,30 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int CreateDirectoryWide(char* path)
 	{
-		int num = 0;
+		int result = 0;
 		if (CreateDirectoryW(path, null) == 0)
 		{
-			num = ~num;
+			result = ~result;
 		}
-		return num;
+		return result;
 	}
 
 	/// <summary>
-	/// Returns the last index of ch, or -1 when ch is absent, because num2 then stays 0. Example:
-	/// in "a\b\c" the separator hits are at 1 and 3, so num2 ends at 4 and 3 is returned.
+	/// Returns the last index of ch, or -1 when ch is absent, because next then stays 0. Example:
+	/// in "a\b\c" the separator hits are at 1 and 3, so next ends at 4 and 3 is returned.
 	/// </summary>
 	internal unsafe static int LastIndexOf(@string* b, sbyte ch)
 	{
-		int num = ftt(b, ch, 0);
-		int num2 = 0;
-		while (num != -1)
+		int hit = IndexOf(b, ch, 0);
+		int next = 0;
+		while (hit != -1)
 		{
-			num2 = num + 1;
+			next = hit + 1;
 			// Each search starts one position past the last hit, so a hit at the final character
 			// still ends the loop.
-			num = ftt(b, ch, num2);
+			hit = IndexOf(b, ch, next);
 		}
-		return num2 - 1;
+		return next - 1;
 	}
 
 	/// <summary>
@@ -1259,14 +1259,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int LastIndexOf(wstring* b, [MarshalAs(UnmanagedType.U2)] char ch)
 	{
-		int num = fvp(b, ch, 0);
-		int num2 = 0;
-		while (num != -1)
+		int hit = IndexOf(b, ch, 0);
+		int next = 0;
+		while (hit != -1)
 		{
-			num2 = num + 1;
-			num = fvp(b, ch, num2);
+			next = hit + 1;
+			hit = IndexOf(b, ch, next);
 		}
-		return num2 - 1;
+		return next - 1;
 	}
 
 	/// <summary>
@@ -1277,25 +1277,25 @@ internal partial class Module1
 	{
 		// Each 3 input bytes become 4 output chars, with a partial group rounded up, plus 1 for
 		// the terminator. Example: inlen 5 gives (7 / 3) * 4 + 1 = 9, and 8 is returned.
-		ulong num = (inlen + 2) / 3 * 4 + 1;
-		// The output size is always larger than the input. If num comes out smaller, the sum has
+		ulong size = (inlen + 2) / 3 * 4 + 1;
+		// The output size is always larger than the input. If size comes out smaller, the sum has
 		// wrapped around, so *out is set to null and 0 is returned.
-		if (inlen > num)
+		if (inlen > size)
 		{
 			*(long*)@out = 0L;
 			return 0uL;
 		}
-		void* ptr = malloc(num);
+		void* ptr = malloc(size);
 		*(long*)@out = (long)ptr;
-		// On allocation failure *out is null but num, not 0, is returned. Callers must test *out,
+		// On allocation failure *out is null but size, not 0, is returned. Callers must test *out,
 		// not the length.
 		if (ptr == null)
 		{
-			return num;
+			return size;
 		}
-		base64_encode(@in, inlen, (sbyte*)ptr, num);
+		base64_encode(@in, inlen, (sbyte*)ptr, size);
 		// The terminator byte is counted in the allocation but not in the returned length.
-		return num - 1;
+		return size - 1;
 	}
 
 	/// <summary>
@@ -2197,8 +2197,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool __scrt_is_safe_for_managed_code()
 	{
-		uint num = __scrt_native_dllmain_reason;
-		if (num == 0 || num == 1)
+		uint reason = __scrt_native_dllmain_reason;
+		if (reason == 0 || reason == 1)
 		{
 			return false;
 		}
