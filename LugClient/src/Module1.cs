@@ -1986,8 +1986,7 @@ internal partial class Module1
 		// stored.
 		if (SyncRootHandle != null)
 		{
-			GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(SyncRootHandle));
-			return gCHandle;
+			return GCHandle.FromIntPtr(new IntPtr(SyncRootHandle));
 		}
 		return null;
 	}
@@ -2014,10 +2013,9 @@ internal partial class Module1
 		}
 		else
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	/// <summary>
@@ -2131,10 +2129,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
 		IntPtr source;
-		if (EnsureSyncRoot() == flag)
+		if (EnsureSyncRoot())
 		{
 			source = Marshal.AllocHGlobal(256);
 			// The table start is kept encoded with EncodePointer. Any code reading __onexitbegin_m or
@@ -2158,9 +2155,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
 		IntPtr source;
-		if (EnsureSyncRoot() == flag)
+		if (EnsureSyncRoot())
 		{
 			source = Marshal.AllocHGlobal(256);
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(source.ToPointer());
@@ -2232,7 +2228,7 @@ internal partial class Module1
 		{
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

@@ -443,7 +443,7 @@ namespace LugClient
 
         public static unsafe string FindLugServers()
         {
-            return Module1.DecodeUtf8(Module1.FindLugServers(Module1.GetBridge())); ;
+            return Module1.DecodeUtf8(Module1.FindLugServers(Module1.GetBridge()));
         }
 
         /// <summary>
