@@ -137,7 +137,7 @@ public class SessionTests : IDisposable
 	[Fact]
 	public void ServerConfigurationAndDiscovery()
 	{
-		var c = JObject.Parse(BridgeWrapper.GetServerConfiguratonEx("127.0.0.1", (uint)F.Server.Port));
+		var c = JObject.Parse(BridgeWrapper.GetServerConfigurationEx("127.0.0.1", (uint)F.Server.Port));
 		Assert.False((bool)c["multi-domain"] || (bool)c["security_enforcement"] || (bool)c["webclient_support"]);
 		Assert.Equal(c.ToString(), JObject.Parse(BridgeWrapper.GetServerConfiguration()).ToString());
 		Assert.True(BridgeWrapper.CheckConnectable("127.0.0.1", (uint)F.Server.Port));

@@ -184,7 +184,7 @@ namespace LugClient
         /// servicePort is an unsigned 32-bit value passed through unchanged. No check limits it to
         /// the 0–65535 port range here.
         /// </summary>
-        public static unsafe string GetServerConfiguratonEx(string serverAddress, uint servicePort)
+        public static unsafe string GetServerConfigurationEx(string serverAddress, uint servicePort)
         {
             return Module1.DecodeUtf8(Module1.GetServerConfigurationEx(Module1.GetBridge(), Module1.EncodeUtf8(serverAddress), servicePort)); 
         }
@@ -305,18 +305,18 @@ namespace LugClient
         {
             return Module1.GetOpenedDocumentHwnd(Module1.GetLockHandler(), index);
         }
-        public static unsafe long GetVolumeSize(string driverLetter)
+        public static unsafe long GetVolumeSize(string driveLetter)
         {
-            sbyte* driver= Module1.EncodeUtf8(driverLetter);
+            sbyte* drive= Module1.EncodeUtf8(driveLetter);
             // Only the first byte of the converted string is passed on, so "D:\" and "D" both
             // select drive D. Any characters after the first are ignored.
-            return Module1.GetVolumeSize(Module1.GetBridge(), *driver);
+            return Module1.GetVolumeSize(Module1.GetBridge(), *drive);
         }
-        public static unsafe long GetVolumeFreeSize(string driverLetter)
+        public static unsafe long GetVolumeFreeSize(string driveLetter)
         {
-            sbyte* driver = Module1.EncodeUtf8(driverLetter);
+            sbyte* drive = Module1.EncodeUtf8(driveLetter);
             // As in GetVolumeSize, only the first byte of the converted drive string is used.
-            return Module1.GetVolumeFreeSize(Module1.GetBridge(), *driver);
+            return Module1.GetVolumeFreeSize(Module1.GetBridge(), *drive);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
