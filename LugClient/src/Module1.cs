@@ -1046,22 +1046,22 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Every request type casts to STR and goes through the same fxy load. The layout of each
+	/// Every request type casts to STR and goes through the same Load. The layout of each
 	/// request must therefore begin with the STR part.
 	/// </summary>
 	internal unsafe static void LoadRequest(IOTRSetSecurePrograms* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	/// <summary>
-	/// fxm runs before fxz on every serialize path. Calling fxz alone would skip that preparation
-	/// step.
+	/// fxm runs before Serialize on every serialize path. Calling Serialize alone would skip that
+	/// preparation step.
 	/// </summary>
 	internal unsafe static sbyte* SerializeRequest(IOTRSetSecurePrograms* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	/// <summary>
@@ -1371,68 +1371,68 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(GSTRSetRevisionComment* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRSetRevisionComment* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRGetUsers* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRGetUsers* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRGetServerConfiguration* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRGetServerConfiguration* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRSearch* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRSearch* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRDisconnect* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static void LoadReply(GSTRDisconnect* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRDisconnect* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static sbyte* SerializeReply(GSTRDisconnect* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	/// <summary>
@@ -1448,101 +1448,101 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(GSTROpenRevisions* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTROpenRevisions* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRCheckConnection* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRCheckConnection* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRGetLockedFiles* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRGetLockedFiles* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRSearchDeletedFiles* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRSearchDeletedFiles* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRShowProgress* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRShowProgress* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRShowIntermediateProgress* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRShowIntermediateProgress* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRSetProgress* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRSetProgress* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRHideProgress* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static void LoadReply(GSTRHideProgress* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRHideProgress* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static sbyte* SerializeReply(GSTRHideProgress* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	/// <summary>
@@ -1557,35 +1557,35 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(GSTRCheckDirectOperationRunning* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRCheckDirectOperationRunning* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTROptions* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static void LoadReply(GSTROptions* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTROptions* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static sbyte* SerializeReply(GSTROptions* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	/// <summary>
@@ -1600,24 +1600,24 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(GSTRRegisterSecureProgram* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static void LoadReply(GSTRRegisterSecureProgram* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRRegisterSecureProgram* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static sbyte* SerializeReply(GSTRRegisterSecureProgram* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	/// <summary>
@@ -1632,35 +1632,35 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(GSTRFinishSecureDocAccessMode* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRFinishSecureDocAccessMode* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(GSTRFileProperty* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(GSTRFileProperty* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	internal unsafe static void LoadRequest(IOTRSetSecureProgram* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRSetSecureProgram* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1671,13 +1671,13 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(IOTRAddSecureProgramHash* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRAddSecureProgramHash* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1688,13 +1688,13 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(IOTRSetProtectedDoc* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRSetProtectedDoc* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1705,13 +1705,13 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(IOTRReleaseProtectedDoc* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRReleaseProtectedDoc* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1722,13 +1722,13 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(IOTRStartTestingSecureProgram* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRStartTestingSecureProgram* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1745,13 +1745,13 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(IOTRFinishTestingSecureProgram* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRFinishTestingSecureProgram* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1837,13 +1837,13 @@ internal partial class Module1
 
 	internal unsafe static void LoadRequest(IOTRBoxDriveMounted* b, sbyte* buf)
 	{
-		fxy((STR*)b, buf);
+		Load((STR*)b, buf);
 	}
 
 	internal unsafe static sbyte* SerializeRequest(IOTRBoxDriveMounted* b)
 	{
 		fxm((STR*)b);
-		return fxz((STR*)b);
+		return Serialize((STR*)b);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
