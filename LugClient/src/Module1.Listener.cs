@@ -77,10 +77,10 @@ internal partial class Module1
 	/// File, lock, revision, tag, permission, sharing, trash and configuration requests run the bridge operation of
 	/// their BridgeWrapper twin; window requests raise the desktop program's report.
 	/// </summary>
-	unsafe static JToken Answer(string cmd, JArray a)
+	unsafe static JToken Answer(string cmd, JArray args)
 	{
 		Bridge* b = GetBridge();
-		string s0 = a.Count > 0 ? (string)a[0] : null;
+		string s0 = args.Count > 0 ? (string)args[0] : null;
 		sbyte* p = EncodeUtf8(s0);
 		switch (cmd)
 		{
@@ -95,19 +95,19 @@ internal partial class Module1
 			case "GetLockedState":
 				return DecodeUtf8(IsLocked(b, p));
 			case "UnlockLugFile":
-				return Unlock(b, p, (bool)a[1]);
+				return Unlock(b, p, (bool)args[1]);
 			case "CreateLugRevision":
-				return CreateRevision(b, p, EncodeUtf8((string)a[1]));
+				return CreateRevision(b, p, EncodeUtf8((string)args[1]));
 			case "SetLugRevisionComment":
-				return SetRevisionComment(b, p, (int)a[1], EncodeUtf8((string)a[2]));
+				return SetRevisionComment(b, p, (int)args[1], EncodeUtf8((string)args[2]));
 			case "GetLugRevision":
-				return DecodeUtf8(GetRevision(b, p, (int)a[1]));
+				return DecodeUtf8(GetRevision(b, p, (int)args[1]));
 			case "BackToLugRevision":
-				return BackToRevision(b, p, (int)a[1]);
+				return BackToRevision(b, p, (int)args[1]);
 			case "GetLugTags":
 				return DecodeUtf8(GetTags(b, p));
 			case "SetLugTags":
-				return SetTags(b, p, EncodeUtf8((string)a[1]));
+				return SetTags(b, p, EncodeUtf8((string)args[1]));
 			case "GetLugPermissionListByFolder":
 				return DecodeUtf8(PermissionListByFolder(b, p));
 			case "GetLugPermissionListByUser":
@@ -139,7 +139,7 @@ internal partial class Module1
 				}
 				return DecodeUtf8(Result(progress));
 			case "SetLugFolderPermission":
-				Report(1001u, s0, (bool)a[1] ? "true" : "false");
+				Report(1001u, s0, (bool)args[1] ? "true" : "false");
 				return true;
 			case "SearchLugFiles":
 				Report(1002u, s0, null);
@@ -159,13 +159,13 @@ internal partial class Module1
 				Report(1007u, s0, null);
 				break;
 			case "SetProgress":
-				Report(1008u, s0, ((double)a[1]).ToString());
+				Report(1008u, s0, ((double)args[1]).ToString());
 				break;
 			case "HideProgress":
 				ProcessRequest((GSTRHideProgress*)null);
 				break;
 			case "ShowIntermediateProgress":
-				Report(1010u, s0, (string)a[1]);
+				Report(1010u, s0, (string)args[1]);
 				break;
 			case "Options":
 				ProcessRequest((GSTROptions*)null);
@@ -174,7 +174,7 @@ internal partial class Module1
 				Report(1012u, s0, null);
 				break;
 			case "StartSecureDocAccessMode":
-				return ReportAndReply(1013u, s0, ((int)a[1]).ToString());
+				return ReportAndReply(1013u, s0, ((int)args[1]).ToString());
 			case "FinishSecureDocAccessMode":
 				Report(1014u, s0, null);
 				break;
@@ -184,7 +184,7 @@ internal partial class Module1
 				Report(1016u, s0, null);
 				break;
 			case "CreateWebLink":
-				return ReportAndReply(1018u, s0, (string)a[1]);
+				return ReportAndReply(1018u, s0, (string)args[1]);
 			case "RegisterSecureProgram":
 				ProcessRequest((GSTRRegisterSecureProgram*)null);
 				break;

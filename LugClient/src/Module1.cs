@@ -2332,9 +2332,9 @@ internal partial class Module1
 		{
 			// InstanceCount counts loaded instances sharing the shutdown work. Only the caller that
 			// takes it to zero runs imm, and it does so after the app exit callbacks.
-			bool flag = Interlocked.Decrement(ref InstanceCount) == 0;
+			bool lastInstance = Interlocked.Decrement(ref InstanceCount) == 0;
 			RunAppExitCallback();
-			if (flag)
+			if (lastInstance)
 			{
 				imm();
 			}
@@ -2352,9 +2352,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref InstanceCount) == 0;
+			bool lastInstance = Interlocked.Decrement(ref InstanceCount) == 0;
 			RunAppExitCallback();
-			if (flag)
+			if (lastInstance)
 			{
 				imm();
 			}
@@ -2390,7 +2390,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void LoadModuleSafely(LanguageSupport* b)
 	{
-		bool flag = false;
+		bool counted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -2399,7 +2399,7 @@ internal partial class Module1
 			SetHandleTarget((lm*)b, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment sits in a finally block of an empty try. It therefore runs to
-			// completion even if a thread abort arrives, and flag stays true exactly when InstanceCount
+			// completion even if a thread abort arrives, and counted stays true exactly when InstanceCount
 			// was raised.
 			try
 			{
@@ -2407,7 +2407,7 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref InstanceCount);
-				flag = true;
+				counted = true;
 			}
 			imj(b);
 		}
@@ -2415,7 +2415,7 @@ internal partial class Module1
 		{
 			// Only undo the count if it was actually raised. Otherwise InstanceCount would drop below
 			// its real value.
-			if (flag)
+			if (counted)
 			{
 				FinalizeLoadFailure(b, innerException);
 			}
