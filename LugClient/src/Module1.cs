@@ -1079,7 +1079,7 @@ internal partial class Module1
 	/// and the method returns false.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool TryConnectWithRetry(TR* tr, Network* net)
+	internal unsafe static bool TryConnect(TR* tr, Network* net)
 	{
 		int failures = 0;
 		while (true)
@@ -1761,7 +1761,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Sends an update-directory notice with a narrow path (flags 0x2000 and 1). The path goes
+	/// Sends an update-item notice with a narrow path (flags 0x2000 and 1). The path goes
 	/// through ConvertPath first, so it must come out as a null-terminated narrow string.
 	/// </summary>
 	internal unsafe static void NotifyPathChanged(Bridge* b, sbyte* path)
