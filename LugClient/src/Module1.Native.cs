@@ -9,10 +9,9 @@ using cutie_strpacket;
 using grpcrypto;
 using grpTransfer;
 
-// Native types and functions of the C++/CLI engine that Module1.cs names and no job reaches:
-// declared only so that it compiles (empty types, externs in the file's own style). Utf8ToWide
-// and WideToAnsi are reached (FolderChangeNotify: NotifyPathChanged -> ConvertPath) and so have
-// managed bodies.
+// Native types and functions of the C++/CLI engine that Module1.cs names and nothing calls:
+// empty types and externs. Utf8ToWide and WideToAnsi are called (FolderChangeNotify:
+// NotifyPathChanged -> ConvertPath) and so have managed bodies.
 
 internal partial class Module1
 {
@@ -22,13 +21,13 @@ internal partial class Module1
 
 	internal static ulong __exit_list_size;
 
-	internal static bool fcv;
+	internal static bool NativeLoaded;
 
 	internal static bool fcx;
 
 	internal static int InstanceCount;
 
-	internal static bool fda;
+	internal static bool NativeStarted;
 
 	internal static bool fdd;
 

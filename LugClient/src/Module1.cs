@@ -2234,7 +2234,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeLoaded()
 	{
-		return fcv;
+		return NativeLoaded;
 	}
 
 	internal static void ResetActiveCallbacks()
@@ -2299,21 +2299,21 @@ internal partial class Module1
 
 	/// <summary>
 	/// Order matters here. Managed exit callbacks run first, then fcx is cleared. The native C
-	/// runtime is torn down only if fda says this module started it. fda is cleared afterward so a
-	/// second call does not run _cexit twice.
+	/// runtime is torn down only if NativeStarted says this module started it. NativeStarted is
+	/// cleared afterward so a second call does not run _cexit twice.
 	/// </summary>
 	[SecurityCritical]
 	internal unsafe static int OnProcessExit(void* cookie)
 	{
 		_exit_callback();
 		fcx = false;
-		if (fda)
+		if (NativeStarted)
 		{
 			_cexit();
 			// Resetting the state lets ShouldRunShutdown see an uninitialized native runtime
 			// afterwards.
 			__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-			fda = false;
+			NativeStarted = false;
 		}
 		fdd = false;
 		return 0;
